@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class FileData
+{
+    public string name;
+    public string URL;
+}

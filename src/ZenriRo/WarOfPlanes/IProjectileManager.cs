@@ -1,0 +1,35 @@
+using System;
+using UnityEngine;
+
+namespace ZenriRo.WarOfPlanes {
+	public enum ProjectileTraceType {
+		Ray,
+		Sphere
+	}
+
+	public class ProjectileHitInfo {
+		public Collider collider;
+		public Vector3 pos = Vector3.zero, normal = Vector3.zero;
+	}
+
+	/// <summary>
+	/// Handlers get this object by reference and set removeProjectile to false to keep the
+	/// projectile flying. The default is to remove it.
+	/// </summary>
+	public class ProjectileActions {
+		public bool removeProjectile = true;
+	}
+
+	/// <summary>
+	/// Both drop overloads return the projectile id that the hit and range events report.
+	/// </summary>
+	public interface IProjectileManager {
+		void Setup( float speed, float gravity, float range, float traceDist, ProjectileTraceType traceType, int hitLayersMask );
+		int DropProjectile( Vector3 pos, Vector3 dir, Vector3 srcVelosity );
+		int DropProjectile( int projId, Vector3 pos, Vector3 dir, Vector3 srcVelosity );
+		void RemoveProjectile( int id );
+
+		event Action<int,Vector3,ProjectileActions> onProjectileRangeReachedEvent;
+		event Action<int,Vector3,ProjectileHitInfo[],ProjectileActions> onProjectileHitEvent;
+	}
+}

@@ -1,0 +1,10 @@
+namespace ZenriRo.WarOfPlanes
+{
+    /// <summary>
+    /// Parameter object for Player.Spawn. It declares no members.
+    /// </summary>
+    public class PlayerSpawnParameters
+    {
+
+    }
+}
