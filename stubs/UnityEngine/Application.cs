@@ -196,6 +196,7 @@ namespace UnityEngine
                 }
                 catch (Exception e) { _error = e.InnerException != null ? e.InnerException.Message : e.Message; }
             });
+            lock (EngineHost._downloads) EngineHost._downloads.Add(_task);
         }
         public string url { get; private set; }
         public bool isDone { get { return _task.IsCompleted; } }

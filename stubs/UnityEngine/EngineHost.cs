@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> _pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly List<KeyValuePair<string, bool>> _pendingLevels = new List<KeyValuePair<string, bool>>();
         static readonly Dictionary<string, MethodInfo[]> _messages = new Dictionary<string, MethodInfo[]>();
+        internal static readonly List<System.Threading.Tasks.Task> _downloads = new List<System.Threading.Tasks.Task>();
         static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 
         /// <summary>Seconds one frame advances Time.time (times Time.timeScale).</summary>
@@ -78,6 +79,8 @@ namespace UnityEngine
             Time._deltaTime = frameTime * Time._timeScale;
             Time._time += Time._deltaTime;
             Time._realtime += frameTime;
+            // Downloads started before this frame are done by its start (a frame here takes no time of its own).
+            lock (_downloads) { System.Threading.Tasks.Task.WaitAll(_downloads.ToArray(), TimeSpan.FromSeconds(30)); _downloads.Clear(); }
             Input.BeginFrame();
             foreach (var mb in _behaviours.ToArray())
                 if (Runs(mb) && !mb._started) { mb._started = true; Send(mb, "Start"); }
@@ -123,7 +126,7 @@ namespace UnityEngine
                 if (!level.Value)
                     foreach (var mb in _behaviours.ToArray())
                         if (!mb._destroyed && mb._awoken && mb._go.activeInHierarchy && mb._go.inScene)
-                            Send(mb, "OnLevelWasLoaded", Application._loadedLevel, false);
+                            Send(mb, "OnLevelWasLoaded", Application._loadedLevel, true);
             }
         }
         internal static void LoadLevel(string name, bool additive) { _pendingLevels.Add(new KeyValuePair<string, bool>(name, additive)); }
