@@ -43,7 +43,7 @@ namespace UnityEngine
         {
             foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _resources.Clear();
-            _pendingDestroy.Clear(); _pendingLevels.Clear(); loadedLevels.Clear(); exceptions.Clear();
+            _pendingDestroy.Clear(); _pendingLevels.Clear(); _touching.Clear(); loadedLevels.Clear(); exceptions.Clear();
             Resources._cache.Clear();
             Input.Clear(); GUI._queued.Clear(); PlayerPrefs._prefs = null;
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
@@ -84,6 +84,7 @@ namespace UnityEngine
             Input.BeginFrame();
             foreach (var mb in _behaviours.ToArray())
                 if (Runs(mb) && !mb._started) { mb._started = true; Send(mb, "Start"); }
+            Collide();
             Each("Update");
             foreach (var c in _coroutines.ToArray())
                 if (!c._done && c._frame < Time._frameCount && Ready(c)) Advance(c);
@@ -97,6 +98,30 @@ namespace UnityEngine
         static void Each(string message)
         {
             foreach (var mb in _behaviours.ToArray()) if (mb._started && Runs(mb)) Send(mb, message);
+        }
+
+        // Pairs of colliders that touch and have an OnCollisionEnter receiver on either side; new pairs get the message.
+        static HashSet<KeyValuePair<Collider, Collider>> _touching = new HashSet<KeyValuePair<Collider, Collider>>();
+        static void Collide()
+        {
+            var all = Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            var now = new HashSet<KeyValuePair<Collider, Collider>>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = i + 1; j < all.Length; j++)
+                {
+                    Collider a = all[i], b = all[j];
+                    if (a._go._transform.root == b._go._transform.root || !(Receives(a) || Receives(b)) || !Collider.Touch(a, b)) continue;
+                    var pair = new KeyValuePair<Collider, Collider>(a, b);
+                    now.Add(pair);
+                    if (_touching.Contains(pair)) continue;
+                    a._go.SendMessage("OnCollisionEnter", new Collision { collider = b }, SendMessageOptions.DontRequireReceiver);
+                    b._go.SendMessage("OnCollisionEnter", new Collision { collider = a }, SendMessageOptions.DontRequireReceiver);
+                }
+            _touching = now;
+        }
+        static bool Receives(Collider c)
+        {
+            return c._go._components.Any(m => m is MonoBehaviour && FindMessage(m.GetType(), "OnCollisionEnter", 1) != null);
         }
 
         static void EndOfFrame()

@@ -56,14 +56,24 @@ namespace UnityEngine
         public bool enabled = true, isTrigger;
         internal virtual bool Overlaps(Vector3 center, float radius) { return false; }
         internal virtual bool Raycast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal) { distance = 0; normal = Vector3.zero; return false; }
+        internal static bool Touch(Collider a, Collider b)
+        {
+            var sa = a as SphereCollider; var sb = b as SphereCollider;
+            if (sa != null) return b.Overlaps(sa.WorldCenter, sa.WorldRadius);
+            if (sb != null) return a.Overlaps(sb.WorldCenter, sb.WorldRadius);
+            var ba = a as BoxCollider; var bb = b as BoxCollider;
+            if (ba == null || bb == null) return false;
+            Vector3 amin, amax, bmin, bmax; ba.WorldBox(out amin, out amax); bb.WorldBox(out bmin, out bmax);
+            return amin.x <= bmax.x && bmin.x <= amax.x && amin.y <= bmax.y && bmin.y <= amax.y && amin.z <= bmax.z && bmin.z <= amax.z;
+        }
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center = Vector3.zero;
         public float radius = 0.5f;
-        Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
-        float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
+        internal Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
+        internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
         internal override bool Overlaps(Vector3 c, float r) { float d = WorldRadius + r; return (WorldCenter - c).sqrMagnitude <= d * d; }
         internal override bool Raycast(Vector3 o, Vector3 dir, out float distance, out Vector3 normal)
         {
@@ -83,7 +93,7 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         public Vector3 center = Vector3.zero, size = Vector3.one;
-        void WorldBox(out Vector3 min, out Vector3 max)
+        internal void WorldBox(out Vector3 min, out Vector3 max)
         {
             Vector3 c = transform.TransformPoint(center), s = Vector3.Scale(size, transform.lossyScale) * 0.5f;
             s = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z));
@@ -114,6 +124,7 @@ namespace UnityEngine
         }
     }
 
+    // Sent as OnCollisionEnter(Collision) to both objects when two colliders (not triggers) begin to touch.
     public class Collision
     {
         public Collider collider { get; internal set; }
