@@ -463,7 +463,7 @@ namespace ZenriRo.WarOfPlanes
 			if (_xpProgressBar == null)
 				return;
 			
-			GameConfigsCollection globals = Env.configs;
+			GameConfigs globals = Env.configs;
 			int currentLevelIndex = Env.user.level - 1;
 			int nextLevelIndex = Env.user.level;
 			if (nextLevelIndex >= globals.rewards.Length)
@@ -680,7 +680,7 @@ namespace ZenriRo.WarOfPlanes
 				TutorialController.ShowTutorialForStep(TutorialStep.UpgradeInProgress);
 			}
 			
-			if (Env.user.selectedPlaneState.GetPlaneState() == PlaneState.ReadyForUpgrade)
+			if (Env.user.selectedPlaneState.GetPlaneState() == PlaneState.Ready)
 			{
 				SetPanelForActionState(SelectedPlaneState.ReadyForUpgrade);
 				_selectedPlaneState = SelectedPlaneState.ReadyForUpgrade;

@@ -143,8 +143,8 @@ namespace ZenriRo.WarOfPlanes
 
         /// <summary>
         /// The game ends on timeout, disconnect or any team reaching zero power. The team with more
-        /// power wins, equal power is a draw. The win reason is Ceezers while the losing team still
-        /// has planes, AllEnemiesDead otherwise, and Disconnect is kept once set.
+        /// power wins, equal power is a draw. The win reason is Mission while the losing team still
+        /// has planes, Kills otherwise, and Disconnect is kept once set.
         /// </summary>
         private void CheckWinByTeamPower(bool forceGameover)
         {
@@ -161,18 +161,18 @@ namespace ZenriRo.WarOfPlanes
             {
                 if (power1 < power2)
                 {
-                    _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team2 ? GameResultState.Victory : GameResultState.Defeat;
+                    _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team2 ? GameResultState.Win : GameResultState.Lose;
                     if (_gameResults.winReason != GameWinReason.Disconnect)
                     {
-                        _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team1) > 0f ? GameWinReason.Ceezers : GameWinReason.AllEnemiesDead;
+                        _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team1) > 0f ? GameWinReason.Mission : GameWinReason.Kills;
                     }
                 }
                 else if (power1 > power2)
                 {
-                    _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team1 ? GameResultState.Victory : GameResultState.Defeat;
+                    _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team1 ? GameResultState.Win : GameResultState.Lose;
                     if (_gameResults.winReason != GameWinReason.Disconnect)
                     {
-                        _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team2) > 0f ? GameWinReason.Ceezers : GameWinReason.AllEnemiesDead;
+                        _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team2) > 0f ? GameWinReason.Mission : GameWinReason.Kills;
                     }
                 }
                 else

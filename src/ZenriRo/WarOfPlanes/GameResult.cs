@@ -39,7 +39,7 @@ namespace ZenriRo.WarOfPlanes
 
     public class GameResult
     {
-        public GameResultState gameState = GameResultState.None;
+        public GameResultState gameState = GameResultState.EarlyLeave;
         public GameWinReason winReason = GameWinReason.None;
         public List<TeamResult> teams;
         public PlayerResult userResult = new PlayerResult();

@@ -2,11 +2,6 @@ using System;
 using UnityEngine;
 
 namespace ZenriRo.WarOfPlanes {
-	public enum ProjectileTraceType {
-		Ray,
-		Sphere
-	}
-
 	public class ProjectileHitInfo {
 		public Collider collider;
 		public Vector3 pos = Vector3.zero, normal = Vector3.zero;
@@ -24,8 +19,14 @@ namespace ZenriRo.WarOfPlanes {
 	/// Both drop overloads return the projectile id that the hit and range events report.
 	/// </summary>
 	public interface IProjectileManager {
+		int hitLayerMask { get; set; }
+
 		void Setup( float speed, float gravity, float range, float traceDist, ProjectileTraceType traceType, int hitLayersMask );
 		int DropProjectile( Vector3 pos, Vector3 dir, Vector3 srcVelosity );
+		/// <summary>
+		/// This overload takes the id from the caller; the other gets none and must produce its
+		/// own.
+		/// </summary>
 		int DropProjectile( int projId, Vector3 pos, Vector3 dir, Vector3 srcVelosity );
 		void RemoveProjectile( int id );
 

@@ -123,6 +123,11 @@ namespace ZenriRo.WarOfPlanes
                     new object[] { this.id, this.planeCfg.id, this.planeUpgradesString, this.botCfgId } );
         }
 
+        public void Destroy()
+        {
+            warPlane = null;
+        }
+
         void PlaneDestroyed(IDestructible planeDestructible, int destroyerActorId)
         {
             if (warPlaneDestroyedEvent != null)

@@ -42,7 +42,7 @@ namespace ZenriRo.WarOfPlanes
 			return popUpGameObject;
 		}
 		
-		public static void DrawYesNoMsgBox(string	text, Action<string> okDelegate, Action nokDelegate)
+		public static void DrawYesNoMsgBox(string	text, Action<string> okDelegate, Action nokDelegate = null)
 		{
 			DrawPopUp("Popups/YesNoPopup", text, okDelegate, nokDelegate, false);
 		}
@@ -54,7 +54,7 @@ namespace ZenriRo.WarOfPlanes
 			popupWindow.SetTextToOkButton(string.Format("{0:0}", hcValue));
 		}
 
-		public static void InfoMsgBox(string	text, Action<string> okDelegate)
+		public static void InfoMsgBox(string	text, Action<string> okDelegate = null)
 		{
 			DrawPopUp("Popups/InfoPopup", text, okDelegate, null, false);
 		}
@@ -69,7 +69,7 @@ namespace ZenriRo.WarOfPlanes
 		}
 
 
-		public static void InputStringMsgBox(string	text, Action<string> okDelegate, Action nokDelegate, bool notNullReturn)
+		public static void InputStringMsgBox(string	text, Action<string> okDelegate, Action nokDelegate = null, bool notNullReturn = false)
 		{
 			DrawPopUp("Popups/EnterTextPopup", text, okDelegate, nokDelegate, notNullReturn);
 		}
@@ -84,7 +84,7 @@ namespace ZenriRo.WarOfPlanes
 			DrawPopUp("Popups/BankPopup", string.Empty, null, null, false);
 		}
 		
-		public static void WaitingPopup(string text, Action nokDelegate)
+		public static void WaitingPopup(string text, Action nokDelegate = null)
 		{
 			DrawPopUp("Popups/WaitingPopup", text, null, nokDelegate, false);
 		}

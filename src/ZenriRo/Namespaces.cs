@@ -1,0 +1,3 @@
+// Namespaces that a file names in a using and takes nothing from.
+namespace ZenriRo.Bank { }
+namespace exTools { }

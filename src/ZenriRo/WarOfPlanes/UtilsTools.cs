@@ -1,0 +1,10 @@
+namespace ZenriRo.WarOfPlanes
+{
+    public static class UtilsTools
+    {
+        public static bool IntToBool(int value)
+        {
+            return value != 0;
+        }
+    }
+}
