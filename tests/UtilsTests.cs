@@ -1,0 +1,34 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+using ZenriRo;
+using ZenriRo.WarOfPlanes;
+
+public class UtilsTests
+{
+    [Fact]
+    public void ReportAchievementProgress()
+    {
+        EngineHost.Reset();
+        EngineHost.persistentDataPath = Directory.CreateTempSubdirectory("utils").FullName;
+        AchievementsController achievements = AchievementsController.instance;
+        GameAchievement wins = achievements.achievements["win_10_battle"];
+
+        achievements.AddToAchievement("win_10_battle", 9);
+        Assert.Equal(0, achievements.GetUnClaimedAchievementsCount());
+        achievements.AddToAchievement("win_10_battle", 1);
+        Assert.True(wins.isUnlocked);
+        Assert.Equal(1, achievements.GetUnClaimedAchievementsCount());
+
+        Assert.Equal(wins.rewardHC, wins.ClaimReward());
+        Assert.Equal(0, wins.ClaimReward());
+        Assert.Equal(0, achievements.GetUnClaimedAchievementsCount());
+
+        string folder = EngineHost.persistentDataPath;
+        EngineHost.Reset();
+        EngineHost.persistentDataPath = folder;
+        wins.LoadCurrentState();
+        Assert.Equal(10, wins.currentVal);
+        Assert.True(wins.isClaimed);
+    }
+}
