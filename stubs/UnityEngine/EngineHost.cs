@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object> _resources = new Dictionary<string, Object>();
         static readonly List<KeyValuePair<Object, float>> _pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly List<KeyValuePair<string, bool>> _pendingLevels = new List<KeyValuePair<string, bool>>();
-        static readonly Dictionary<string, MethodInfo[]> _messages = new Dictionary<string, MethodInfo[]>();
+        static readonly Dictionary<(Type, string), MethodInfo[]> _messages = new Dictionary<(Type, string), MethodInfo[]>();
         internal static readonly List<System.Threading.Tasks.Task> _downloads = new List<System.Threading.Tasks.Task>();
         static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 
@@ -29,7 +29,8 @@ namespace UnityEngine
         public static bool quitRequested;
         /// <summary>Names of the levels loaded by Application.LoadLevel/LoadLevelAdditive, in order.</summary>
         public static readonly List<string> loadedLevels = new List<string>();
-        /// <summary>The build's scene list: Application.LoadLevel(int) loads levelNames[i].</summary>
+        /// <summary>The build's scene list: Application.LoadLevel(int) loads levelNames[i]; a level loaded by a name
+        /// not in it is added at the end.</summary>
         public static readonly List<string> levelNames = new List<string>();
         /// <summary>Called with a level's name once it is loaded, after the objects not kept are gone: the host builds
         /// that scene's objects there (before OnLevelWasLoaded is sent).</summary>
@@ -43,8 +44,9 @@ namespace UnityEngine
         {
             foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _resources.Clear();
-            _pendingDestroy.Clear(); _pendingLevels.Clear(); _touching.Clear(); loadedLevels.Clear(); exceptions.Clear();
+            _pendingDestroy.Clear(); _pendingLevels.Clear(); _touching.Clear(); loadedLevels.Clear(); levelNames.Clear(); exceptions.Clear();
             Resources._cache.Clear();
+            lock (_downloads) _downloads.Clear();
             Input.Clear(); GUI._queued.Clear(); PlayerPrefs._prefs = null;
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
             Time._time = Time._deltaTime = Time._realtime = Time._levelLoadTime = 0; Time._frameCount = 0; Time._timeScale = 1;
@@ -54,7 +56,7 @@ namespace UnityEngine
         public static void RegisterResource(string path, Object obj)
         {
             _resources[path] = obj;
-            var go = obj as GameObject;
+            var go = obj as GameObject ?? (obj is Component ? ((Component)obj)._go : null);
             if (go != null) go._asset = true;
         }
         public static void QueueButton(string label) { GUI._queued.Add(label); }
@@ -141,9 +143,9 @@ namespace UnityEngine
                 {
                     foreach (var go in _objects.ToArray())
                         if (!go._destroyed && go._transform._parent == null && !go._keep && !go._asset) DestroyNow(go);
+                    if (!levelNames.Contains(level.Key)) levelNames.Add(level.Key);
                     Application._loadedLevelName = level.Key;
-                    int index = levelNames.IndexOf(level.Key);
-                    Application._loadedLevel = index < 0 ? 0 : index;
+                    Application._loadedLevel = levelNames.IndexOf(level.Key);
                     Time._levelLoadTime = Time._time;
                 }
                 loadedLevels.Add(level.Key);
@@ -168,7 +170,7 @@ namespace UnityEngine
 
         internal static MethodInfo FindMessage(Type type, string name, int argc)
         {
-            string key = type.FullName + ":" + name;
+            var key = (type, name);
             MethodInfo[] found;
             if (!_messages.TryGetValue(key, out found))
             {

@@ -166,7 +166,7 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask))
             {
                 float d; Vector3 n;
-                if (c.isTrigger || !c.Raycast(origin, dir, out d, out n) || d > best) continue;
+                if (!c.Raycast(origin, dir, out d, out n) || d > best) continue;
                 best = d; hit = true;
                 hitInfo = new RaycastHit { collider = c, point = origin + dir * d, normal = n, distance = d };
             }
