@@ -59,7 +59,9 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (var c in go._components) if (!c._destroyed && type.IsInstanceOfType(c)) found.Add(c);
             }
-            return found.ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
@@ -98,7 +100,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return _tag == tag; }
         public bool activeSelf { get { return _activeSelf; } }
         public bool activeInHierarchy { get { return !_destroyed && _activeSelf && (_transform._parent == null || _transform._parent._go.activeInHierarchy); } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         internal bool inScene { get { return !_transform.root._go._asset; } }
         public void SetActive(bool value)
         {
@@ -106,9 +107,6 @@ namespace UnityEngine
         }
 
         public Camera camera { get { return GetComponent<Camera>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(string className)
@@ -229,9 +227,6 @@ namespace UnityEngine
         public string tag { get { return _go.tag; } set { _go.tag = value; } }
         public bool CompareTag(string tag) { return _go.CompareTag(tag); }
         public Camera camera { get { return _go.camera; } }
-        public Renderer renderer { get { return _go.renderer; } }
-        public Collider collider { get { return _go.collider; } }
-        public ParticleSystem particleSystem { get { return _go.particleSystem; } }
 
         public Component GetComponent(Type type) { return _go.GetComponent(type); }
         public Component GetComponent(string type) { return _go.GetComponent(type); }
