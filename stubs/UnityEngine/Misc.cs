@@ -176,20 +176,12 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material _material;
         public bool enabled = true;
-        public Material material { get { return _material ?? (_material = new Material()); } set { _material = value; } }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MeshRenderer : Renderer { }
 
-    public class Material : Object
-    {
-        public Color color = Color.white;
-        public Texture mainTexture;
-    }
+    public class Material : Object { }
 
     public class Texture : Object
     {
