@@ -78,13 +78,15 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         internal static Dictionary<string, object> _prefs;
+        static string _loadedFrom;
         static string FilePath { get { return Path.Combine(EngineHost.persistentDataPath, "PlayerPrefs.txt"); } }
         static Dictionary<string, object> Prefs
         {
             get
             {
-                if (_prefs != null) return _prefs;
+                if (_prefs != null && _loadedFrom == FilePath) return _prefs;
                 _prefs = new Dictionary<string, object>();
+                _loadedFrom = FilePath;
                 if (File.Exists(FilePath))
                     foreach (var line in File.ReadAllLines(FilePath))
                     {
@@ -102,7 +104,7 @@ namespace UnityEngine
         static string Decode(string s) { return Encoding.UTF8.GetString(Convert.FromBase64String(s)); }
         public static void Save()
         {
-            if (_prefs == null) return;
+            if (_prefs == null || _loadedFrom != FilePath) return;
             Directory.CreateDirectory(EngineHost.persistentDataPath);
             File.WriteAllLines(FilePath, _prefs.Select(p =>
                 (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t" + Encode(p.Key) + "\t" +

@@ -25,7 +25,7 @@ namespace UnityEngine
         Coroutine StartCoroutine(IEnumerator routine, string methodName)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (_destroyed || !_go.activeInHierarchy)
+            if (_destroyed || !_go.activeInHierarchy || !_go.inScene)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
