@@ -380,17 +380,23 @@ namespace UnityEngine
             return dst;
         }
         // Field values that point inside the cloned hierarchy point to the clones; arrays and lists are copied;
-        // event subscriptions are not carried over (the engine never copies them).
+        // delegates (events) are not carried over: they keep what a new instance starts with, as in the engine.
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
             if (c is Transform) return;
+            object fresh = null;
             for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    {
+                        if (fresh == null) fresh = Activator.CreateInstance(c.GetType(), true);
+                        f.SetValue(c, f.GetValue(fresh));
+                        continue;
+                    }
                     object v = f.GetValue(c);
                     if (v == null) continue;
-                    if (v is Delegate) { f.SetValue(c, null); continue; }
                     if (v is Object)
                     {
                         Object to;
