@@ -380,7 +380,7 @@ namespace UnityEngine
             return dst;
         }
         // Field values that point inside the cloned hierarchy point to the clones; arrays and lists are copied;
-        // delegates (events) are not carried over: they keep what a new instance starts with, as in the engine.
+        // delegates (events) and other collections, which the engine never copies, keep what a new instance starts with.
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
             if (c is Transform) return;
@@ -389,18 +389,17 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (typeof(Delegate).IsAssignableFrom(f.FieldType))
-                    {
-                        if (fresh == null) fresh = Activator.CreateInstance(c.GetType(), true);
-                        f.SetValue(c, f.GetValue(fresh));
-                        continue;
-                    }
                     object v = f.GetValue(c);
-                    if (v == null) continue;
+                    bool list = v != null && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>);
                     if (v is Object)
                     {
                         Object to;
                         if (map.TryGetValue((Object)v, out to)) f.SetValue(c, to);
+                    }
+                    else if (typeof(Delegate).IsAssignableFrom(f.FieldType) || v is IEnumerable && !(v is string) && !(v is Array) && !list)
+                    {
+                        if (fresh == null) fresh = Activator.CreateInstance(c.GetType(), true);
+                        f.SetValue(c, f.GetValue(fresh));
                     }
                     else if (v is Array)
                     {
@@ -409,7 +408,7 @@ namespace UnityEngine
                             for (int i = 0; i < a.Length; i++) a.SetValue(MapItem(a.GetValue(i), map), i);
                         f.SetValue(c, a);
                     }
-                    else if (v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+                    else if (list)
                     {
                         var l = (IList)Activator.CreateInstance(v.GetType());
                         foreach (var item in (IList)v) l.Add(MapItem(item, map));
