@@ -59,7 +59,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (var c in go._components) if (!c._destroyed && type.IsInstanceOfType(c)) found.Add(c);
             }
-            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            var typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
             found.CopyTo(typed);
             return typed;
         }
@@ -167,23 +167,17 @@ namespace UnityEngine
             foreach (var c in go._components) if (!c._destroyed && type.IsInstanceOfType(c)) found.Add(c);
             foreach (var child in go._transform._children.ToArray()) Collect(child._go, type, includeInactive, found);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t._parent)
-                if (t._go.activeInHierarchy) { var c = t._go.GetComponent(typeof(T)); if (c != null) return (T)(object)c; }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName) { Send(methodName, null, false, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options); }
+        void Send(string methodName, object value, bool hasValue, SendMessageOptions options)
         {
             bool received = false;
             foreach (var c in _components.ToArray())
             {
                 var mb = c as MonoBehaviour;
-                if (mb != null && !mb._destroyed && EngineHost.Send(mb, methodName, value, true)) received = true;
+                if (mb != null && !mb._destroyed && EngineHost.Send(mb, methodName, value, hasValue)) received = true;
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -239,7 +233,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _go.GetComponentsInChildren<T>(includeInactive); }
         public Component[] GetComponentsInChildren(Type type) { return _go.GetComponentsInChildren(type); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return _go.GetComponentsInChildren(type, includeInactive); }
-        public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
 
         public void SendMessage(string methodName) { _go.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
