@@ -59,7 +59,9 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (var c in go._components) if (!c._destroyed && type.IsInstanceOfType(c)) found.Add(c);
             }
-            return found.ToArray();
+            var typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
@@ -98,7 +100,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return _tag == tag; }
         public bool activeSelf { get { return _activeSelf; } }
         public bool activeInHierarchy { get { return !_destroyed && _activeSelf && (_transform._parent == null || _transform._parent._go.activeInHierarchy); } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         internal bool inScene { get { return !_transform.root._go._asset; } }
         public void SetActive(bool value)
         {
@@ -106,9 +107,6 @@ namespace UnityEngine
         }
 
         public Camera camera { get { return GetComponent<Camera>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(string className)
@@ -169,23 +167,17 @@ namespace UnityEngine
             foreach (var c in go._components) if (!c._destroyed && type.IsInstanceOfType(c)) found.Add(c);
             foreach (var child in go._transform._children.ToArray()) Collect(child._go, type, includeInactive, found);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t._parent)
-                if (t._go.activeInHierarchy) { var c = t._go.GetComponent(typeof(T)); if (c != null) return (T)(object)c; }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName) { Send(methodName, null, false, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options); }
+        void Send(string methodName, object value, bool hasValue, SendMessageOptions options)
         {
             bool received = false;
             foreach (var c in _components.ToArray())
             {
                 var mb = c as MonoBehaviour;
-                if (mb != null && !mb._destroyed && EngineHost.Send(mb, methodName, value, true)) received = true;
+                if (mb != null && !mb._destroyed && EngineHost.Send(mb, methodName, value, hasValue)) received = true;
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -229,9 +221,6 @@ namespace UnityEngine
         public string tag { get { return _go.tag; } set { _go.tag = value; } }
         public bool CompareTag(string tag) { return _go.CompareTag(tag); }
         public Camera camera { get { return _go.camera; } }
-        public Renderer renderer { get { return _go.renderer; } }
-        public Collider collider { get { return _go.collider; } }
-        public ParticleSystem particleSystem { get { return _go.particleSystem; } }
 
         public Component GetComponent(Type type) { return _go.GetComponent(type); }
         public Component GetComponent(string type) { return _go.GetComponent(type); }
@@ -244,7 +233,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _go.GetComponentsInChildren<T>(includeInactive); }
         public Component[] GetComponentsInChildren(Type type) { return _go.GetComponentsInChildren(type); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return _go.GetComponentsInChildren(type, includeInactive); }
-        public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
 
         public void SendMessage(string methodName) { _go.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
