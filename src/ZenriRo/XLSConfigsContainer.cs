@@ -58,6 +58,8 @@ namespace ZenriRo
 
     public virtual bool AddXLSFile(string filePath)
     {
+      if (!File.Exists(filePath))
+        return false;
       FileStream fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read);
 
       return AddXLSConfig(fileStream);

@@ -1,0 +1,23 @@
+namespace ZenriRo.WarOfPlanes
+{
+	/// <summary>
+	/// One row of the "FlightParams" sheet: the plane's "Control" stat and its turn rate in degrees
+	/// per second.
+	/// </summary>
+	public class PlaneMovementCfg
+	{
+		public string id;
+		public float uiParam;
+		public float rotationSpeed;
+
+		public override string ToString()
+		{
+			return string.Format("[PlaneMovementCfg] id={0}", id);
+		}
+
+		public PlaneMovementCfg Clone()
+		{
+			return (PlaneMovementCfg)MemberwiseClone();
+		}
+	}
+}
