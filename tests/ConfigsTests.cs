@@ -44,12 +44,12 @@ public class ConfigsTests
 		// A downloaded workbook: the bundled one with a plane renamed (same length, in place).
 		byte[] xls = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources/DefaultConfigs/Game.xls.bytes"));
 		byte[] from = Encoding.Unicode.GetBytes("Heavy Bomber"), to = Encoding.Unicode.GetBytes("Night Bomber");
-		int at = xls.AsSpan().IndexOf(from);
-		to.CopyTo(xls, at);
+		to.CopyTo(xls, xls.AsSpan().IndexOf(from));
 		File.WriteAllBytes(Path.Combine(folder, "Game.xls"), xls);
 
 		Assert.Equal("Night Bomber", Load(folder).GetConfig<PlaneCfg>("p_bomber").uiName);
 		Assert.Equal("Heavy Bomber", Load(Path.Combine(folder, "missing")).GetConfig<PlaneCfg>("p_bomber").uiName);
+		Directory.Delete(folder, true);
 	}
 
 	[Fact]
