@@ -16,10 +16,10 @@ public class GUIMatchmakingModel : BaseSelfBindModel
 	/// <summary>
 	/// The array sizes must match lenght, because UpdateMembersInfo fills slots up to Length.
 	/// </summary>
-	[BindGameobjectsArray(contextName:"PlayerInfoPanelLeft", lenght:3)]
+	[BindGameobjectsArray(null, "PlayerInfoPanelLeft", 3)]
 	private TeamMemberInfo[] _friendsInfo = new TeamMemberInfo[3];
 
-	[BindGameobjectsArray(contextName:"PlayerInfoPanelRight", lenght:3)]
+	[BindGameobjectsArray(null, "PlayerInfoPanelRight", 3)]
 	private TeamMemberInfo[] _foesInfo = new TeamMemberInfo[3];
 
     public event Action startButtonClickEvent;

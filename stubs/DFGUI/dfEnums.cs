@@ -1,3 +1,4 @@
+// Stands in for Daikon Forge GUI: the enums of the library, as the project held them.
 using System;
 
 public enum dfMarkupTextDecoration
