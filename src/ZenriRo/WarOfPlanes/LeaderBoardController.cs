@@ -6,7 +6,7 @@ namespace ZenriRo.WarOfPlanes
         /// Reports only for an authenticated local user and a known board; other names send
         /// nothing.
         /// </summary>
-        public static void SubmitScores(LeaderboardName name, long value)
+        public static void SubmitScores(LeaderboardName name, float value)
         {
             if (UnityEngine.Social.localUser.authenticated)
             {
@@ -14,7 +14,7 @@ namespace ZenriRo.WarOfPlanes
 
                 switch (name)
                 {
-                    case LeaderboardName.Global:
+                    case LeaderboardName.BestVP:
                         {
                             // Reporting is skipped only for an empty id, so this value is sent to
                             // Social.ReportScore as it is.
@@ -29,7 +29,7 @@ namespace ZenriRo.WarOfPlanes
 
                 if (!string.IsNullOrEmpty(myGPGSleaderBoardKeyID))
                 {
-                    UnityEngine.Social.ReportScore(value, myGPGSleaderBoardKeyID,
+                    UnityEngine.Social.ReportScore((long)value, myGPGSleaderBoardKeyID,
                             (bool success) => { UnityEngine.Debug.Log("Score sent to " + myGPGSleaderBoardKeyID + " : " + success); });
                 }
             }
