@@ -7,6 +7,24 @@ using ZenriRo.WarOfPlanes;
 public class UtilsTests
 {
     [Fact]
+    public void LoadSceneBehindTheLoadingScreen()
+    {
+        EngineHost.Reset();
+        int runs = 0;
+        string levelAtRun = null;
+        OnLevelLoadAction.Add("AchievementsUI", () => { runs++; levelAtRun = Application.loadedLevelName; });
+
+        LevelLoader.Load(new LevelLoader.LoadingCfg { levelName = "AchievementsUI" });
+        EngineHost.RunFrames(2);
+        LevelLoader.Load(new LevelLoader.LoadingCfg { levelName = "AchievementsUI" });
+        EngineHost.RunFrames(2);
+
+        Assert.Equal(new[] { "LoadingScreen", "AchievementsUI", "LoadingScreen", "AchievementsUI" }, EngineHost.loadedLevels);
+        Assert.Equal(1, runs);
+        Assert.Equal("AchievementsUI", levelAtRun);
+    }
+
+    [Fact]
     public void ReportAchievementProgress()
     {
         EngineHost.Reset();
