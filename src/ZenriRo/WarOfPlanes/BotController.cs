@@ -438,7 +438,7 @@ namespace ZenriRo.WarOfPlanes
 			}
 			var dropT = Mathf.Sqrt(bombingHeight * 2 / g) + UnityEngine.Random.Range(-bombingTimeError, bombingTimeError);
 			var vel = _warPlane.flightController.velosity;
-			var xOffset = vel / dropT;
+			var xOffset = vel * dropT;
 
 			// Offsets the aim point horizontally back toward the plane's side of the target, so
 			// the bombs are released before the plane passes over it.
@@ -478,6 +478,8 @@ namespace ZenriRo.WarOfPlanes
 				{
 					// A destroyed target restarts the AI, which cancels this approach and picks
 					// the next nearest target.
+					ClearTargets();
+					_targetLandObject = target;
 					target.destroyedEvent += OnTargetLandObjectDestroyed;
 					yield return StartAIMovementAction(MoveToBombingPoint(target.transform.position, _cfg.bombingHeight, _cfg.bombingTimeError));
 					yield return StartAIFireAction(OpenBombFire(_cfg.bombingDuration));

@@ -124,8 +124,9 @@ namespace ZenriRo.WarOfPlanes
 				preDamageEvent(this, damageInfo);
 			}
 
-			// The weapon class is the index into the multipliers: gun, bomb, rocket.
-			var hp = damageInfo.damage * _damageClassMultiplier[(int)damageInfo.weapon.weaponClass];
+			// The weapon class is the index into the multipliers: gun, bomb, rocket. Damage with
+			// no weapon is not scaled.
+			var hp = damageInfo.damage * (damageInfo.weapon != null ? _damageClassMultiplier[(int)damageInfo.weapon.weaponClass] : 1f);
 
 			health -= hp;
 
@@ -186,8 +187,12 @@ namespace ZenriRo.WarOfPlanes
 		public void Destruct(int destroyerId)
 		{
 			health = 0;
-			// Destruction runs on every client, including this one, through the RPC.
-			_photonView.RPC("DestroyedRPC", PhotonTargets.All, destroyerId);
+			// Destruction runs on every client, including this one, through the RPC; an object
+			// with no PhotonView is only here.
+			if (_photonView != null)
+				_photonView.RPC("DestroyedRPC", PhotonTargets.All, destroyerId);
+			else
+				DestroyedRPC(destroyerId);
 		}
 
 		[RPC]

@@ -274,9 +274,7 @@ namespace ZenriRo.WarOfPlanes
 
 		void GunReloadingStarted( IProjectileWeapon weapon, float reloadTime )
 		{
-			// Casting to int drops the fractional part of the gun reload time. A reload of 2.7 s
-			// counts down from 2 s, while the bomb countdown keeps the full value.
-			ExternalCoroutine.Start( CountDownCoroutine( _gunLabel, _gunsCountDownLabel, _gunsCountDownSprite, (int)reloadTime ) );
+			ExternalCoroutine.Start( CountDownCoroutine( _gunLabel, _gunsCountDownLabel, _gunsCountDownSprite, reloadTime ) );
 		}
 
 		void BombReloadingStarted( IProjectileWeapon weapon, float reloadTime )
@@ -652,12 +650,12 @@ namespace ZenriRo.WarOfPlanes
 			}
 
 			// Expects a child named "NameTextPointer" on the plane for the name label anchor.
-			GameObject namePoint = TransformUtils.FindTransform( plane.transform, "NameTextPointer" ).gameObject;
+			Transform namePoint = TransformUtils.FindTransform( plane.transform, "NameTextPointer" );
 			FloatingGUIObject floatingGUIObject = nameObj.GetComponent<FloatingGUIObject>();
 			dfLabel nameLabel = nameObj.GetComponent<dfLabel>();
 
 			if ( floatingGUIObject != null && namePoint != null ) {
-				floatingGUIObject.SetTargetObject( namePoint );
+				floatingGUIObject.SetTargetObject( namePoint.gameObject );
 				if ( nameLabel != null ) {
 					nameLabel.Text = name;
 				}

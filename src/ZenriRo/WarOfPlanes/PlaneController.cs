@@ -153,7 +153,7 @@ namespace ZenriRo.WarOfPlanes
 
             if (_transform.position.x > _currentLevelBorders.horizontalBorderRight)
             {
-                _newObjDirection = new Vector3(_currentObjDirection.x - _currentLevelBorders.horizontalBorderRight,
+                _newObjDirection = new Vector3(_currentLevelBorders.horizontalBorderRight - _transform.position.x,
                                                                 _currentObjDirection.y, _currentObjDirection.z);
                 _newObjDirection.Normalize();
             }
