@@ -107,12 +107,13 @@ namespace UnityEngine
         static void Collide()
         {
             var all = Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            var receivers = new HashSet<Collider>(all.Where(c => c._go._components.Any(m => m is MonoBehaviour && FindMessage(m.GetType(), "OnCollisionEnter", 1) != null)));
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
-            for (int i = 0; i < all.Length; i++)
+            for (int i = 0; i < all.Length && receivers.Count > 0; i++)
                 for (int j = i + 1; j < all.Length; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if (a._go._transform.root == b._go._transform.root || !(Receives(a) || Receives(b)) || !Collider.Touch(a, b)) continue;
+                    if (!receivers.Contains(a) && !receivers.Contains(b) || a._go._transform.root == b._go._transform.root || !Collider.Touch(a, b)) continue;
                     var pair = new KeyValuePair<Collider, Collider>(a, b);
                     now.Add(pair);
                     if (_touching.Contains(pair)) continue;
@@ -121,11 +122,6 @@ namespace UnityEngine
                 }
             _touching = now;
         }
-        static bool Receives(Collider c)
-        {
-            return c._go._components.Any(m => m is MonoBehaviour && FindMessage(m.GetType(), "OnCollisionEnter", 1) != null);
-        }
-
         static void EndOfFrame()
         {
             for (int i = 0; i < _pendingDestroy.Count; i++)
@@ -135,10 +131,10 @@ namespace UnityEngine
                 _pendingDestroy.RemoveAt(i--);
                 if (!p.Key._destroyed) DestroyNow(p.Key);
             }
-            while (_pendingLevels.Count > 0)
+            var levels = _pendingLevels.ToArray();
+            _pendingLevels.Clear();
+            foreach (var level in levels)
             {
-                var level = _pendingLevels[0];
-                _pendingLevels.RemoveAt(0);
                 if (!level.Value)
                 {
                     foreach (var go in _objects.ToArray())
