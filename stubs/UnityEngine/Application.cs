@@ -56,7 +56,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
+        public static bool isDebugBuild { get { return EngineHost.debugBuild; } }
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("Warning: ", message); }

@@ -37,6 +37,8 @@ namespace UnityEngine
         public static Action<string> onLevelLoaded;
         /// <summary>Application.internetReachability.</summary>
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>Debug.isDebugBuild (a development build); false as in a release build.</summary>
+        public static bool debugBuild;
         /// <summary>Exceptions thrown by messages and coroutines (logged and swallowed, as the engine does).</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
@@ -50,7 +52,7 @@ namespace UnityEngine
             Input.Clear(); GUI._queued.Clear(); PlayerPrefs._prefs = null;
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
             Time._time = Time._deltaTime = Time._realtime = Time._levelLoadTime = 0; Time._frameCount = 0; Time._timeScale = 1;
-            frameTime = 0.05f; quitRequested = false; onLevelLoaded = null;
+            frameTime = 0.05f; quitRequested = false; debugBuild = false; onLevelLoaded = null;
         }
 
         public static void RegisterResource(string path, Object obj)
