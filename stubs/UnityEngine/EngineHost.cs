@@ -53,6 +53,8 @@ namespace UnityEngine
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
             Time._time = Time._deltaTime = Time._realtime = Time._levelLoadTime = 0; Time._frameCount = 0; Time._timeScale = 1;
             frameTime = 0.05f; quitRequested = false; debugBuild = false; onLevelLoaded = null;
+            internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Social.Active = new SocialPlatforms.Local();
         }
 
         public static void RegisterResource(string path, Object obj)
