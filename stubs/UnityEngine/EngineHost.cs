@@ -42,6 +42,8 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by messages and coroutines (logged and swallowed, as the engine does).</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
+        /// <summary>Destroys every object (kept ones and registered resources too), and clears resources, queued input,
+        /// the PlayerPrefs cache (not the file), levels, the clock and the flags above. Tests call it first.</summary>
         public static void Reset()
         {
             foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
@@ -57,18 +59,25 @@ namespace UnityEngine
             Social.Active = new SocialPlatforms.Local();
         }
 
+        /// <summary>Resources.Load(path) returns obj. A GameObject (or a component's) leaves the scene and acts as a prefab:
+        /// no messages, not found by Find; Instantiate clones it. Build it inactive to keep its Awake for the clones.</summary>
         public static void RegisterResource(string path, Object obj)
         {
             _resources[path] = obj;
             var go = obj as GameObject ?? (obj is Component ? ((Component)obj)._go : null);
             if (go != null) go._asset = true;
         }
+        /// <summary>The next GUI.Button with this label returns true, once.</summary>
         public static void QueueButton(string label) { GUI._queued.Add(label); }
+        /// <summary>The key is down (GetKey, GetKeyDown) in the next frame and up (GetKeyUp) in the one after.</summary>
         public static void QueueKey(KeyCode key) { Input._queuedKeys.Add(key); }
+        /// <summary>Input.GetAxis(name) from now on; a button of that name is pressed while it is not 0.</summary>
         public static void SetAxis(string name, float v) { Input._axes[name] = v; }
+        /// <summary>Input.touches holds it in the next frame.</summary>
         public static void QueueTouch(Touch t) { Input._queuedTouches.Add(t); }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
+        /// <summary>Runs frames until done() holds (checked before each), at most maxFrames; returns done().</summary>
         public static bool RunUntil(Func<bool> done, int maxFrames)
         {
             for (int i = 0; i < maxFrames; i++)
@@ -79,6 +88,8 @@ namespace UnityEngine
             return done();
         }
 
+        /// <summary>One frame: downloads started before it finish, Start of new behaviours, OnCollisionEnter, Update, coroutines,
+        /// LateUpdate, OnGUI, then destroys and level loads.</summary>
         public static void RunFrame()
         {
             Time._frameCount++;
