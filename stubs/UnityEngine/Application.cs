@@ -51,7 +51,7 @@ namespace UnityEngine
         public static float timeScale { get { return _timeScale; } set { _timeScale = value; } }
         public static float timeSinceLevelLoad { get { return _time - _levelLoadTime; } }
         public static float realtimeSinceStartup { get { return _realtime; } }
-        public static float fixedDeltaTime { get { return EngineHost.frameTime; } set { } }
+        public static float fixedDeltaTime { get { return EngineHost.frameTime; } }
     }
 
     public static class Debug
