@@ -51,12 +51,12 @@ namespace UnityEngine
         public static float timeScale { get { return _timeScale; } set { _timeScale = value; } }
         public static float timeSinceLevelLoad { get { return _time - _levelLoadTime; } }
         public static float realtimeSinceStartup { get { return _realtime; } }
-        public static float fixedDeltaTime { get { return EngineHost.frameTime; } set { } }
+        public static float fixedDeltaTime { get { return EngineHost.frameTime; } }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
+        public static bool isDebugBuild { get { return EngineHost.debugBuild; } }
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("Warning: ", message); }

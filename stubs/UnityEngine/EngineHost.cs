@@ -37,9 +37,13 @@ namespace UnityEngine
         public static Action<string> onLevelLoaded;
         /// <summary>Application.internetReachability.</summary>
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>Debug.isDebugBuild (a development build); false as in a release build.</summary>
+        public static bool debugBuild;
         /// <summary>Exceptions thrown by messages and coroutines (logged and swallowed, as the engine does).</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
+        /// <summary>Destroys every object (kept ones and registered resources too), and clears resources, queued input,
+        /// the PlayerPrefs cache (not the file), levels, the clock and the flags above. Tests call it first.</summary>
         public static void Reset()
         {
             foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
@@ -50,21 +54,30 @@ namespace UnityEngine
             Input.Clear(); GUI._queued.Clear(); PlayerPrefs._prefs = null;
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
             Time._time = Time._deltaTime = Time._realtime = Time._levelLoadTime = 0; Time._frameCount = 0; Time._timeScale = 1;
-            frameTime = 0.05f; quitRequested = false; onLevelLoaded = null;
+            frameTime = 0.05f; quitRequested = false; debugBuild = false; onLevelLoaded = null;
+            internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Social.Active = new SocialPlatforms.Local();
         }
 
+        /// <summary>Resources.Load(path) returns obj. A GameObject (or a component's) leaves the scene and acts as a prefab:
+        /// no messages, not found by Find; Instantiate clones it. Build it inactive to keep its Awake for the clones.</summary>
         public static void RegisterResource(string path, Object obj)
         {
             _resources[path] = obj;
             var go = obj as GameObject ?? (obj is Component ? ((Component)obj)._go : null);
             if (go != null) go._asset = true;
         }
+        /// <summary>The next GUI.Button with this label returns true, once.</summary>
         public static void QueueButton(string label) { GUI._queued.Add(label); }
+        /// <summary>The key is down (GetKey, GetKeyDown) in the next frame and up (GetKeyUp) in the one after.</summary>
         public static void QueueKey(KeyCode key) { Input._queuedKeys.Add(key); }
+        /// <summary>Input.GetAxis(name) from now on; a button of that name is pressed while it is not 0.</summary>
         public static void SetAxis(string name, float v) { Input._axes[name] = v; }
+        /// <summary>Input.touches holds it in the next frame.</summary>
         public static void QueueTouch(Touch t) { Input._queuedTouches.Add(t); }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
+        /// <summary>Runs frames until done() holds (checked before each), at most maxFrames; returns done().</summary>
         public static bool RunUntil(Func<bool> done, int maxFrames)
         {
             for (int i = 0; i < maxFrames; i++)
@@ -75,6 +88,8 @@ namespace UnityEngine
             return done();
         }
 
+        /// <summary>One frame: downloads started before it finish, Start of new behaviours, OnCollisionEnter, Update, coroutines,
+        /// LateUpdate, OnGUI, then destroys and level loads.</summary>
         public static void RunFrame()
         {
             Time._frameCount++;
@@ -107,12 +122,13 @@ namespace UnityEngine
         static void Collide()
         {
             var all = Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            var receivers = new HashSet<Collider>(all.Where(c => c._go._components.Any(m => m is MonoBehaviour && FindMessage(m.GetType(), "OnCollisionEnter", 1) != null)));
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
-            for (int i = 0; i < all.Length; i++)
+            for (int i = 0; i < all.Length && receivers.Count > 0; i++)
                 for (int j = i + 1; j < all.Length; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if (a._go._transform.root == b._go._transform.root || !(Receives(a) || Receives(b)) || !Collider.Touch(a, b)) continue;
+                    if (!receivers.Contains(a) && !receivers.Contains(b) || a._go._transform.root == b._go._transform.root || !Collider.Touch(a, b)) continue;
                     var pair = new KeyValuePair<Collider, Collider>(a, b);
                     now.Add(pair);
                     if (_touching.Contains(pair)) continue;
@@ -121,11 +137,6 @@ namespace UnityEngine
                 }
             _touching = now;
         }
-        static bool Receives(Collider c)
-        {
-            return c._go._components.Any(m => m is MonoBehaviour && FindMessage(m.GetType(), "OnCollisionEnter", 1) != null);
-        }
-
         static void EndOfFrame()
         {
             for (int i = 0; i < _pendingDestroy.Count; i++)
@@ -135,10 +146,10 @@ namespace UnityEngine
                 _pendingDestroy.RemoveAt(i--);
                 if (!p.Key._destroyed) DestroyNow(p.Key);
             }
-            while (_pendingLevels.Count > 0)
+            var levels = _pendingLevels.ToArray();
+            _pendingLevels.Clear();
+            foreach (var level in levels)
             {
-                var level = _pendingLevels[0];
-                _pendingLevels.RemoveAt(0);
                 if (!level.Value)
                 {
                     foreach (var go in _objects.ToArray())
