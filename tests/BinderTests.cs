@@ -60,6 +60,27 @@ public class BinderTests
         Assert.Equal(1, screen.clicks);
     }
 
+    [Fact]
+    public void ModelRebindsToTheNextViewOnlyOnce()
+    {
+        EngineHost.Reset();
+        var screen = new ResultScreen();
+        GameObject oldRoot = ScreenBuilder.Build(screen);
+        screen.UpdateBind();
+        ResultScreen.Line line = screen.lines[0];
+        Object.Destroy(oldRoot);
+        EngineHost.RunFrame();
+
+        GameObject root = ScreenBuilder.Build(screen);
+        screen.UpdateBind();
+        root.transform.Find("OkButton").GetComponent<dfControl>().DoClick();
+
+        Assert.Equal(2, screen.bindsFinished);
+        Assert.Equal(1, screen.clicks);
+        Assert.Same(line, screen.lines[0]);
+        Assert.Same(root.transform.Find("Line").GetComponent<dfPanel>(), line.panel);
+    }
+
     class RecordingBinder : UnitySmartBinder
     {
         public List<string> errors = new List<string>();
