@@ -20,18 +20,35 @@ public class PlaneTests
     }
 
     [Fact]
-    public void PrototypeFliesAndCameraFollows()
+    public void PrototypeSpawnsFromXmlFliesAndCameraFollows()
     {
         EngineHost.Reset();
         new GameObject("LevelBorders").AddComponent<LevelBordersOld>().verticalBorderTop = 100;
-        var plane = new GameObject("plane");
-        plane.transform.position = new Vector3(0, 30, 0);
-        var flight = plane.AddComponent<PlaneController>();
+        var model = new GameObject("jap");
+        model.AddComponent<PlaneController>();
+        model.AddComponent<OldDestructible>();
+        new GameObject("gun").AddComponent<SimpleMachineGun>().transform.parent = model.transform;
+        new GameObject("bombs").AddComponent<BombDropper>().transform.parent = model.transform;
+        new GameObject("guiNode").AddComponent<SpawnFloatingGUIObject>().transform.parent = model.transform;
+        EngineHost.RegisterResource("jap", model);
+        new GameObject("zPlanesCollection").AddComponent<PlaneCollections>().planes = new[] { model };
+        new GameObject("spawn").transform.position = new Vector3(0, 30, 0);
+        GameObject.Find("spawn").AddComponent<SpawnPoint>();
+
+        EngineHost.RunFrame();
+        var plane = GameObject.Find("jap(Clone)");
+        Assert.Equal(new Vector3(0, 30, 0), plane.transform.position);
+        Assert.Equal(250, plane.GetComponent<OldDestructible>()._health);
+        Assert.Equal(100, plane.GetComponent<OldDestructible>()._lowHealth);
+        Assert.Equal(10, plane.GetComponentInChildren<SimpleMachineGun>()._damage);
+        Assert.Equal(3, plane.GetComponentInChildren<BombDropper>()._bombRadius);
+        Assert.Equal("Zero", plane.GetComponentInChildren<SpawnFloatingGUIObject>()._floatingText);
+
         var cam = new GameObject("camera");
         cam.AddComponent<Camera>();
         cam.transform.position = new Vector3(0, 30, -20);
         cam.AddComponent<CameraFollower>().objectToFollow = plane;
-
+        var flight = plane.GetComponent<PlaneController>();
         EngineHost.RunFrame();
         flight.SetNewDirection(Vector3.up);
         EngineHost.RunFrames(20);

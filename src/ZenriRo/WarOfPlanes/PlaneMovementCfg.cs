@@ -1,14 +1,15 @@
 namespace ZenriRo.WarOfPlanes
 {
 	/// <summary>
-	/// One row of the "FlightParams" sheet: the plane's "Control" stat and its turn rate in degrees
-	/// per second.
+	/// One row of the "FlightParams" sheet: the plane's "Control" stat, its turn rate in degrees
+	/// per second and its flight speed in units per second.
 	/// </summary>
 	public class PlaneMovementCfg
 	{
 		public string id;
 		public float uiParam;
 		public float rotationSpeed;
+		public float speed = 12f;
 
 		public override string ToString()
 		{
