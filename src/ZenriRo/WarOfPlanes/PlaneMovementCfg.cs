@@ -9,7 +9,7 @@ namespace ZenriRo.WarOfPlanes
 		public string id;
 		public float uiParam;
 		public float rotationSpeed;
-		public float speed = 12f;
+		public float speed;
 
 		public override string ToString()
 		{
