@@ -380,21 +380,26 @@ namespace UnityEngine
             return dst;
         }
         // Field values that point inside the cloned hierarchy point to the clones; arrays and lists are copied;
-        // event subscriptions are not carried over (the engine never copies them).
+        // delegates (events) and other collections, which the engine never copies, keep what a new instance starts with.
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
             if (c is Transform) return;
+            object fresh = null;
             for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     object v = f.GetValue(c);
-                    if (v == null) continue;
-                    if (v is Delegate) { f.SetValue(c, null); continue; }
+                    bool list = v != null && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>);
                     if (v is Object)
                     {
                         Object to;
                         if (map.TryGetValue((Object)v, out to)) f.SetValue(c, to);
+                    }
+                    else if (typeof(Delegate).IsAssignableFrom(f.FieldType) || v is IEnumerable && !(v is string) && !(v is Array) && !list)
+                    {
+                        if (fresh == null) fresh = Activator.CreateInstance(c.GetType(), true);
+                        f.SetValue(c, f.GetValue(fresh));
                     }
                     else if (v is Array)
                     {
@@ -403,7 +408,7 @@ namespace UnityEngine
                             for (int i = 0; i < a.Length; i++) a.SetValue(MapItem(a.GetValue(i), map), i);
                         f.SetValue(c, a);
                     }
-                    else if (v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+                    else if (list)
                     {
                         var l = (IList)Activator.CreateInstance(v.GetType());
                         foreach (var item in (IList)v) l.Add(MapItem(item, map));
