@@ -13,7 +13,6 @@ public class GameServerTests
 	public GameServerTests()
 	{
 		EngineHost.Reset();
-		ParseClient.HostReset();
 		_server.Init();
 	}
 

@@ -5,6 +5,13 @@ using System.Collections.Generic;
 public class GA
 {
 	public static readonly GA_API API = new GA_API();
+
+	/// <summary>Host-facing: forgets the events sent.</summary>
+	public static void HostReset()
+	{
+		API.Design.events.Clear();
+		API.Business.events.Clear();
+	}
 }
 
 public class GA_API

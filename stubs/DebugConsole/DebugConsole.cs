@@ -16,4 +16,9 @@ public class DebugConsole
 	{
 		visible = !visible;
 	}
+
+	public static void HostReset()
+	{
+		_instance = null;
+	}
 }

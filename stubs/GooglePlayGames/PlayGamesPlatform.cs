@@ -81,11 +81,9 @@ namespace GooglePlayGames
 			hostShownUI = "leaderboard";
 		}
 
-		/// <summary>Host-facing: signs the player out, forgets what was reported and gives Social back its
-		/// local platform.</summary>
+		/// <summary>Host-facing: signs the player out and forgets what was reported.</summary>
 		public static void HostReset()
 		{
-			Social.Active = new Local();
 			Instance._localUser.authenticated = false;
 			hostSignInRefused = false;
 			hostScores.Clear();

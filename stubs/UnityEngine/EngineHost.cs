@@ -57,6 +57,9 @@ namespace UnityEngine
             frameTime = 0.05f; quitRequested = false; debugBuild = false; onLevelLoaded = null;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Social.Active = new SocialPlatforms.Local();
+            // The outside services' stand-ins (stubs/Unibill, Parse, Ads, ...) start afresh with the world.
+            Unibiller.HostReset(); Parse.ParseClient.HostReset(); GooglePlayGames.PlayGamesPlatform.HostReset(); TapjoyPlugin.HostReset(); AdColony.HostReset();
+            Chartboost.CBBinding.HostReset(); GA.HostReset(); SoundManager.HostReset(); LocalNotificationsManager.HostReset(); DebugConsole.HostReset();
         }
 
         /// <summary>Resources.Load(path) returns obj. A GameObject (or a component's) leaves the scene and acts as a prefab:
