@@ -4,8 +4,8 @@ namespace ZenriRo.WarOfPlanes
 {
     /// <summary>
     /// Builds a plane from its (already upgraded) PlaneCfg. The model's art is a blank placeholder
-    /// "Visual" with a renderer and a collider; "Guns" and "BombDropper" are the weapon joints
-    /// and "NameTextPointer" anchors the HUD name marker.
+    /// "Visual" with a renderer and a collider; "Guns" and "BombDropper" are the weapon joints,
+    /// pointing along the plane's forward, and "NameTextPointer" anchors the HUD name marker.
     /// </summary>
     public static class PlaneConstructor
     {
@@ -47,7 +47,7 @@ namespace ZenriRo.WarOfPlanes
             Transform root = go.transform;
             Transform visual = AddChild(root, "Visual");
             visual.gameObject.AddComponent<MeshRenderer>();
-            visual.gameObject.AddComponent<SphereCollider>();
+            visual.gameObject.AddComponent<SphereCollider>().radius = 1.5f;
             AddChild(root, "NameTextPointer");
 
             WarPlane plane = go.AddComponent<WarPlane>();
@@ -57,7 +57,8 @@ namespace ZenriRo.WarOfPlanes
                 return go;
 
             AddChild(root, "Guns");
-            AddChild(root, "BombDropper");
+            // Under the belly, clear of the plane's own collider, which bombs can hit.
+            AddChild(root, "BombDropper").localPosition = new Vector3(0f, -3f, 0f);
 
             Destructible destructible = go.AddComponent<Destructible>();
             destructible.Init(cfg.uiHealth, new float[] { 1f, 1f, 1f });

@@ -143,12 +143,15 @@ namespace ZenriRo.WarOfPlanes
         }
 
         /// <summary>
-        /// The plane's forward, and so its gun and bomb joints, points along the direction, with
-        /// its up in the XY plane.
+        /// The plane's forward, and so its gun and bomb joints, points along the direction. Its up
+        /// stays in the XY plane, rolled over when heading left so the belly faces the ground.
         /// </summary>
         private void UpdateRotation()
         {
-            _transform.rotation = Quaternion.AngleAxis(DirectionAngle(), Vector3.forward) * Quaternion.LookRotation(Vector3.right, Vector3.up);
+            Quaternion rotation = Quaternion.AngleAxis(DirectionAngle(), Vector3.forward) * Quaternion.LookRotation(Vector3.right, Vector3.up);
+            if (_direction.x < 0.0f)
+                rotation = rotation * Quaternion.AngleAxis(180.0f, Vector3.forward);
+            _transform.rotation = rotation;
         }
 
         public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
