@@ -235,8 +235,8 @@ namespace ZenriRo.WarOfPlanes
             {
                 yield return new WaitForSeconds(checkStep);
                 // Only the master client adds bots or starts the map; other clients just keep
-                // waiting until the coroutine is stopped.
-                if (Env.gameNet.isMaster)
+                // waiting until the coroutine is stopped. Nothing is sent before the channel exists.
+                if (Env.gameNet.isMaster && _matchChannel != null)
                 {
                     freeSlots = _maxPlayers - this.playersCount;
                     if (freeSlots <= 0)
@@ -289,22 +289,24 @@ namespace ZenriRo.WarOfPlanes
 
         /// <summary>
         /// During matchmaking the leaver's slot is freed through the channel; during gameplay their
-        /// plane is destroyed, credited to the player themselves.
+        /// plane is destroyed, credited to the player themselves. Only the master does either.
         /// </summary>
         void OnPhotonPlayerDisconnected(PhotonPlayer photonPlayer)
         {
             Debug.Log("BaseTeamGameMode.OnPhotonPlayerDisconnected " + photonPlayer.ID);
+            if (!isMaster)
+                return;
             IPlayer player = _players.Find(p => p.ownerId == photonPlayer.ID);
             if (this.state == GameModeState.Matchmaking)
             {
-                if (player != null)
+                if (player != null && _matchChannel != null)
                 {
-                    MatchSystemChannel.instance.SendRemovePlayer(player.id);
+                    _matchChannel.SendRemovePlayer(player.id);
                 }
             }
             else if (this.state == GameModeState.Gameplay)
             {
-                if (player != null)
+                if (player != null && player.warPlane != null)
                 {
                     player.warPlane.destructible.Destruct(player.id);
                 }
@@ -379,6 +381,7 @@ namespace ZenriRo.WarOfPlanes
             if (this.playersCount >= _maxPlayers)
             {
                 Env.gameNet.KickPlayer(request.ownerPhotonId);
+                return;
             }
             RegisterPlayerMessage(channel, request, null);
         }

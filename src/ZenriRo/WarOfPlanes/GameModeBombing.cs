@@ -67,7 +67,11 @@ namespace ZenriRo.WarOfPlanes
 
             IPlayer player = GetPlayer(destroyerId);
 
-            if (player.team.teamName == teamName)
+            // An unknown destroyer (-1 when no weapon did it) is credited to nobody.
+            if (player == null)
+            {
+            }
+            else if (player.team.teamName == teamName)
             {
                 _gameResults.GetPlayerResult(destroyerId).gameBadActions++;
             }

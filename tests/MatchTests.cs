@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZenriRo.WarOfPlanes;
+
+/// <summary>
+/// Jobs of a match (issue 8) on the Photon stand-in: the network prefabs, popups and each
+/// scene's objects are built here as the assets hold them, the scenes when the engine loads them.
+/// </summary>
+public class MatchTests
+{
+    static readonly string[] Popups = { "WaitingPopup", "InfoPopup", "EnterTextPopup", "VictoryPopup", "DefeatPopup", "DrawPopup", "TutorialPopup", "FirstBattlePopup", "LevelUpPopup" };
+    static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
+
+    GameObject _missions, _lobby, _results;
+
+    public MatchTests()
+    {
+        // The last match's planes go with a level load first, while the network they unhook from
+        // still stands.
+        Env.game.ClearGameMode();
+        Application.LoadLevel("Empty");
+        EngineHost.RunFrames(2);
+        EngineHost.Reset();
+        EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-" + Guid.NewGuid());
+        Env.configs.Load(null);
+        Env.user.LoadFromPreferences();
+        Env.user.name = "Ace";
+        // As the shop leaves it when the player picks a plane.
+        Env.user.selectedPlane = Env.configs.GetConfig<PlaneCfg>("id", Env.configs.globals.startPlaneID);
+        Prefab("System/Channels/[system]MatchChannel", typeof(MatchSystemChannel));
+        Prefab("System/Chat/[system]QuickChat", typeof(QuickChat));
+        Prefab("System/Planes/planeRoot", typeof(PlaneRoot));
+        foreach (string name in Popups)
+        {
+            GameObject popup = Asset("Popups/" + name);
+            PopUpWindow window = popup.AddComponent<PopUpWindow>();
+            popup.AddComponent<dfPanel>();
+            window.rootObject = popup;
+            window.okButton = Child(popup, "OkButton").AddComponent<dfButton>();
+        }
+        foreach (string name in Pointers)
+        {
+            Asset("Pointers/" + name).AddComponent<dfLabel>();
+        }
+        GameObject row = Asset("ListElements/AchievementListElement");
+        row.AddComponent<dfPanel>();
+        AchievementListElementUI ui = row.AddComponent<AchievementListElementUI>();
+        ui.descriptionLabel = Child(row, "Description").AddComponent<dfLabel>();
+        ui.achievementSprite = Child(row, "Icon").AddComponent<dfSprite>();
+        ui.claimButton = Child(row, "Claim").AddComponent<dfButton>();
+        ui.achievementProgress = Child(row, "Progress").AddComponent<dfProgressBar>();
+        ui.hcAmountLabel = Child(row, "HC").AddComponent<dfLabel>();
+        ui.hcIconSprite = Child(row, "HCIcon").AddComponent<dfSprite>();
+        ui.finishedLabel = Child(row, "Finished").AddComponent<dfLabel>();
+        EngineHost.onLevelLoaded = BuildScene;
+    }
+
+    /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
+    static GameObject Asset(string path)
+    {
+        GameObject go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+        EngineHost.RegisterResource(path, go);
+        return go;
+    }
+
+    static void Prefab(string path, Type component)
+    {
+        GameObject go = Asset(path);
+        go.AddComponent<PhotonView>();
+        go.AddComponent(component);
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    void BuildScene(string level)
+    {
+        if (level == "Game_Mode_Selection_UI")
+            _missions = ScreenBuilder.Build(Env.gui.missionSelect);
+        else if (level == "TeamMatchmakingGUI")
+            _lobby = ScreenBuilder.Build(Env.gui.matchmaking);
+        else if (level == "BattleStatisticsUI")
+            _results = ScreenBuilder.Build(Env.gui.postMatch);
+        else if (level == "HUD_Bombing")
+            ScreenBuilder.Build(new HUDModel()).AddComponent<HUDOnLoadActions>();
+        else if (level.StartsWith("Map"))
+        {
+            BombingSetup setup = new GameObject("BombingSetup").AddComponent<BombingSetup>();
+            setup.teamOneObjects = new BombingSetup.TeamObjects() { protectionObjects = Targets(setup, "Base1") };
+            setup.teamTwoObjects = new BombingSetup.TeamObjects() { protectionObjects = Targets(setup, "Base2") };
+        }
+    }
+
+    static Destructible[] Targets(BombingSetup setup, string name)
+    {
+        return Enumerable.Range(0, 4).Select(i =>
+        {
+            GameObject target = Child(setup.gameObject, name + i);
+            target.AddComponent<PhotonView>();
+            Destructible d = target.AddComponent<Destructible>();
+            d.healthValue = 100;
+            return d;
+        }).ToArray();
+    }
+
+    static GameModeBombing mode
+    {
+        get { return (GameModeBombing)Env.game.activeGameMode; }
+    }
+
+    static string Text(GameObject root, string path)
+    {
+        return root.transform.Find(path).GetComponent<dfLabel>().Text;
+    }
+
+    static void Click(GameObject root, string name)
+    {
+        Assert.True(ScreenBuilder.Find<dfControl>(root, name).DoClick());
+    }
+
+    /// <summary>From the mission screen to the lobby, with the local player registered.</summary>
+    void FindMatch()
+    {
+        Env.gui.missionSelect.Show();
+        Assert.True(EngineHost.RunUntil(() => _missions != null, 10));
+        EngineHost.RunFrame();
+        Click(_missions, "FindMatchButton");
+        Assert.True(EngineHost.RunUntil(() => mode != null && mode.userPlayer != null, 40));
+    }
+
+    /// <summary>Bots fill the room, the map loads and every plane is spawned.</summary>
+    void PlayToMap()
+    {
+        FindMatch();
+        Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Gameplay, 400));
+        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 10));
+        foreach (BotController bot in UnityEngine.Object.FindObjectsOfType(typeof(BotController)))
+            bot.enabled = false;
+        // The HUD scene comes in after the spawn, and starts a frame later.
+        EngineHost.RunFrames(2);
+    }
+
+    [Fact]
+    public void FindMatch_FillsTeamsWithBotsAndLoadsTheMap()
+    {
+        FindMatch();
+        Assert.Equal(GameModeState.Matchmaking, mode.state);
+        Assert.Equal("Ace", Text(_lobby, "PlayerInfoPanelLeft/PlayerNameLabel"));
+
+        Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Gameplay, 400));
+        Assert.Equal(6, mode.playersCount);
+        Assert.Equal(3, mode.GetTeam(TeamNames.Team1).playersCount);
+        Assert.Equal(3, mode.GetTeam(TeamNames.Team2).playersCount);
+        Assert.Equal(5, mode.players.Count(p => p.isBot));
+        Assert.True(mode.GetEnemyTeam(mode.userPlayer.team.teamName).isEnemy);
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "HUD_Bombing", 5));
+        Assert.Equal(mode.sceneName, EngineHost.loadedLevels[EngineHost.loadedLevels.Count - 2]);
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void EnemyPlanesDestroyed_WinByKills()
+    {
+        PlayToMap();
+        IPlayer user = mode.userPlayer;
+        foreach (IPlayer enemy in mode.players.Where(p => p.team.isEnemy).ToList())
+            enemy.warPlane.destructible.Destruct(user.id);
+        EngineHost.RunFrame();
+
+        Assert.Equal(GameModeState.GameOver, mode.state);
+        Assert.Equal(GameResultState.Win, mode.gameResults.gameState);
+        Assert.Equal(GameWinReason.Kills, mode.gameResults.winReason);
+        Assert.Equal(3, mode.gameResults.userResult.kills);
+        Assert.NotNull(GameObject.Find("VictoryPopup(Clone)"));
+    }
+
+    [Fact]
+    public void EnemyTargetsDestroyed_WinByMission_ThenResultsAndRewards()
+    {
+        PlayToMap();
+        IPlayer user = mode.userPlayer;
+        var targets = BombingSetup.instance.GetTeamSetupedDestructibles(mode.GetEnemyTeam(user.team.teamName).teamName);
+        Assert.Equal(3, targets.Count);
+        // A target lost to no weapon is credited to nobody.
+        targets[0].Destruct(-1);
+        targets[1].Destruct(user.id);
+        targets[2].Destruct(user.id);
+        EngineHost.RunFrame();
+        GameResult result = mode.gameResults;
+        Assert.Equal(GameResultState.Win, result.gameState);
+        Assert.Equal(GameWinReason.Mission, result.winReason);
+        Assert.Equal(2, result.userResult.gameGoodActions);
+
+        float xp = Env.user.currentXP;
+        float vp = Env.user.victoryPointsAmount; int wins = Env.user.winCounts;
+        Click(GameObject.Find("VictoryPopup(Clone)"), "OkButton");
+        Assert.True(EngineHost.RunUntil(() => _results != null, 20));
+        EngineHost.RunFrame();
+
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Equal("+" + result.rewardXP, Text(_results, "PrizesXPValLabel"));
+        Assert.Equal("Ace", Text(_results, "PanelFriendsInfo/Player_stats_panel/NameLabel"));
+        Assert.Equal(xp + result.rewardXP + Env.configs.globals.xpForFirstBattle, Env.user.currentXP);
+        Assert.Equal(vp + result.rewardVP, Env.user.victoryPointsAmount);
+        Assert.Equal(wins + 1, Env.user.winCounts);
+        Assert.NotNull(GameObject.Find("FirstBattlePopup(Clone)"));
+        Assert.False(Env.user.IsFirstWinOfADay());
+
+        Click(_results, "OkButton");
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+    }
+
+    [Fact]
+    public void TimeRunsOut_DrawWhenPowersAreEqual()
+    {
+        PlayToMap();
+        EngineHost.frameTime = 1f;
+        Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.GameOver, 400));
+        Assert.Equal(GameResultState.Draw, mode.gameResults.gameState);
+        Assert.Equal(GameWinReason.Timeout, mode.gameResults.winReason);
+        Assert.Equal("0 : 00", Text(GameObject.Find("UI Root"), "ScorePanel/Label"));
+    }
+
+    [Fact]
+    public void LeavingTheLobby_StopsTheModeAndShowsTheShop()
+    {
+        FindMatch();
+        Click(_lobby, "BackButton");
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Null(MatchSystemChannel.instance);
+    }
+
+    [Fact]
+    public void RemotePlayer_RegistersThenLeaves_ItsSlotIsFreed()
+    {
+        FindMatch();
+        PhotonPlayer remote = PhotonHost.AddRemotePlayer("Bob");
+        MatchSystemChannel.instance.GetComponent<PhotonView>().RPC("RegisterPlayerRequestRPC", PhotonTargets.MasterClient, remote.ID, "Bob", "p_biplane", "");
+        IPlayer bob = mode.players.Single(p => p.ownerId == remote.ID);
+        Assert.False(bob.isBot);
+        Assert.Equal("Bob", bob.name);
+
+        PhotonHost.RemoveRemotePlayer(remote);
+        EngineHost.RunFrames(2);
+        Assert.Null(mode.GetPlayer(bob.id));
+        Assert.Equal(1, mode.playersCount);
+    }
+
+    [Fact]
+    public void FullRoom_KicksTheNextPlayer()
+    {
+        FindMatch();
+        Assert.True(EngineHost.RunUntil(() => mode.playersCount == 6, 400));
+        PhotonPlayer remote = PhotonHost.AddRemotePlayer("Late");
+        MatchSystemChannel.instance.GetComponent<PhotonView>().RPC("RegisterPlayerRequestRPC", PhotonTargets.MasterClient, remote.ID, "Late", "p_biplane", "");
+        Assert.Equal(6, mode.playersCount);
+        Assert.DoesNotContain(remote, PhotonNetwork.playerList);
+    }
+}
