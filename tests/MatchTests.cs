@@ -21,6 +21,7 @@ public class MatchTests
         // The last match's planes go with a level load first, while the network they unhook from
         // still stands.
         Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
         Application.LoadLevel("Empty");
         EngineHost.RunFrames(2);
         EngineHost.Reset();
@@ -89,7 +90,12 @@ public class MatchTests
         else if (level == "BattleStatisticsUI")
             _results = ScreenBuilder.Build(Env.gui.postMatch);
         else if (level == "HUD_Bombing")
-            ScreenBuilder.Build(new HUDModel()).AddComponent<HUDOnLoadActions>();
+        {
+            GameObject hud = ScreenBuilder.Build(new HUDModel());
+            ScreenBuilder.Find<dfButton>(hud, "CO_General_Hi_Button").Text = "Hi!";
+            ScreenBuilder.Find<dfButton>(hud, "CO_General_Hi_Button").gameObject.AddComponent<ButtonTextCache>();
+            hud.AddComponent<HUDOnLoadActions>();
+        }
         else if (level.StartsWith("Map"))
         {
             BombingSetup setup = new GameObject("BombingSetup").AddComponent<BombingSetup>();
@@ -125,10 +131,11 @@ public class MatchTests
         Assert.True(ScreenBuilder.Find<dfControl>(root, name).DoClick());
     }
 
-    /// <summary>From the mission screen to the lobby, with the local player registered.</summary>
+    /// <summary>The shop's Play opens the mission screen; its Find Match, the lobby, with the local
+    /// player registered.</summary>
     void FindMatch()
     {
-        Env.gui.missionSelect.Show();
+        Env.game.StartGame();
         Assert.True(EngineHost.RunUntil(() => _missions != null, 10));
         EngineHost.RunFrame();
         Click(_missions, "FindMatchButton");
@@ -170,6 +177,11 @@ public class MatchTests
     {
         PlayToMap();
         IPlayer user = mode.userPlayer;
+        GameObject hud = GameObject.Find("UI Root");
+        Click(hud, "ChatButton");
+        Click(hud, "CO_General_Hi_Button");
+        Assert.Contains("[Ace]:[/color] Hi!", Text(hud, "ChatLabel"));
+
         foreach (IPlayer enemy in mode.players.Where(p => p.team.isEnemy).ToList())
             enemy.warPlane.destructible.Destruct(user.id);
         EngineHost.RunFrame();
@@ -213,6 +225,10 @@ public class MatchTests
         Assert.NotNull(GameObject.Find("FirstBattlePopup(Clone)"));
         Assert.False(Env.user.IsFirstWinOfADay());
 
+        // Nothing is recorded on this machine: the share panel hides, the buttons hand on all the same.
+        Assert.False(ScreenBuilder.Find<dfPanel>(_results, "SharingPanel").IsVisible);
+        Click(_results, "ReplayTextureSprite");
+        Click(_results, "ShareButton");
         Click(_results, "OkButton");
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
     }
