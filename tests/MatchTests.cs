@@ -9,7 +9,7 @@ using ZenriRo.WarOfPlanes;
 /// Jobs of a match (issue 8) on the Photon stand-in: the network prefabs, popups and each
 /// scene's objects are built here as the assets hold them, the scenes when the engine loads them.
 /// </summary>
-public class MatchTests
+public class MatchTests : IDisposable
 {
     static readonly string[] Popups = { "WaitingPopup", "InfoPopup", "EnterTextPopup", "VictoryPopup", "DefeatPopup", "DrawPopup", "TutorialPopup", "FirstBattlePopup", "LevelUpPopup" };
     static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
@@ -18,12 +18,7 @@ public class MatchTests
 
     public MatchTests()
     {
-        // The last match's planes go with a level load first, while the network they unhook from
-        // still stands.
-        Env.game.ClearGameMode();
-        Env.game.ResetStartParams();
-        Application.LoadLevel("Empty");
-        EngineHost.RunFrames(2);
+        Dispose();
         EngineHost.Reset();
         EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-" + Guid.NewGuid());
         Env.configs.Load(null);
@@ -57,6 +52,18 @@ public class MatchTests
         ui.hcIconSprite = Child(row, "HCIcon").AddComponent<dfSprite>();
         ui.finishedLabel = Child(row, "Finished").AddComponent<dfLabel>();
         EngineHost.onLevelLoaded = BuildScene;
+    }
+
+    /// <summary>
+    /// Ends the match; its planes go with a level load, while the network they unhook from still
+    /// stands (an engine reset would make them raise a new one that it then forgets).
+    /// </summary>
+    public void Dispose()
+    {
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
+        Application.LoadLevel("Empty");
+        EngineHost.RunFrames(2);
     }
 
     /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
