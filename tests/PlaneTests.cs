@@ -138,3 +138,354 @@ public class PlaneTests
         Assert.True(Vector3.Dot(flight.GetGurrentDirection(), toEnemy) > 0);
     }
 }
+
+/// <summary>
+/// Planes in a bombing match on the Photon stand-in: the network prefabs, the weapon prefabs and
+/// each scene's objects are built here as the assets hold them, the scenes when the engine loads
+/// them.
+/// </summary>
+public class PlaneBattleTests : System.IDisposable
+{
+    static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
+    GameObject _hud, _shop;
+
+    public PlaneBattleTests()
+    {
+        Dispose();
+        EngineHost.Reset();
+        EngineHost.persistentDataPath = System.IO.Directory.CreateTempSubdirectory("planes").FullName;
+        Env.configs.Load(null);
+        Env.user.LoadFromPreferences();
+        Env.user.name = "Ace";
+        Env.user.selectedPlane = Env.configs.GetConfig<PlaneCfg>("p_biplane");
+        Asset("System/Channels/[system]MatchChannel", typeof(PhotonView), typeof(MatchSystemChannel));
+        Asset("System/Chat/[system]QuickChat", typeof(PhotonView), typeof(QuickChat));
+        Asset("System/Planes/planeRoot", typeof(PhotonView), typeof(PlaneRoot));
+        Asset("Weapons/ProjectileManagers/BulletsParticles", typeof(ModelsProjectileManager));
+        Asset("Weapons/ProjectileManagers/BombsModels", typeof(ModelsProjectileManager));
+        foreach (string name in Pointers)
+            Asset("Pointers/" + name, typeof(dfLabel), typeof(FloatingGUIObject));
+        EngineHost.onLevelLoaded = BuildScene;
+    }
+
+    /// <summary>Ends the match; its planes go with a level load.</summary>
+    public void Dispose()
+    {
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
+        Application.LoadLevel("Empty");
+        EngineHost.RunFrames(2);
+    }
+
+    /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
+    static void Asset(string path, params System.Type[] components)
+    {
+        var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+        EngineHost.RegisterResource(path, go);
+        foreach (System.Type type in components)
+            go.AddComponent(type);
+    }
+
+    void BuildScene(string level)
+    {
+        if (level == "TeamMatchmakingGUI")
+            ScreenBuilder.Build(Env.gui.matchmaking);
+        else if (level == "Planes_Shop_UI")
+            _shop = Shop();
+        else if (level == "HUD_Bombing")
+        {
+            _hud = ScreenBuilder.Build(new HUDModel());
+            _hud.AddComponent<HUDOnLoadActions>();
+            new GameObject("UI Camera").AddComponent<Camera>();
+            new GameObject("center").AddComponent<dfSprite>().transform.parent = ScreenBuilder.Find<Transform>(_hud, "Joystick");
+        }
+        else if (level.StartsWith("Map"))
+        {
+            var bordersObject = new GameObject("LevelBorders");
+            bordersObject.SetActive(false);
+            var borders = bordersObject.AddComponent<LevelBorders>();
+            borders.leftBorderObject = Marker(-100, 0);
+            borders.rightBorderObject = Marker(100, 0);
+            borders.topBorderObject = Marker(0, 100);
+            borders.bottomBorderObject = Marker(0, -20);
+            bordersObject.SetActive(true);
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<CameraController>().positionOffset = new Vector3(0, 0, -30);
+            var setup = new GameObject("BombingSetup").AddComponent<BombingSetup>();
+            setup.teamOneObjects = new BombingSetup.TeamObjects() { protectionObjects = Targets(-60) };
+            setup.teamTwoObjects = new BombingSetup.TeamObjects() { protectionObjects = Targets(60) };
+        }
+    }
+
+    /// <summary>The shop scene: the bound controls, those the shop finds by name, the plane marks.</summary>
+    static GameObject Shop()
+    {
+        GameObject root = ScreenBuilder.Build(Env.gui.shop);
+        foreach (string name in "PlaneSelectPanel UpgradesPanel PlaneInfoPanel ConsumablesPanel MultPanel".Split(' '))
+            Child<dfPanel>(root, name);
+        foreach (string name in "MultValLabel NameLabel LevelValLabel RankLabel HCValLabel SCValLabel ActionTimeLabel PlaneStateLabel PlaneActionPriceLabel PlaneNameLabel TierValLabel PlaneLevelValLabel HealthValLabel ControlValLabel GunsValLabel BombsValLabel".Split(' '))
+            Child<dfLabel>(root, name);
+        foreach (string name in "ActionIconSprite ActionProgress MoneyIconSprite PlaneClassSprite".Split(' '))
+            Child<dfSprite>(root, name);
+        Child<dfProgressBar>(root, "LevelProgressBar");
+        Child<dfButton>(root, "PlaneActionButton");
+        for (int i = 0; i < 5; i++)
+        {
+            var slot = Child<dfPanel>(root, "UpgradeListElemnt" + i).gameObject.AddComponent<UpgradeListElemntEvents>();
+            slot.upgradeTypeSprite = Child<dfSprite>(slot.gameObject, "Type");
+            slot.upgradePriceInfoPanel = Child<dfPanel>(slot.gameObject, "Info");
+            slot.upgradeNameLabel = Child<dfLabel>(slot.gameObject, "Name");
+            slot.upgradePriceLabel = Child<dfLabel>(slot.gameObject, "Price");
+            slot.upgradeTimeLabel = Child<dfLabel>(slot.gameObject, "Time");
+            slot.upgradeApplyButton = Child<dfButton>(slot.gameObject, "Apply");
+        }
+        ScreenBuilder.Find<Transform>(root, "planeSpawnPosition").position = new Vector3(-30, 0, 0);
+        ScreenBuilder.Find<Transform>(root, "planeDestroyPosition").position = new Vector3(30, 0, 0);
+        return root;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    static Transform Marker(float x, float y)
+    {
+        var t = new GameObject("border").transform;
+        t.position = new Vector3(x, y, 0);
+        return t;
+    }
+
+    static Destructible[] Targets(float x)
+    {
+        return Enumerable.Range(0, 3).Select(i =>
+        {
+            var target = new GameObject("target");
+            target.SetActive(false);
+            target.transform.position = new Vector3(x + 10 * i, -19, 0);
+            target.AddComponent<BoxCollider>().size = new Vector3(4, 2, 4);
+            target.AddComponent<PhotonView>();
+            var d = target.AddComponent<Destructible>();
+            d.healthValue = 50;
+            target.SetActive(true);
+            return d;
+        }).ToArray();
+    }
+
+    static GameModeBombing mode
+    {
+        get { return (GameModeBombing)Env.game.activeGameMode; }
+    }
+
+    static IPlayer user
+    {
+        get { return mode.userPlayer; }
+    }
+
+    /// <summary>Starts a bombing match and plays until every plane is spawned.</summary>
+    static void PlayToMap(bool bots = false)
+    {
+        Env.game.StartGame(new GameplayLauncher.StartParams());
+        Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Gameplay, 400));
+        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 10));
+        if (!bots)
+            foreach (BotController bot in Object.FindObjectsOfType(typeof(BotController)))
+                Object.Destroy(bot);
+        EngineHost.RunFrame();
+    }
+
+    /// <summary>Puts a plane at a point, heading along dir, flying on or holding still.</summary>
+    static WarPlane Place(IPlayer player, Vector3 pos, Vector3 dir, bool flying)
+    {
+        WarPlane plane = player.warPlane;
+        PlaneMovementCfg flight = plane.flightController.parameters;
+        float rate = flight.rotationSpeed;
+        flight.rotationSpeed = 1e6f;
+        plane.flightController.targetDirection = dir;
+        EngineHost.RunFrame();
+        flight.rotationSpeed = rate;
+        plane.transform.position = pos;
+        plane.flightController.enabled = flying;
+        return plane;
+    }
+
+    static float Heading(WarPlane plane)
+    {
+        Vector3 dir = plane.flightController.direction;
+        return Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
+    }
+
+    static dfLabel Label(GameObject root, string name)
+    {
+        return ScreenBuilder.Find<dfLabel>(root, name);
+    }
+
+    [Fact]
+    public void SpawnGivesEachPlayerAPlaneBuiltFromItsConfig()
+    {
+        Env.user.selectedPlaneState.StartUpgrade("up_bip_hp1", 0);
+        Env.user.selectedPlaneState.FinishCurrentUpgrade();
+        PlayToMap(true);
+        foreach (IPlayer p in mode.players)
+        {
+            PlaneCfg cfg = Env.configs.GetUpgradedPlaneCfg(p.planeCfg.id, p.planeUpgradesString);
+            WarPlane plane = p.warPlane;
+            Assert.Same(p, plane.owner);
+            Assert.Equal(LayerMask.NameToLayer(p.team.teamName.ToString()), plane.gameObject.layer);
+            Assert.Equal(cfg.uiHealth, plane.destructible.maxHealth);
+            Assert.Equal(cfg.flightParameters.speed, plane.flightController.velosity);
+            Assert.Equal(cfg.gunCfg.damage, plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage);
+            Assert.Equal(cfg.bombCfg.clipSize, plane.weaponController.GetWeaponInSlot(WeaponSlot.Bomb).clipSize);
+            Assert.Equal(p.isBot, plane.GetComponent<BotController>() != null);
+        }
+        WarPlane mine = user.warPlane;
+        Assert.Equal(110, mine.destructible.health);
+        Assert.Equal(12, mine.flightController.velosity);
+        Assert.Equal(4, mine.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage);
+    }
+
+    [Fact]
+    public void JoystickTurnsThePlaneTowardTheStickAtItsRotationSpeed()
+    {
+        PlayToMap();
+        WarPlane plane = Place(user, new Vector3(0, 40, 0), Vector3.right, true);
+        float rate = plane.flightController.parameters.rotationSpeed;
+
+        EngineHost.SetAxis("Vertical", 1);
+        Assert.True(EngineHost.RunUntil(() => plane.flightController.isPlaneRotating, 3));
+        EngineHost.SetAxis("Vertical", 0);
+        float before = Heading(plane);
+        EngineHost.RunFrame();
+        Assert.Equal(rate * EngineHost.frameTime, Heading(plane) - before, 3);
+
+        EngineHost.RunFrames(Mathf.CeilToInt(90 / (rate * EngineHost.frameTime)));
+        Assert.Equal(1, plane.flightController.direction.y, 3);
+        Assert.Equal(0, plane.flightController.targetDirectionDelta, 3);
+        Assert.Equal(plane.transform.position + new Vector3(0, 0, -30), Camera.main.transform.position);
+    }
+
+    [Fact]
+    public void GunsReduceAPlaneInLineToDestructionCreditedToTheShooter()
+    {
+        PlayToMap();
+        EngineHost.frameTime = 0.02f;
+        IPlayer enemy = mode.players.First(p => p.team.isEnemy);
+        WarPlane target = Place(enemy, new Vector3(10, 40, 0), Vector3.left, false);
+        WarPlane plane = Place(user, new Vector3(0, 40, 0), Vector3.right, false);
+        int destroyer = -2;
+        enemy.warPlaneDestroyedEvent += (p, id) => destroyer = id;
+        float damage = plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage;
+
+        ScreenBuilder.Find<dfButton>(_hud, "ButtonGuns").DoMouseDown();
+        Assert.True(EngineHost.RunUntil(() => target.destructible.health < target.destructible.maxHealth, 20));
+        Assert.Equal(target.destructible.maxHealth - damage, target.destructible.health);
+        Assert.True(EngineHost.RunUntil(() => target.destructible.isDestructed, 400));
+        Assert.Equal(user.id, destroyer);
+    }
+
+    [Fact]
+    public void BombDroppedOverAGroundTargetDestroysIt()
+    {
+        PlayToMap();
+        Destructible target = BombingSetup.instance.GetTeamSetupedDestructibles(mode.GetEnemyTeam(user.team.teamName).teamName)[0];
+        PlaneCfg cfg = user.finalPlaneCfg;
+        // The bomb leaves 3 below the plane at the plane's speed plus its own and falls onto the
+        // target's top (its trace radius above it).
+        float fall = 6 - 3 - (target.transform.position.y + 2);
+        float lead = (cfg.flightParameters.speed + cfg.bombCfg.projectileSpeed) * Mathf.Sqrt(2 * fall / cfg.bombCfg.projectileGravity);
+        Place(user, new Vector3(target.transform.position.x - lead, 6, 0), Vector3.right, true);
+
+        dfButton bombs = ScreenBuilder.Find<dfButton>(_hud, "ButtonBombs");
+        bombs.DoMouseDown();
+        EngineHost.RunFrame();
+        bombs.DoMouseUp();
+        Assert.Equal(cfg.bombCfg.clipSize - 1, user.warPlane.weaponController.GetWeaponInSlot(WeaponSlot.Bomb).clipAmount);
+        Assert.True(EngineHost.RunUntil(() => target.isDestructed, 60));
+    }
+
+    [Fact]
+    public void FighterBotTurnsTowardAndFiresAtAnEnemy()
+    {
+        PlayToMap(true);
+        IPlayer botPlayer = mode.players.First(p => p.team.isEnemy);
+        BotController bot = botPlayer.warPlane.GetComponent<BotController>();
+        foreach (BotController other in Object.FindObjectsOfType(typeof(BotController)))
+            if (other != bot)
+                Object.Destroy(other);
+        foreach (IPlayer mate in mode.players.Where(p => !p.team.isEnemy && p != user))
+            mate.warPlane.destructible.Destruct(-1);
+        WarPlane plane = Place(user, new Vector3(0, 40, 0), Vector3.right, false);
+        WarPlane botPlane = Place(botPlayer, new Vector3(-40, 40, 0), Vector3.right, true);
+        bot.SetParameters(Env.configs.GetConfig<BotCfg>("bot_fighter_easy"));
+        bot.RestartAI();
+
+        Assert.True(EngineHost.RunUntil(() => plane.destructible.health < plane.destructible.maxHealth, 400));
+        Assert.True(Vector3.Angle(botPlane.flightController.direction, plane.transform.position - botPlane.transform.position) < 30);
+    }
+
+    [Fact]
+    public void DivingIntoTheGroundDestroysThePlaneButTheSideBorderTurnsItBack()
+    {
+        PlayToMap();
+        int destroyer = -2;
+        user.warPlaneDestroyedEvent += (p, id) => destroyer = id;
+        IPlayer mate = mode.players.First(p => p != user);
+        WarPlane other = Place(mate, new Vector3(99.5f, 40, 0), Vector3.right, true);
+        Assert.True(EngineHost.RunUntil(() => other.flightController.direction.x < 0, 3));
+        Assert.True(other.transform.position.x < 100);
+        Assert.False(other.destructible.isDestructed);
+
+        WarPlane plane = Place(user, new Vector3(0, -19.5f, 0), Vector3.down, true);
+        Assert.True(EngineHost.RunUntil(() => plane.destructible.isDestructed, 5));
+        Assert.Equal(user.id, destroyer);
+        Assert.False(plane.flightController.enabled);
+        Assert.True(ScreenBuilder.Find<dfPanel>(_hud, "DeathCameraPanel").IsVisible);
+
+        ScreenBuilder.Find<dfButton>(_hud, "NextCameraButton").DoMouseDown();
+        WarPlane watched = CameraController.instance.targetObjectTransform.GetComponent<WarPlane>();
+        Assert.Same(user.team, watched.owner.team);
+        Assert.False(watched.destructible.isDestructed);
+    }
+
+    [Fact]
+    public void HudFollowsHealthReloadAndTime()
+    {
+        Env.user.selectedPlane = Env.configs.GetConfig<PlaneCfg>("p_stormer");
+        PlayToMap();
+        WarPlane plane = user.warPlane;
+        Assert.Equal("160", Label(_hud, "HealthLabel").Text);
+        plane.destructible.Hit(new DamageInfo() { damage = 30 }, Vector3.zero, Vector3.zero);
+        Assert.Equal("130", Label(_hud, "HealthLabel").Text);
+
+        IProjectileWeapon gun = plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun);
+        dfButton fire = ScreenBuilder.Find<dfButton>(_hud, "ButtonGuns");
+        fire.DoMouseDown();
+        Assert.True(EngineHost.RunUntil(() => gun.clipAmount == 0, 200));
+        fire.DoMouseUp();
+        // The countdown runs from the whole reload time, 2.5 s, in steps of 0.1 s.
+        Assert.True(EngineHost.RunUntil(() => Label(_hud, "MGunLabel").Text.EndsWith("s"), 5));
+        Assert.Equal("2.4s", Label(_hud, "MGunLabel").Text);
+        Assert.Equal((Color32)Color.red, Label(_hud, "MGunLabel").Color);
+        Assert.True(EngineHost.RunUntil(() => Label(_hud, "MGunLabel").Text == gun.clipSize.ToString(), 60));
+
+        int sec = (int)mode.gameRestTime;
+        Assert.Equal(string.Format("{0} : {1:00}", sec / 60, sec % 60), Label(_hud, "Label").Text);
+    }
+
+    [Fact]
+    public void ShopShowsTheSelectedPlaneFlyingIn()
+    {
+        Env.gui.shop.Show();
+        Assert.True(EngineHost.RunUntil(() => _shop != null, 10));
+        EngineHost.RunFrames(2);
+        WarPlane plane = (WarPlane)Object.FindObjectOfType(typeof(WarPlane));
+        Assert.Equal(Env.user.selectedPlane.id, plane.constructionCfg.id);
+        Assert.NotNull(plane.visual.GetComponent<MeshRenderer>());
+        Vector3 shopPos = ScreenBuilder.Find<Transform>(_shop, "planeShopPosition").position;
+        Assert.True(EngineHost.RunUntil(() => plane.transform.position == shopPos, 40));
+    }
+}

@@ -121,6 +121,16 @@ namespace ZenriRo.WarOfPlanes
 			} else {
 				QuickChat.instance.chatMessageEvent += OnChatMessage;
 			}
+
+			// Planes spawned before the HUD scene was in place get their read-outs and markers now.
+			foreach ( IPlayer player in Env.game.activeGameMode.players ) {
+				if ( player.warPlane != null ) {
+					OnPlaneSpawned( player );
+				}
+			}
+			if ( _userWarPlane != null ) {
+				OnUserPlaneSpawned( Env.game.activeGameMode.userPlayer );
+			}
 		}
 
 		/// <summary>
@@ -331,6 +341,15 @@ namespace ZenriRo.WarOfPlanes
 				// wait, so uneven frame delays do not add up.
 				remainSec = endTime - Time.time;
 
+				// Checked before writing, so the last pass never covers the clip the reload's end
+				// has put back on the label.
+				if ( remainSec <= periodTime ) {
+					if ( buttonSprite != null ) {
+						buttonSprite.IsVisible = false;
+					}
+					yield break;
+				}
+
 				panelLabel.Text = string.Format( "{0:0.0}{1}", remainSec, "s" );
 				panelLabel.Color = Color.red;
 
@@ -338,16 +357,7 @@ namespace ZenriRo.WarOfPlanes
 					buttonLabel.Text = string.Format( "{0:0.0}{1}", remainSec, "s" );
 				}
 				if ( buttonSprite != null ) {
-					// If the duration is 0 this divides by zero, but the loop then exits on the
-					// same pass.
 					buttonSprite.FillAmount = remainSec / duration;
-				}
-
-				if ( remainSec <= periodTime ) {
-					if ( buttonSprite != null ) {
-						buttonSprite.IsVisible = false;
-					}
-					yield break;
 				}
 				yield return period;
 			}
