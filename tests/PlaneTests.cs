@@ -165,25 +165,29 @@ public class PlaneBattleTests : System.IDisposable
         Asset("Weapons/ProjectileManagers/BombsModels", typeof(ModelsProjectileManager));
         foreach (string name in Pointers)
             Asset("Pointers/" + name, typeof(dfLabel), typeof(FloatingGUIObject));
+        GameObject tutorial = Asset("Popups/TutorialPopup", typeof(dfPanel), typeof(PopUpWindow));
+        tutorial.GetComponent<PopUpWindow>().rootObject = tutorial;
+        tutorial.GetComponent<PopUpWindow>().okButton = Child<dfButton>(tutorial, "OkButton");
         EngineHost.onLevelLoaded = BuildScene;
     }
 
     /// <summary>Ends the match; its planes go with a level load.</summary>
     public void Dispose()
     {
-        Env.game.ClearGameMode();
-        Env.game.ResetStartParams();
         Application.LoadLevel("Empty");
         EngineHost.RunFrames(2);
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
     }
 
     /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
-    static void Asset(string path, params System.Type[] components)
+    static GameObject Asset(string path, params System.Type[] components)
     {
         var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
         EngineHost.RegisterResource(path, go);
         foreach (System.Type type in components)
             go.AddComponent(type);
+        return go;
     }
 
     void BuildScene(string level)
@@ -346,6 +350,7 @@ public class PlaneBattleTests : System.IDisposable
         Assert.Equal(110, mine.destructible.health);
         Assert.Equal(12, mine.flightController.velosity);
         Assert.Equal(4, mine.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage);
+        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
@@ -477,7 +482,7 @@ public class PlaneBattleTests : System.IDisposable
     }
 
     [Fact]
-    public void ShopShowsTheSelectedPlaneFlyingIn()
+    public void ShopShowsTheSelectedPlaneAndBrowsesToTheNext()
     {
         Env.gui.shop.Show();
         Assert.True(EngineHost.RunUntil(() => _shop != null, 10));
@@ -487,5 +492,9 @@ public class PlaneBattleTests : System.IDisposable
         Assert.NotNull(plane.visual.GetComponent<MeshRenderer>());
         Vector3 shopPos = ScreenBuilder.Find<Transform>(_shop, "planeShopPosition").position;
         Assert.True(EngineHost.RunUntil(() => plane.transform.position == shopPos, 40));
+
+        Assert.True(ScreenBuilder.Find<dfButton>(_shop, "LeftSelectButton").DoClick());
+        EngineHost.RunFrame();
+        Assert.Contains(Object.FindObjectsOfType(typeof(WarPlane)).Cast<WarPlane>(), p => p.constructionCfg.id == "p_stormer");
     }
 }
