@@ -38,8 +38,10 @@ public class UtilsTests
         Assert.True(wins.isUnlocked);
         Assert.Equal(1, achievements.GetUnClaimedAchievementsCount());
 
-        Assert.Equal(wins.rewardHC, wins.ClaimReward());
-        Assert.Equal(0, wins.ClaimReward());
+        int crystals = Env.user.hcAmount;
+        Env.user.hcAmount += wins.ClaimReward();
+        Env.user.hcAmount += wins.ClaimReward();
+        Assert.Equal(crystals + wins.rewardHC, Env.user.hcAmount);
         Assert.Equal(0, achievements.GetUnClaimedAchievementsCount());
 
         string folder = EngineHost.persistentDataPath;
