@@ -262,6 +262,29 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void LeavingMidMatch_ResultsWithoutRewards()
+    {
+        PlayToMap();
+        float xp = Env.user.currentXP;
+        Click(GameObject.Find("UI Root"), "LeaveButton");
+        Assert.True(EngineHost.RunUntil(() => _results != null, 20));
+        EngineHost.RunFrame();
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Equal(GameResultState.EarlyLeave, mode.gameResults.gameState);
+        Assert.Equal(" 0", Text(_results, "PrizesXPValLabel"));
+        Assert.Equal(xp, Env.user.currentXP);
+    }
+
+    [Fact]
+    public void NetworkLostInTheLobby_BackToTheShop()
+    {
+        FindMatch();
+        PhotonNetwork.Disconnect();
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+        Assert.Equal(GameModeState.Finished, mode.state);
+    }
+
+    [Fact]
     public void RemotePlayer_RegistersThenLeaves_ItsSlotIsFreed()
     {
         FindMatch();
