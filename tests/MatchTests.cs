@@ -9,7 +9,7 @@ using ZenriRo.WarOfPlanes;
 /// Jobs of a match (issue 8) on the Photon stand-in: the network prefabs, popups and each
 /// scene's objects are built here as the assets hold them, the scenes when the engine loads them.
 /// </summary>
-public class MatchTests
+public class MatchTests : IDisposable
 {
     static readonly string[] Popups = { "WaitingPopup", "InfoPopup", "EnterTextPopup", "VictoryPopup", "DefeatPopup", "DrawPopup", "TutorialPopup", "FirstBattlePopup", "LevelUpPopup" };
     static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
@@ -18,11 +18,7 @@ public class MatchTests
 
     public MatchTests()
     {
-        // The last match's planes go with a level load first, while the network they unhook from
-        // still stands.
-        Env.game.ClearGameMode();
-        Application.LoadLevel("Empty");
-        EngineHost.RunFrames(2);
+        Dispose();
         EngineHost.Reset();
         EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-" + Guid.NewGuid());
         Env.configs.Load(null);
@@ -58,6 +54,18 @@ public class MatchTests
         EngineHost.onLevelLoaded = BuildScene;
     }
 
+    /// <summary>
+    /// Ends the match; its planes go with a level load, while the network they unhook from still
+    /// stands (an engine reset would make them raise a new one that it then forgets).
+    /// </summary>
+    public void Dispose()
+    {
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
+        Application.LoadLevel("Empty");
+        EngineHost.RunFrames(2);
+    }
+
     /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
     static GameObject Asset(string path)
     {
@@ -89,7 +97,12 @@ public class MatchTests
         else if (level == "BattleStatisticsUI")
             _results = ScreenBuilder.Build(Env.gui.postMatch);
         else if (level == "HUD_Bombing")
-            ScreenBuilder.Build(new HUDModel()).AddComponent<HUDOnLoadActions>();
+        {
+            GameObject hud = ScreenBuilder.Build(new HUDModel());
+            ScreenBuilder.Find<dfButton>(hud, "CO_General_Hi_Button").Text = "Hi!";
+            ScreenBuilder.Find<dfButton>(hud, "CO_General_Hi_Button").gameObject.AddComponent<ButtonTextCache>();
+            hud.AddComponent<HUDOnLoadActions>();
+        }
         else if (level.StartsWith("Map"))
         {
             BombingSetup setup = new GameObject("BombingSetup").AddComponent<BombingSetup>();
@@ -125,10 +138,11 @@ public class MatchTests
         Assert.True(ScreenBuilder.Find<dfControl>(root, name).DoClick());
     }
 
-    /// <summary>From the mission screen to the lobby, with the local player registered.</summary>
+    /// <summary>The shop's Play opens the mission screen; its Find Match, the lobby, with the local
+    /// player registered.</summary>
     void FindMatch()
     {
-        Env.gui.missionSelect.Show();
+        Env.game.StartGame();
         Assert.True(EngineHost.RunUntil(() => _missions != null, 10));
         EngineHost.RunFrame();
         Click(_missions, "FindMatchButton");
@@ -170,6 +184,11 @@ public class MatchTests
     {
         PlayToMap();
         IPlayer user = mode.userPlayer;
+        GameObject hud = GameObject.Find("UI Root");
+        Click(hud, "ChatButton");
+        Click(hud, "CO_General_Hi_Button");
+        Assert.Contains("[Ace]:[/color] Hi!", Text(hud, "ChatLabel"));
+
         foreach (IPlayer enemy in mode.players.Where(p => p.team.isEnemy).ToList())
             enemy.warPlane.destructible.Destruct(user.id);
         EngineHost.RunFrame();
@@ -213,6 +232,10 @@ public class MatchTests
         Assert.NotNull(GameObject.Find("FirstBattlePopup(Clone)"));
         Assert.False(Env.user.IsFirstWinOfADay());
 
+        // Nothing is recorded on this machine: the share panel hides, the buttons hand on all the same.
+        Assert.False(ScreenBuilder.Find<dfPanel>(_results, "SharingPanel").IsVisible);
+        Click(_results, "ReplayTextureSprite");
+        Click(_results, "ShareButton");
         Click(_results, "OkButton");
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
     }
@@ -236,6 +259,29 @@ public class MatchTests
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
         Assert.Equal(GameModeState.Finished, mode.state);
         Assert.Null(MatchSystemChannel.instance);
+    }
+
+    [Fact]
+    public void LeavingMidMatch_ResultsWithoutRewards()
+    {
+        PlayToMap();
+        float xp = Env.user.currentXP;
+        Click(GameObject.Find("UI Root"), "LeaveButton");
+        Assert.True(EngineHost.RunUntil(() => _results != null, 20));
+        EngineHost.RunFrame();
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Equal(GameResultState.EarlyLeave, mode.gameResults.gameState);
+        Assert.Equal(" 0", Text(_results, "PrizesXPValLabel"));
+        Assert.Equal(xp, Env.user.currentXP);
+    }
+
+    [Fact]
+    public void NetworkLostInTheLobby_BackToTheShop()
+    {
+        FindMatch();
+        PhotonNetwork.Disconnect();
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+        Assert.Equal(GameModeState.Finished, mode.state);
     }
 
     [Fact]
