@@ -1,26 +1,25 @@
 using System.Collections.Generic;
-using ExitGames.Client.Photon;
 using UnityEngine;
 using Xunit;
-using ZenriRo;
+using ZenriRo.WarOfPlanes;
 
-// Job "Photon utilities": the game's network layer (PhotonNetworkUtilities) over the Photon stand-in's
-// rooms on this machine.
+// Job "Photon utilities": the game's network layer (GameplayNetwork on PhotonNetworkUtilities) over the
+// Photon stand-in's rooms on this machine.
 public class PhotonTests
 {
-    static PhotonNetworkUtilities Connected()
+    static GameplayNetwork Connected()
     {
         EngineHost.Reset();
-        var net = new GameObject("net").AddComponent<PhotonNetworkUtilities>();
+        var net = GameplayNetwork.instance;
         net.Connect(true, null, null);
         EngineHost.RunFrame();
         return net;
     }
 
-    static PhotonNetworkUtilities InRoom()
+    static GameplayNetwork InRoom()
     {
         var net = Connected();
-        net.CreateRoom(new ExitGames.Client.Photon.Hashtable { { "mode", "Bombing" } }, new[] { "mode" });
+        net.CreateGameRoom("Bombing", null, null);
         EngineHost.RunFrame();
         return net;
     }
@@ -31,13 +30,38 @@ public class PhotonTests
     public void ConnectCallsBackConnectAndLobby(bool forceOffline)
     {
         EngineHost.Reset();
-        var net = new GameObject("net").AddComponent<PhotonNetworkUtilities>();
+        var net = GameplayNetwork.instance;
         var calls = new List<string>();
         net.Connect(forceOffline, () => calls.Add("connect"), () => calls.Add("lobby"));
         EngineHost.RunFrames(2);
         Assert.Equal(new[] { "connect", "lobby" }, calls);
         Assert.True(net.isConnected);
         Assert.Equal(forceOffline, net.isOfflineMode);
+    }
+
+    [Fact]
+    public void JoinOrCreateWithNoRoomOpenCreatesOneWithTheMode()
+    {
+        var net = Connected();
+        bool failed = false;
+        Assert.True(net.JoinOrCreateGameRoom("Bombing", null, () => failed = true));
+        Assert.False(net.JoinOrCreateGameRoom("Bombing", null, null));
+        EngineHost.RunFrames(3);
+        Assert.False(failed);
+        Assert.Equal("Bombing", PhotonNetwork.room.customProperties["mode"]);
+        Assert.Contains("mode", PhotonNetwork.room.propertiesListedInLobby);
+        Assert.True(net.isMaster);
+    }
+
+    [Fact]
+    public void CreateGameRoomReportsSuccessOnCreatedRoom()
+    {
+        var net = Connected();
+        bool created = false;
+        net.CreateGameRoom("Bombing", () => created = true, null);
+        Assert.False(created);
+        EngineHost.RunFrame();
+        Assert.True(created);
     }
 
     [Fact]
@@ -54,6 +78,49 @@ public class PhotonTests
         Assert.False(PhotonNetwork.room.customProperties.ContainsKey("mode"));
         Assert.Empty(PhotonNetwork.room.propertiesListedInLobby);
         Assert.Equal(2, changes);
+    }
+
+    [Fact]
+    public void JoiningSpawnsTheMatchChannelWhenNoneExists()
+    {
+        var net = Connected();
+        var prefab = new GameObject("[system]MatchChannel");
+        EngineHost.RegisterResource("System/Channels/[system]MatchChannel", prefab);
+        prefab.AddComponent<PhotonView>();
+        prefab.AddComponent<MatchSystemChannel>();
+        net.CreateGameRoom("Bombing", null, null);
+        EngineHost.RunFrame();
+        var channel = MatchSystemChannel.instance;
+        Assert.NotNull(channel);
+        Assert.True(channel.GetComponent<PhotonView>().isSceneView);
+        net.LeaveRoom(() => net.CreateGameRoom("Bombing", null, null));
+        EngineHost.RunFrames(2);
+        Assert.NotNull(PhotonNetwork.room);
+        Assert.Same(channel, MatchSystemChannel.instance);
+        Assert.Single(Object.FindObjectsOfType<MatchSystemChannel>());
+    }
+
+    [Fact]
+    public void BombExplosionRpcReachesTheWeaponWithItsPosition()
+    {
+        InRoom();
+        var manager = new GameObject("bombs");
+        EngineHost.RegisterResource("Weapons/ProjectileManagers/bombs", manager);
+        manager.AddComponent<ModelsProjectileManager>();
+        var plane = new GameObject("plane");
+        new GameObject("BombDropper").transform.parent = plane.transform;
+        var view = plane.AddComponent<PhotonView>();
+        var weapons = plane.AddComponent<WeaponController>();
+        weapons.SetWeapon(WeaponSlot.Bomb, new ProjectileWeaponCfg { weaponClass = WeaponClass.Bomb, damage = 50, projectileExplosionRadius = 2, projectileMangerPrefab = "bombs" });
+        weapons.ownerPlayer = null;
+        var target = new GameObject("target");
+        target.transform.position = new Vector3(10, 0, 0);
+        target.AddComponent<BoxCollider>();
+        target.AddComponent<PhotonView>();
+        var destructible = target.AddComponent<Destructible>();
+        destructible.Init(40, new[] { 1f, 1f, 1f });
+        view.RPC("ProjectileExplodeRPC", PhotonTargets.All, (int)WeaponSlot.Bomb, 1, new Vector3(10, 0, 0));
+        Assert.True(destructible.isDestructed);
     }
 
     [Fact]
