@@ -46,7 +46,9 @@ namespace UnityEngine
         /// the PlayerPrefs cache (not the file), levels, the clock and the flags above. Tests call it first.</summary>
         public static void Reset()
         {
-            foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
+            // Objects made by OnDestroy handlers while the world is torn down go too.
+            while (_objects.Any(go => !go._destroyed && go._transform._parent == null))
+                foreach (var go in _objects.ToArray()) if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _resources.Clear();
             _pendingDestroy.Clear(); _pendingLevels.Clear(); _touching.Clear(); loadedLevels.Clear(); levelNames.Clear(); exceptions.Clear();
             Resources._cache.Clear();
