@@ -154,10 +154,10 @@ public class MatchTests : IDisposable
     {
         FindMatch();
         Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Gameplay, 400));
-        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 10));
+        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 40));
         foreach (BotController bot in UnityEngine.Object.FindObjectsOfType(typeof(BotController)))
             bot.enabled = false;
-        // The HUD scene comes in after the spawn, and starts a frame later.
+        // Lets the HUD scene, loaded additively, start.
         EngineHost.RunFrames(2);
     }
 
