@@ -396,12 +396,11 @@ namespace ZenriRo.WarOfPlanes
 
         public void LoadUserData(bool force, Action onSuccess, Action<ErrorCode> onError)
         {
-            // The early exit happens only when onError is supplied. With no user and a null
-            // onError, execution continues and the null CurrentUser is dereferenced.
-            if (ParseUser.CurrentUser == null && onError != null)
+            if (ParseUser.CurrentUser == null)
             {
                 Debug.LogError("Gameserver: LoadUserData error - User not created or logged in");
-                onError(ErrorCode.UserNotLogged);
+                if (onError != null)
+                    onError(ErrorCode.UserNotLogged);
                 return;
             }
 
