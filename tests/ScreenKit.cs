@@ -37,6 +37,9 @@ public static class ScreenKit
 
     static void World()
     {
+        // A game mode left by an earlier test stops with the world.
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
         EngineHost.Reset();
         EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid());
         BankWindowController.bankCompromised = false;
@@ -46,6 +49,7 @@ public static class ScreenKit
         {
             if (level == "Planes_Shop_UI") Shop();
             if (level == "AchievementsUI") Root(ScreenBuilder.Build(Env.gui.achievements));
+            if (level == "Game_Mode_Selection_UI") Root(ScreenBuilder.Build(Env.gui.missionSelect));
         };
     }
 
@@ -131,6 +135,7 @@ public static class ScreenKit
         element.hcIconSprite = Add<dfSprite>(row, "RewardIcon");
         element.finishedLabel = Add<dfLabel>(row, "Finished");
         EngineHost.RegisterResource("ListElements/AchievementListElement", row);
+        EngineHost.RegisterResource("FX/UI/Sparks_FX", new GameObject("Sparks_FX"));
     }
 
     static GameObject Prefab(string name)
