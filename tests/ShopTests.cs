@@ -192,4 +192,22 @@ public class ShopTests
         Assert.Equal("Ace", PlayerPrefs.GetString("LocalUser_name"));
         Assert.NotNull(Env.game.activeGameMode);
     }
+
+    [Fact]
+    public void PlaneShotDownInBattleIsUnderRepairBackInTheShop()
+    {
+        Tap(Boot(), "PlayButton");
+        Env.user.name = "Ace";
+        Tap(Shown("Game_Mode_Selection_UI"), "FindMatchButton");
+        // As the battle leaves the results when the player's plane is shot down.
+        Env.game.activeGameMode.gameResults.userResult.planeDestroyed = true;
+        Env.game.StopGame();
+        Env.gui.shop.Show();
+        GameObject shop = Shown("Planes_Shop_UI");
+        Assert.Equal("Repair now", Action(shop));
+        Assert.Equal("Repairing", Label(shop, "PlaneStateLabel"));
+        Assert.Equal("1m 00s", Label(shop, "ActionTimeLabel"));
+        Assert.Equal("Your plane is repaired", LocalNotificationsManager.hostScheduled.Single().message);
+        Assert.False(Env.game.activeGameMode.gameResults.userResult.planeDestroyed);
+    }
 }
