@@ -317,6 +317,8 @@ public class WWWFileLoaderToCache : MonoBehaviour
     void Update()
     {
         ExitOnError();
+        if (!enabled)
+            return;
 
         if (_revisionDownloader != null && _revisionDownloader.isDone &&
             string.IsNullOrEmpty(_revisionDownloader.error) && !_revisionChecked)

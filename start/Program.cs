@@ -11,8 +11,10 @@ public static class Program
         int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
         string metaUrl = args.Length > 1 ? args[1] : null;
 
-        // The first scene: a Boot object, with a config downloader when a config server is given.
+        // The first scene: a Boot object (with the saved options applied), and a config downloader when a config
+        // server is given.
         var boot = new GameObject("Boot").AddComponent<Boot>();
+        boot.gameObject.AddComponent<LoadOptions>();
         if (metaUrl != null)
         {
             var loader = boot.gameObject.AddComponent<WWWFileLoaderToCache>();

@@ -1225,7 +1225,7 @@ namespace ZenriRo.WarOfPlanes
 			                                   {  
 				UpdateBind(); UpdateAchievementsBadge();
 				Env.server.Init();
-				Env.server.LoadUserData(true, null, null);
+				Env.server.CreateUserIfNeed(Env.user.name, () => Env.server.LoadUserData(true, null, null), null);
 											});
 			LevelLoader.Load(new LevelLoader.LoadingCfg() { levelName = loadingScreenName});
 			Debug.Log ("Show shop UI");
