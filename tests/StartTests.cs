@@ -133,6 +133,7 @@ public class StartTests : IDisposable
 		Assert.True(SpinWait.SpinUntil(() => ParseUser.CurrentUser != null, 5000));
 		Assert.Equal(30, Application.targetFrameRate);
 		Assert.True(SoundManager.IsMusicMuted());
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]
