@@ -9,7 +9,7 @@ using ZenriRo.WarOfPlanes;
 /// Jobs of a match (issue 8) on the Photon stand-in: the network prefabs, popups and each
 /// scene's objects are built here as the assets hold them, the scenes when the engine loads them.
 /// </summary>
-public class MatchTests
+public class MatchTests : IDisposable
 {
     static readonly string[] Popups = { "WaitingPopup", "InfoPopup", "EnterTextPopup", "VictoryPopup", "DefeatPopup", "DrawPopup", "TutorialPopup", "FirstBattlePopup", "LevelUpPopup" };
     static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
@@ -18,12 +18,7 @@ public class MatchTests
 
     public MatchTests()
     {
-        // The last match's planes go with a level load first, while the network they unhook from
-        // still stands.
-        Env.game.ClearGameMode();
-        Env.game.ResetStartParams();
-        Application.LoadLevel("Empty");
-        EngineHost.RunFrames(2);
+        Dispose();
         EngineHost.Reset();
         EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-" + Guid.NewGuid());
         Env.configs.Load(null);
@@ -57,6 +52,18 @@ public class MatchTests
         ui.hcIconSprite = Child(row, "HCIcon").AddComponent<dfSprite>();
         ui.finishedLabel = Child(row, "Finished").AddComponent<dfLabel>();
         EngineHost.onLevelLoaded = BuildScene;
+    }
+
+    /// <summary>
+    /// Ends the match; its planes go with a level load, while the network they unhook from still
+    /// stands (an engine reset would make them raise a new one that it then forgets).
+    /// </summary>
+    public void Dispose()
+    {
+        Env.game.ClearGameMode();
+        Env.game.ResetStartParams();
+        Application.LoadLevel("Empty");
+        EngineHost.RunFrames(2);
     }
 
     /// <summary>A prefab: registered before its components are added, so none of them wakes.</summary>
@@ -252,6 +259,29 @@ public class MatchTests
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
         Assert.Equal(GameModeState.Finished, mode.state);
         Assert.Null(MatchSystemChannel.instance);
+    }
+
+    [Fact]
+    public void LeavingMidMatch_ResultsWithoutRewards()
+    {
+        PlayToMap();
+        float xp = Env.user.currentXP;
+        Click(GameObject.Find("UI Root"), "LeaveButton");
+        Assert.True(EngineHost.RunUntil(() => _results != null, 20));
+        EngineHost.RunFrame();
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Equal(GameResultState.EarlyLeave, mode.gameResults.gameState);
+        Assert.Equal(" 0", Text(_results, "PrizesXPValLabel"));
+        Assert.Equal(xp, Env.user.currentXP);
+    }
+
+    [Fact]
+    public void NetworkLostInTheLobby_BackToTheShop()
+    {
+        FindMatch();
+        PhotonNetwork.Disconnect();
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+        Assert.Equal(GameModeState.Finished, mode.state);
     }
 
     [Fact]
