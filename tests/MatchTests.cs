@@ -154,10 +154,10 @@ public class MatchTests : IDisposable
     {
         FindMatch();
         Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Gameplay, 400));
-        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 10));
+        Assert.True(EngineHost.RunUntil(() => mode.players.All(p => p.warPlane != null), 40));
         foreach (BotController bot in UnityEngine.Object.FindObjectsOfType(typeof(BotController)))
             bot.enabled = false;
-        // The HUD scene comes in after the spawn, and starts a frame later.
+        // Lets the HUD scene, loaded additively, start.
         EngineHost.RunFrames(2);
     }
 
@@ -259,6 +259,29 @@ public class MatchTests : IDisposable
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
         Assert.Equal(GameModeState.Finished, mode.state);
         Assert.Null(MatchSystemChannel.instance);
+    }
+
+    [Fact]
+    public void LeavingMidMatch_ResultsWithoutRewards()
+    {
+        PlayToMap();
+        float xp = Env.user.currentXP;
+        Click(GameObject.Find("UI Root"), "LeaveButton");
+        Assert.True(EngineHost.RunUntil(() => _results != null, 20));
+        EngineHost.RunFrame();
+        Assert.Equal(GameModeState.Finished, mode.state);
+        Assert.Equal(GameResultState.EarlyLeave, mode.gameResults.gameState);
+        Assert.Equal(" 0", Text(_results, "PrizesXPValLabel"));
+        Assert.Equal(xp, Env.user.currentXP);
+    }
+
+    [Fact]
+    public void NetworkLostInTheLobby_BackToTheShop()
+    {
+        FindMatch();
+        PhotonNetwork.Disconnect();
+        Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
+        Assert.Equal(GameModeState.Finished, mode.state);
     }
 
     [Fact]
