@@ -165,9 +165,12 @@ public class PlaneBattleTests : System.IDisposable
         Asset("Weapons/ProjectileManagers/BombsModels", typeof(ModelsProjectileManager));
         foreach (string name in Pointers)
             Asset("Pointers/" + name, typeof(dfLabel), typeof(FloatingGUIObject));
-        GameObject tutorial = Asset("Popups/TutorialPopup", typeof(dfPanel), typeof(PopUpWindow));
-        tutorial.GetComponent<PopUpWindow>().rootObject = tutorial;
-        tutorial.GetComponent<PopUpWindow>().okButton = Child<dfButton>(tutorial, "OkButton");
+        foreach (string name in new[] { "TutorialPopup", "VictoryPopup", "DefeatPopup", "DrawPopup" })
+        {
+            GameObject popup = Asset("Popups/" + name, typeof(dfPanel), typeof(PopUpWindow));
+            popup.GetComponent<PopUpWindow>().rootObject = popup;
+            popup.GetComponent<PopUpWindow>().okButton = Child<dfButton>(popup, "OkButton");
+        }
         EngineHost.onLevelLoaded = BuildScene;
     }
 
@@ -382,7 +385,7 @@ public class PlaneBattleTests : System.IDisposable
         WarPlane target = Place(enemy, new Vector3(10, 40, 0), Vector3.left, false);
         WarPlane plane = Place(user, new Vector3(0, 40, 0), Vector3.right, false);
         int destroyer = -2;
-        enemy.warPlaneDestroyedEvent += (p, id) => destroyer = id;
+        target.destructible.destroyedEvent += (d, id) => destroyer = id;
         float damage = plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage;
 
         ScreenBuilder.Find<dfButton>(_hud, "ButtonGuns").DoMouseDown();

@@ -119,11 +119,14 @@ namespace ZenriRo.WarOfPlanes
         /// </summary>
         private void BounceOff(LevelBorders.HitInfo hit)
         {
+            // Always back inside, also for a plane already beyond the border.
             Vector3 dir = _direction;
-            if ((hit.hitBorders & (LevelBorders.HitInfo.HitBorders.Left | LevelBorders.HitInfo.HitBorders.Right)) != 0)
-                dir.x = -dir.x;
+            if ((hit.hitBorders & LevelBorders.HitInfo.HitBorders.Left) != 0)
+                dir.x = Mathf.Abs(dir.x);
+            if ((hit.hitBorders & LevelBorders.HitInfo.HitBorders.Right) != 0)
+                dir.x = -Mathf.Abs(dir.x);
             if ((hit.hitBorders & LevelBorders.HitInfo.HitBorders.Top) != 0)
-                dir.y = -dir.y;
+                dir.y = -Mathf.Abs(dir.y);
             if (dir == _direction)
                 return;
             SetDirectionAngle(Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
