@@ -287,6 +287,19 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void StoppedWhileItsLobbyLoads_AModeTakesNoPartInTheNextMatch()
+    {
+        Env.game.StartGame(new GameplayLauncher.StartParams());
+        Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.Matchmaking, 5));
+        Env.game.StopGame();
+        EngineHost.RunFrames(5);
+        Env.game.ResetStartParams();
+        FindMatch();
+        EngineHost.RunFrame();
+        Assert.Equal(1, mode.playersCount);
+    }
+
+    [Fact]
     public void RemotePlayer_RegistersThenLeaves_ItsSlotIsFreed()
     {
         FindMatch();

@@ -203,6 +203,9 @@ namespace ZenriRo.WarOfPlanes
             base.ProcessMatchmaking();
             Env.gui.matchmaking.Show(delegate()
             {
+                // A mode stopped while the screen was loading stays stopped.
+                if (state != GameModeState.Matchmaking)
+                    return;
                 MatchSystemChannel.channelCreatedEvent += SetupMatchChannel;
                 MatchSystemChannel.channelDestroyedEvent += RetireMatchChannel;
                 Env.gui.matchmaking.startButtonClickEvent += OnTestStartButton;
