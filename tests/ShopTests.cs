@@ -190,7 +190,9 @@ public class ShopTests
         Open("EnterTextPopup")[0].textInput.Text = "Ace";
         Answer("EnterTextPopup");
         Assert.Equal("Ace", PlayerPrefs.GetString("LocalUser_name"));
-        Assert.NotNull(Env.game.activeGameMode);
+        Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TeamMatchmakingGUI", 20));
+        EngineHost.RunFrame();
+        Env.game.StopGame();
     }
 
     [Fact]
@@ -199,6 +201,8 @@ public class ShopTests
         Tap(Boot(), "PlayButton");
         Env.user.name = "Ace";
         Tap(Shown("Game_Mode_Selection_UI"), "FindMatchButton");
+        Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TeamMatchmakingGUI", 20));
+        EngineHost.RunFrame();
         // As the battle leaves the results when the player's plane is shot down.
         Env.game.activeGameMode.gameResults.userResult.planeDestroyed = true;
         Env.game.StopGame();
