@@ -4,7 +4,8 @@ using ZenriRo.WarOfPlanes;
 using static ScreenKit;
 
 // The crystal bank (BankWindowController, BankElementController in "Popups/BankPopup"), opened
-// from the shop; purchases go to the billing stand-in, whose answers Boot's handlers report.
+// from the shop; purchases go to the billing stand-in, whose answers Boot's handlers report; the
+// ads (AdsController) credit crystals only when a test makes the ads' stand-ins report a reward.
 public class BankTests
 {
     static GameObject Bank()
@@ -64,5 +65,51 @@ public class BankTests
         Assert.Equal(": purchase failed", Text("InfoPopup"));
         Assert.Equal(10, Env.user.hcAmount);
         Assert.Equal(1, Unibiller.hostPaidPurchases);
+    }
+
+    [Fact]
+    public void OfferWallPointsAreCreditedCappedAt200()
+    {
+        GameObject bank = Bank();
+        TapjoyPlugin.HostEarnPoints(50);
+        Tap(bank, "Offerwall");
+        Assert.Equal("You got 50 crystals", Text("InfoPopup"));
+        Assert.Equal(60, Env.user.hcAmount);
+        Assert.Equal("60", Label(GameObject.Find("UI Root"), "HCValLabel"));
+        TapjoyPlugin.HostEarnPoints(300);
+        Tap(bank, "Offerwall");
+        Assert.Equal(260, Env.user.hcAmount);
+        Assert.Equal(0, TapjoyPlugin.hostPoints);
+    }
+
+    [Fact]
+    public void RewardVideoIsCreditedCappedAt200OrItsAbsenceTold()
+    {
+        GameObject bank = Bank();
+        Tap(bank, "Video");
+        Assert.Equal("No video is available now", Text("InfoPopup"));
+        EngineHost.RunFrames(100);
+        Assert.Empty(Open("InfoPopup"));
+        AdColony.HostMakeVideoAvailable("crystal", 250);
+        Tap(bank, "Video");
+        Assert.Equal("You got 200 crystals", Text("InfoPopup"));
+        Assert.Equal(210, Env.user.hcAmount);
+    }
+
+    [Fact]
+    public void InterstitialShowsSevenMinutesAfterStartThenEveryFive()
+    {
+        Boot();
+        Env.ads.ShowDelayedFullScreenAd();
+        Assert.Equal(0, Chartboost.CBBinding.hostInterstitialsShown);
+        EngineHost.frameTime = 420;
+        EngineHost.RunFrame();
+        Env.ads.ShowDelayedFullScreenAd();
+        Env.ads.ShowDelayedFullScreenAd();
+        Assert.Equal(1, Chartboost.CBBinding.hostInterstitialsShown);
+        EngineHost.frameTime = 300;
+        EngineHost.RunFrame();
+        Env.ads.ShowDelayedFullScreenAd();
+        Assert.Equal(2, Chartboost.CBBinding.hostInterstitialsShown);
     }
 }
