@@ -35,7 +35,7 @@ public static class ScreenKit
         return UnityEngine.Object.FindObjectsOfType(typeof(LocalizationUtil)).Cast<LocalizationUtil>().Single().gameObject;
     }
 
-    static void World()
+    public static void World()
     {
         // A game mode left by an earlier test stops with the world.
         Env.game.ClearGameMode();

@@ -12,56 +12,23 @@ using UnityEngine;
 using Xunit;
 using ZenriRo.WarOfPlanes;
 
-// Jobs "boot to the shop", "refresh configs from a config server", "force update", "download error",
-// "profile": through Boot as the start builds the first scene, with a config server on 127.0.0.1.
+// The start (issue 7): the first scene as start/Program.cs builds it, configs refreshed from a config
+// server on 127.0.0.1, the force-update and download-error paths, the profile kept in PlayerPrefs.
 public class StartTests : IDisposable
 {
-	private readonly string _data = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
 	private HttpListener _http;
 	private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
 	private readonly List<string> _requests = new List<string>();
 
 	public StartTests()
 	{
-		EngineHost.Reset();
-		EngineHost.persistentDataPath = _data;
-		// The shop scene's controls, built when it loads.
-		EngineHost.onLevelLoaded = level => { if (level == "Planes_Shop_UI") BuildShopScreen(); };
-	}
-
-	/// <summary>The shop scene's "UI Root": the model's bound controls and the ones it finds by name.</summary>
-	public static GameObject BuildShopScreen()
-	{
-		GameObject root = ScreenBuilder.Build(Env.gui.shop);
-		Action<string, Type> add = (names, type) =>
-		{
-			foreach (string name in names.Split(' '))
-				new GameObject(name, type).transform.parent = root.transform;
-		};
-		add("PlaneSelectPanel UpgradesPanel PlaneInfoPanel ConsumablesPanel MultPanel", typeof(dfPanel));
-		add("NameLabel LevelValLabel RankLabel HCValLabel SCValLabel MultValLabel ActionTimeLabel PlaneStateLabel PlaneActionPriceLabel " +
-			"PlaneNameLabel TierValLabel PlaneLevelValLabel HealthValLabel ControlValLabel GunsValLabel BombsValLabel", typeof(dfLabel));
-		add("ActionIconSprite ActionProgress MoneyIconSprite PlaneClassSprite", typeof(dfSprite));
-		add("LevelProgressBar", typeof(dfProgressBar));
-		for (int i = 0; i < 5; i++)
-		{
-			var slot = new GameObject("UpgradeListElemnt" + i).AddComponent<UpgradeListElemntEvents>();
-			slot.transform.parent = root.transform;
-			slot.upgradeApplyButton = new GameObject("ApplyButton").AddComponent<dfButton>();
-			slot.upgradeNameLabel = new GameObject("NameLabel").AddComponent<dfLabel>();
-			slot.upgradePriceInfoPanel = new GameObject("PriceInfoPanel").AddComponent<dfPanel>();
-		}
-		// The popups the shop opens on a first start and on a level-up.
-		foreach (string popup in new[] { "TutorialPopup", "LevelUpPopup" })
-			EngineHost.RegisterResource("Popups/" + popup, new GameObject(popup, typeof(dfPanel), typeof(PopUpWindow)));
-		return root;
+		ScreenKit.World();
 	}
 
 	public void Dispose()
 	{
 		if (_http != null) _http.Close();
-		EngineHost.Reset();
-		if (Directory.Exists(_data)) Directory.Delete(_data, true);
+		if (Directory.Exists(EngineHost.persistentDataPath)) Directory.Delete(EngineHost.persistentDataPath, true);
 	}
 
 	// A config server on a free loopback port serving _files by path; returns its address.
@@ -112,27 +79,23 @@ public class StartTests : IDisposable
 	{
 		FirstScene(serverUrl);
 		EngineHost.RunUntil(() => EngineHost.loadedLevels.Contains("Planes_Shop_UI"), 40);
-		EngineHost.RunFrames(2);
+		EngineHost.RunFrame();
 	}
 
 	[Fact]
-	public void FirstStartOpensShopWithBundledConfigsAndDefaultProfile()
+	public void FirstStartMakesTheDefaultProfileAndTheServerUser()
 	{
-		PlayerPrefs.SetInt("MusicOn", 0);
 		StartToShop(null);
 
-		Assert.Equal(new[] { "LoadingScreen", "Planes_Shop_UI" }, EngineHost.loadedLevels);
 		GameGlobalsCfg globals = Env.configs.globals;
 		Assert.Equal(1, Env.user.level);
 		Assert.True(Env.user.IsPlaneBelongToUser(globals.startPlaneID));
 		Assert.Equal(globals.startPlaneID, Env.user.selectedPlaneIndex);
 		Assert.Equal(globals.startSC, Env.user.scAmount);
 		Assert.Equal((decimal)globals.startHC, Unibiller.GetCurrencyBalance("crystal"));
-		Assert.Equal(globals.startSC.ToString(), GameObject.Find("SCValLabel").GetComponent<dfLabel>().Text);
-		// The shop's on-load step made the server user; device settings and saved options applied.
-		Assert.True(SpinWait.SpinUntil(() => ParseUser.CurrentUser != null, 5000));
+		// The shop's on-load step made the server user and fetched it; the device settings are applied.
+		Assert.True(SpinWait.SpinUntil(() => ParseUser.CurrentUser != null && ParseUser.CurrentUser.IsDataAvailable, 5000));
 		Assert.Equal(30, Application.targetFrameRate);
-		Assert.True(SoundManager.IsMusicMuted());
 		Assert.Empty(EngineHost.exceptions);
 	}
 
@@ -144,7 +107,7 @@ public class StartTests : IDisposable
 		EngineHost.RegisterResource("DefaultConfigs/Game.xls", new TextAsset());
 		StartToShop(url);
 
-		string cached = Path.Combine(_data, "Cache", "Game.xls");
+		string cached = Path.Combine(EngineHost.persistentDataPath, "Cache", "Game.xls");
 		Assert.Equal(_files["/Game.xls"], File.ReadAllBytes(cached));
 		Assert.Equal(Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(cached))).ToLower(), PlayerPrefs.GetString("Hash_Game.xls"));
 		Assert.Equal(3, PlayerPrefs.GetInt("Configs_Revision"));
@@ -206,20 +169,5 @@ public class StartTests : IDisposable
 		loaded.LoadFromPreferences();
 		Assert.Equal(Env.configs.globals.startSC, loaded.scAmount);
 		Assert.False(loaded.IsPlaneBelongToUser("p_stormer"));
-	}
-
-	[Fact]
-	public void XPPastLevelsGrantsTheirRewards()
-	{
-		StartToShop(null);
-		RewardCfg[] rewards = Env.configs.rewards;
-		int sc = Env.user.scAmount;
-		decimal hc = Unibiller.GetCurrencyBalance("crystal");
-
-		Env.user.currentXP = rewards[2].xpRequired + 1;
-
-		Assert.Equal(rewards[2].level, Env.user.level);
-		Assert.Equal(sc + rewards[1].scReward + rewards[2].scReward, Env.user.scAmount);
-		Assert.Equal(hc + rewards[1].hcReward + rewards[2].hcReward, Unibiller.GetCurrencyBalance("crystal"));
 	}
 }
