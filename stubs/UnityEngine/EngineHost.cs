@@ -56,7 +56,7 @@ namespace UnityEngine
             Input.Clear(); GUI._queued.Clear(); PlayerPrefs._prefs = null;
             Application._loadedLevelName = ""; Application._loadedLevel = 0;
             Time._time = Time._deltaTime = Time._realtime = Time._levelLoadTime = 0; Time._frameCount = 0; Time._timeScale = 1;
-            frameTime = 0.05f; quitRequested = false; debugBuild = false; onLevelLoaded = null;
+            frameTime = 0.05f; quitRequested = false; Random.seed = 1; debugBuild = false; onLevelLoaded = null;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Social.Active = new SocialPlatforms.Local();
             // The outside services' stand-ins (stubs/Unibill, Parse, Ads, ...) start afresh with the world.
