@@ -20,8 +20,6 @@ public class MatchTests : IDisposable
     {
         Dispose();
         EngineHost.Reset();
-        // Bots, their names and the map are drawn at random: the same draw every run.
-        UnityEngine.Random.seed = 8;
         EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-" + Guid.NewGuid());
         Env.configs.Load(null);
         Env.user.LoadFromPreferences();
