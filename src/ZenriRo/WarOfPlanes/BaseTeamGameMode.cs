@@ -203,8 +203,8 @@ namespace ZenriRo.WarOfPlanes
             base.ProcessMatchmaking();
             Env.gui.matchmaking.Show(delegate()
             {
-                // A mode stopped while the screen was loading stays stopped.
-                if (state != GameModeState.Matchmaking)
+                // A mode stopped while the screen was loading stays detached.
+                if (state == GameModeState.Finished)
                     return;
                 MatchSystemChannel.channelCreatedEvent += SetupMatchChannel;
                 MatchSystemChannel.channelDestroyedEvent += RetireMatchChannel;
