@@ -72,9 +72,7 @@ public class dfControl : MonoBehaviour
 
     public Vector2 Size { get { return _size; } set { _size = value; } }
 
-    public int ZOrder { get { return _zOrder; } }
 
-    public bool HasFocus { get { return _focused == this; } }
 
     public void Show()
     {

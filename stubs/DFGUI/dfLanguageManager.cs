@@ -16,11 +16,8 @@ public class dfLanguageManager : MonoBehaviour
 
     private Dictionary<string, string> _strings = new Dictionary<string, string>();
 
-    public dfLanguageCode CurrentLanguage { get; private set; }
-
     public void LoadLanguage(dfLanguageCode language)
     {
-        CurrentLanguage = language;
         _strings.Clear();
         if (DataFile == null)
         {

@@ -12,7 +12,6 @@ namespace GooglePlayGames
 		private class LocalUser : ILocalUser
 		{
 			public bool authenticated { get; set; }
-			public string userName { get { return "Player"; } }
 			public string id { get { return "g01"; } }
 
 			public void Authenticate(Action<bool> callback)

@@ -4,13 +4,9 @@ using UnityEngine;
 
 namespace Photon
 {
-    /// <summary>A MonoBehaviour with a shortcut to the PhotonView on its object.</summary>
+    /// <summary>The base PUN gives networked scripts.</summary>
     public class MonoBehaviour : UnityEngine.MonoBehaviour
     {
-        public PhotonView photonView
-        {
-            get { return GetComponent<PhotonView>(); }
-        }
     }
 }
 
@@ -54,16 +50,6 @@ public class PhotonView : Photon.MonoBehaviour
 
 public struct PhotonMessageInfo
 {
-    public readonly PhotonPlayer sender;
-    public readonly double timestamp;
-    public readonly PhotonView photonView;
-
-    internal PhotonMessageInfo(PhotonPlayer sender, double timestamp, PhotonView view)
-    {
-        this.sender = sender;
-        this.timestamp = timestamp;
-        photonView = view;
-    }
 }
 
 /// <summary>The values an observed component writes for the other players, or reads from the owner.</summary>
@@ -80,10 +66,6 @@ public class PhotonStream
 
     public bool isWriting { get; private set; }
 
-    public bool isReading
-    {
-        get { return !isWriting; }
-    }
 
     public int Count
     {

@@ -51,11 +51,6 @@ public class SoundManager
 		_sfxObjects.Remove(gO);
 	}
 
-	/// <summary>Host-facing: whether gO plays a sound effect.</summary>
-	public static bool HostIsPlayingSFX(GameObject gO)
-	{
-		return _sfxObjects.Contains(gO);
-	}
 
 	public static void HostReset()
 	{

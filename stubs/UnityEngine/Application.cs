@@ -18,7 +18,6 @@ namespace UnityEngine
         internal static int _loadedLevel;
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string persistentDataPath { get { return EngineHost.persistentDataPath; } }
-        public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), "UnityCache"); } }
         public static NetworkReachability internetReachability { get { return EngineHost.internetReachability; } }
         public static int loadedLevel { get { return _loadedLevel; } }
         public static string loadedLevelName { get { return _loadedLevelName; } }
@@ -32,7 +31,6 @@ namespace UnityEngine
         }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static void LoadLevel(int index) { LoadLevel(index >= 0 && index < EngineHost.levelNames.Count ? EngineHost.levelNames[index] : index.ToString()); }
         public static void LoadLevel(string name) { EngineHost.LoadLevel(name, false); }
@@ -51,7 +49,6 @@ namespace UnityEngine
         public static float timeScale { get { return _timeScale; } set { _timeScale = value; } }
         public static float timeSinceLevelLoad { get { return _time - _levelLoadTime; } }
         public static float realtimeSinceStartup { get { return _realtime; } }
-        public static float fixedDeltaTime { get { return EngineHost.frameTime; } }
     }
 
     public static class Debug
@@ -71,7 +68,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void Break() { }
     }
 
     // Kept in memory, read from and written to <persistentDataPath>/PlayerPrefs.txt (on Save and Application.Quit).
@@ -111,7 +107,6 @@ namespace UnityEngine
                 (p.Value is string ? Encode((string)p.Value) : Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
         }
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { Prefs.Remove(key); }
         public static void DeleteAll() { Prefs.Clear(); }
         public static void SetInt(string key, int value) { Prefs[key] = value; }
         public static void SetFloat(string key, float value) { Prefs[key] = value; }
@@ -149,7 +144,6 @@ namespace UnityEngine
             }
             return ta;
         }
-        public static void UnloadUnusedAssets() { }
     }
 
     public class TextAsset : Object
@@ -225,7 +219,6 @@ namespace UnityEngine
     {
         public static int width { get { return 1280; } }
         public static int height { get { return 720; } }
-        public static float dpi { get { return 160; } }
         public static int sleepTimeout { get; set; }
     }
 
@@ -239,7 +232,6 @@ namespace UnityEngine
         static int _level = 3;
         public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
         public static int vSyncCount { get; set; }
-        public static int GetQualityLevel() { return _level; }
         public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { _level = Mathf.Clamp(index, 0, names.Length - 1); }
     }

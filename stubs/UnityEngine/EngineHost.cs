@@ -74,12 +74,8 @@ namespace UnityEngine
         }
         /// <summary>The next GUI.Button with this label returns true, once.</summary>
         public static void QueueButton(string label) { GUI._queued.Add(label); }
-        /// <summary>The key is down (GetKey, GetKeyDown) in the next frame and up (GetKeyUp) in the one after.</summary>
-        public static void QueueKey(KeyCode key) { Input._queuedKeys.Add(key); }
         /// <summary>Input.GetAxis(name) from now on; a button of that name is pressed while it is not 0.</summary>
         public static void SetAxis(string name, float v) { Input._axes[name] = v; }
-        /// <summary>Input.touches holds it in the next frame.</summary>
-        public static void QueueTouch(Touch t) { Input._queuedTouches.Add(t); }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
         /// <summary>Runs frames until done() holds (checked before each), at most maxFrames; returns done().</summary>
@@ -103,7 +99,6 @@ namespace UnityEngine
             Time._realtime += frameTime;
             // Downloads started before this frame are done by its start (a frame here takes no time of its own).
             lock (_downloads) { System.Threading.Tasks.Task.WaitAll(_downloads.ToArray(), TimeSpan.FromSeconds(30)); _downloads.Clear(); }
-            Input.BeginFrame();
             foreach (var mb in _behaviours.ToArray())
                 if (Runs(mb) && !mb._started) { mb._started = true; Send(mb, "Start"); }
             Collide();

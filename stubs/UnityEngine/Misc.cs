@@ -45,10 +45,6 @@ namespace UnityEngine
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        }
     }
 
     public class Collider : Component
@@ -130,7 +126,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public struct RaycastHit
@@ -198,7 +193,6 @@ namespace UnityEngine
     {
         Particle[] _particles = new Particle[0];
         public bool isPlaying { get; private set; }
-        public int particleCount { get { return _particles.Length; } }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { _particles = new Particle[0]; }
@@ -269,7 +263,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         bool authenticated { get; }
-        string userName { get; }
         string id { get; }
         void Authenticate(Action<bool> callback);
     }
@@ -289,7 +282,6 @@ namespace UnityEngine.SocialPlatforms
         public readonly Dictionary<string, long> scores = new Dictionary<string, long>();
         public readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
         public bool authenticated { get; private set; }
-        public string userName { get { return "Lerpz"; } }
         public string id { get { return "1000"; } }
         public ILocalUser localUser { get { return this; } }
         public void Authenticate(Action<bool> callback) { authenticated = true; if (callback != null) callback(true); }

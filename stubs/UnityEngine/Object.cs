@@ -42,8 +42,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { if (!IsNull(obj)) EngineHost.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineHost.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target is Component ? ((Component)target)._go : null);
@@ -97,7 +95,6 @@ namespace UnityEngine
             get { return _layer; }
             set { if (value < 0 || value > 31) throw new ArgumentException("A game object can only be in one layer. The layer needs to be in the range [0...31]"); _layer = value; }
         }
-        public bool CompareTag(string tag) { return _tag == tag; }
         public bool activeSelf { get { return _activeSelf; } }
         public bool activeInHierarchy { get { return !_destroyed && _activeSelf && (_transform._parent == null || _transform._parent._go.activeInHierarchy); } }
         internal bool inScene { get { return !_transform.root._go._asset; } }
@@ -148,7 +145,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component[] GetComponents(Type type) { return _components.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray(); }
         public T[] GetComponents<T>() { return _components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray(); }
         public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
@@ -182,14 +178,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            foreach (var mb in GetComponentsInChildren<MonoBehaviour>())
-                EngineHost.Send(mb, methodName, parameter, true);
-        }
 
         public static GameObject Find(string name)
         {
@@ -205,8 +193,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return EngineHost._objects.Where(go => !go._destroyed && go._tag == tag && go.activeInHierarchy && go.inScene).ToArray();
@@ -219,13 +205,11 @@ namespace UnityEngine
         public GameObject gameObject { get { return _go; } }
         public Transform transform { get { return (object)_go == null ? null : _go._transform; } }
         public string tag { get { return _go.tag; } set { _go.tag = value; } }
-        public bool CompareTag(string tag) { return _go.CompareTag(tag); }
         public Camera camera { get { return _go.camera; } }
 
         public Component GetComponent(Type type) { return _go.GetComponent(type); }
         public Component GetComponent(string type) { return _go.GetComponent(type); }
         public T GetComponent<T>() { return _go.GetComponent<T>(); }
-        public Component[] GetComponents(Type type) { return _go.GetComponents(type); }
         public T[] GetComponents<T>() { return _go.GetComponents<T>(); }
         public Component GetComponentInChildren(Type type) { return _go.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() { return _go.GetComponentInChildren<T>(); }
@@ -238,9 +222,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { _go.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { _go.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { _go.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component

@@ -17,7 +17,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return _lp; } set { _lp = value; } }
         public Quaternion localRotation { get { return _lr; } set { _lr = value; } }
         public Vector3 localScale { get { return _ls; } set { _ls = value; } }
-        public Vector3 localEulerAngles { get { return _lr.eulerAngles; } set { _lr = Quaternion.Euler(value); } }
         public Vector3 position
         {
             get { return _parent == null ? _lp : _parent.TransformPoint(_lp); }
@@ -28,7 +27,6 @@ namespace UnityEngine
             get { return _parent == null ? _lr : _parent.rotation * _lr; }
             set { _lr = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return _parent == null ? _ls : Vector3.Scale(_parent.lossyScale, _ls); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
@@ -70,16 +68,8 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
 
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
-        public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent) return;
@@ -100,8 +90,6 @@ namespace UnityEngine
             }
         }
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount { get { return _children.Count; } }
-        public Transform GetChild(int index) { return _children[index]; }
 
         // A name, or a path "a/b/c" of names of children, grandchildren...; inactive ones are found too.
         public Transform Find(string name)
