@@ -43,11 +43,12 @@ public class PhotonTests
     public void JoinOrCreateWithNoRoomOpenCreatesOneWithTheMode()
     {
         var net = Connected();
-        bool failed = false;
-        Assert.True(net.JoinOrCreateGameRoom("Bombing", null, () => failed = true));
+        bool failed = false, joined = false;
+        Assert.True(net.JoinOrCreateGameRoom("Bombing", () => joined = true, () => failed = true));
         Assert.False(net.JoinOrCreateGameRoom("Bombing", null, null));
         EngineHost.RunFrames(3);
         Assert.False(failed);
+        Assert.True(joined);
         Assert.Equal("Bombing", PhotonNetwork.room.customProperties["mode"]);
         Assert.Contains("mode", PhotonNetwork.room.propertiesListedInLobby);
         Assert.True(net.isMaster);

@@ -1,3 +1,4 @@
+// Uniject (the dependency-injection library Unibill is built on): the interfaces the project held, as it held them.
 using System;
 using System.IO;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SmartBinder.Unity.DFGUI;
 using SmartBinder.Unity;
-using ZenriRo.Bank;
 using ZenriRo.UnityExtentions;
 
 namespace ZenriRo.WarOfPlanes

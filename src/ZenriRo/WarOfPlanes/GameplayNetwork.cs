@@ -81,9 +81,7 @@ namespace ZenriRo.WarOfPlanes
                 _roomCreationInfo = new RoomJoinCreationInfo();
                 _roomCreationInfo.properties = _roomJoinInfo.properties;
                 _roomCreationInfo.lobbyProperties = _roomJoinInfo.lobbyProperties;
-                // onSuccess is dropped on this path, so creating the room after a failed join does
-                // not call the caller's success callback.
-                _roomCreationInfo.onSuccess = null;
+                _roomCreationInfo.onSuccess = onSuccess;
                 _roomCreationInfo.onFail = onFail;
                 StartRoomCreation();
             }

@@ -1,3 +1,4 @@
+// Google Play Games plug-in: the delegates the project held, as it held them.
 namespace GooglePlayGames.BasicApi
 {
 	/// <summary>

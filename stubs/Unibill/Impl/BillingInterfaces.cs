@@ -1,3 +1,4 @@
+// Unibill billing plug-in: the billing interfaces and enums the project held, as it held them.
 namespace Unibill.Impl
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+// Excel Data Reader library: the BIFF format enums the project held, as it held them.
 namespace Excel.Core.BinaryFormat
 {
 	internal enum DECOLOR : byte

@@ -1,3 +1,0 @@
-// Namespaces that a file names in a using and takes nothing from.
-namespace ZenriRo.Bank { }
-namespace exTools { }
