@@ -349,12 +349,10 @@ namespace ZenriRo
 			onNewMasterPlayer(newMasterClient);
 		}
 		
-		/// <summary>
-		/// Raises nothing; onRoomCreateFail is never invoked anywhere in this class.
-		/// </summary>
 		protected virtual void OnPhotonCreateRoomFailed()
 		{
 			Debug.Log("OnPhotonCreateRoomFailed");
+			onRoomCreateFail();
 		}
 		
 		protected virtual void OnPhotonJoinRoomFailed()
