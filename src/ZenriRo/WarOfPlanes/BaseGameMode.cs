@@ -302,6 +302,7 @@ namespace ZenriRo.WarOfPlanes
             _gameResults.rewardHC = win ? _hcForWin : 0;
             _gameResults.rewardVP = win ? _vpForWin : (_gameResults.gameState == GameResultState.Lose ? _vpForLose : 0);
             user.totalScore = _gameResults.rewardXP;
+            Env.analytic.BattleEndEvent(Env.user.selectedPlane.id, _gameResults);
 
             if (onGameOver != null)
             {

@@ -348,8 +348,7 @@ namespace ZenriRo.WarOfPlanes
         }
 
         /// <summary>
-        /// Unsubscribes only when channel is the current one, but clears _matchChannel whenever
-        /// both are non-null.
+        /// Unsubscribes from and lets go of the current channel; any other channel changes nothing.
         /// </summary>
         void RetireMatchChannel(MatchSystemChannel channel)
         {
@@ -363,8 +362,8 @@ namespace ZenriRo.WarOfPlanes
                 _matchChannel.playerRegisteredEvent -= OnPlayerRegistered;
                 _matchChannel.playerRemovedEvent -= OnPlayerRemovedEvent;
                 _matchChannel.startGameOnMapEvent -= OnStartGameOnMap;
+                _matchChannel = null;
             }
-            _matchChannel = null;
         }
 
         /// <summary>
@@ -476,6 +475,7 @@ namespace ZenriRo.WarOfPlanes
                     _matchmakingCoroutine.Stop();
                 }
                 DetachFromSystemChannel();
+                Env.gameNet.onPlayerDisconnected -= OnPhotonPlayerDisconnected;
                 Action c = () =>
                 {
                     if (onGameStopped != null)

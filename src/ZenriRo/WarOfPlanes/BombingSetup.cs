@@ -25,7 +25,7 @@ namespace ZenriRo.WarOfPlanes
         public List<Destructible> _teamOneSetupedDestructibles = new List<Destructible>();
         public List<Destructible> _teamTwoSetupedDestructibles = new List<Destructible>();
 
-        public event Action<TeamNames, int/*destructed destructible id*/,
+        public event Action<TeamNames, int/*destroyer player id*/,
                 int/*left destructibles*/, int/*all destructibles*/> teamObjectDestructedEvent;
         public event Action<TeamNames> teamLastObjectDestructedEvent;
 

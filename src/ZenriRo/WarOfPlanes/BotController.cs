@@ -82,6 +82,7 @@ namespace ZenriRo.WarOfPlanes
 
 		private void StopAI()
 		{
+			StopCurrentAIBehavior();
 		}
 
 		private void StartAI()

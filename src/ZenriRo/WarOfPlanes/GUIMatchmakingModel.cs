@@ -89,8 +89,7 @@ public class GUIMatchmakingModel : BaseSelfBindModel
         // it again.
         _testStartButton.SetActive(false);
         
-        // Subscribes on every bind finish; each subscribe needs a matching UnsubscribeToGame, or
-        // handlers stack up.
+        // Subscribes on every bind finish, to the active mode only: the previous mode is let go.
         SubscribeToGame();
     }
 
@@ -158,6 +157,8 @@ public class GUIMatchmakingModel : BaseSelfBindModel
 
     private void SubscribeToGame()
     {
+        if (_gameMode != null)
+            UnsubscribeToGame();
         _gameMode = Env.game.activeGameMode;
         _gameMode.playerRegisteredEvent += PlayerRegistered;
         _gameMode.playerRemovedEvent += PlayerRemoved;

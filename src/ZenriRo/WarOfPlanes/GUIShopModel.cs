@@ -321,14 +321,15 @@ namespace ZenriRo.WarOfPlanes
 			
 			if (_selectedPlaneState == SelectedPlaneState.Upgrading)
 			{		
-				// The remaining time is read before the speed-up, so the analytics event reports
-				// the price and time as they were when paid.
+				// The remaining time and the upgrade are read before the speed-up, so the analytics
+				// event reports the upgrade, price and time as they were when paid.
 				float remainTime = Env.user.selectedPlaneState.GetRemainSecondsForState();
+				string upgradeId = Env.user.selectedPlaneState.GetCurrentUpgrade();
 				Env.user.ForceSpeedUp(remainTime, 
 				() => 
 				{
 					FinishUpgrade();
-					Env.analytic.PlaneUpgradeSpeedupEvent(Env.user.selectedPlane.id, Env.user.selectedPlaneState.GetCurrentUpgrade(), 
+					Env.analytic.PlaneUpgradeSpeedupEvent(Env.user.selectedPlane.id, upgradeId, 
 					                                      Env.user.GetSpeedUpPrice(remainTime), remainTime);
 				}, null);
 			}

@@ -67,8 +67,9 @@ namespace ZenriRo.WarOfPlanes
 
             IPlayer player = GetPlayer(destroyerId);
 
-            // An unknown destroyer (-1 when no weapon did it) is credited to nobody.
-            if (player == null)
+            // An unknown destroyer (-1 when no weapon did it), or one without a results line, is
+            // credited to nobody.
+            if (player == null || _gameResults.GetPlayerResult(destroyerId) == null)
             {
             }
             else if (player.team.teamName == teamName)

@@ -216,8 +216,7 @@ namespace ZenriRo.WarOfPlanes
 		}
 
 		/// <summary>
-		/// Unhooks only the spawn, timer and team-power events. The other handlers subscribed in
-		/// Init stay attached.
+		/// Unhooks every handler Init subscribed, since the mode and the chat outlive the HUD scene.
 		/// </summary>
 		public void OnDestroy()
 		{
@@ -226,6 +225,17 @@ namespace ZenriRo.WarOfPlanes
 			Env.game.activeGameMode.onPlayersPlaneSpawned -= OnPlaneSpawned;
 			Env.game.activeGameMode.onGameRestTimeChanged -= OnRestTimeChanged;
 			( Env.game.activeGameMode as ITeamGameMode ).onTeamPowerChanged -= TeamPowerChanged;
+			Env.game.activeGameMode.onPlayerPlaneDestroyed -= OnPlayerPlaneDestroyed;
+			Env.game.activeGameMode.onUserPlayerPlaneDestroyed -= OnUserPlaneDestroyed;
+			Env.game.activeGameMode.onGameOver -= OnGameOver;
+			GameModeBombing mode = Env.game.activeGameMode as GameModeBombing;
+			if ( mode != null ) {
+				mode.onLandTargetDestroyed -= OnLandTargetDestroyed;
+			}
+			QuickChat.chatCreatedEvent -= OnChatCreated;
+			if ( QuickChat.instance != null ) {
+				QuickChat.instance.chatMessageEvent -= OnChatMessage;
+			}
 		} 
 
 		/// <summary>

@@ -136,7 +136,7 @@ namespace ZenriRo.WarOfPlanes
 
         private void UpdateFinalPlaneCfg()
         {
-            finalPlaneCfg = Env.configs.GetUpgradedPlaneCfg( _planeCfg, _planeUpgradesString );
+            finalPlaneCfg = _planeCfg != null ? Env.configs.GetUpgradedPlaneCfg( _planeCfg, _planeUpgradesString ) : null;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace ZenriRo.WarOfPlanes
                 return;
             PlayerPrefs.SetInt(_savePrefix + step, 1);
             PlayerPrefs.Save();
+            Env.analytic.TutorialStepEvent(step.ToString());
             PopUps.TutorialPopup(LocalizationUtil.Localize("#tutorial_" + step.ToString().ToLower()), null);
         }
     }
