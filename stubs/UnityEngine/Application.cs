@@ -160,7 +160,8 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
-    // Fetches file:// and http(s):// addresses in the background; yield it in a coroutine or poll isDone.
+    // Fetches file:// and http(s):// addresses in the background; yield it in a coroutine or poll isDone. Only this
+    // machine's addresses are reached here: any other host fails as an unreachable one does.
     public sealed class WWW : IDisposable
     {
         static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
@@ -183,6 +184,7 @@ namespace UnityEngine
                         _bytes = File.ReadAllBytes(uri.LocalPath);
                         return;
                     }
+                    if (!uri.IsLoopback) { _error = "Couldn't resolve host name " + uri.Host; return; }
                     using (var response = await _http.GetAsync(uri))
                     {
                         var body = await response.Content.ReadAsByteArrayAsync();
