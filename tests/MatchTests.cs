@@ -234,8 +234,10 @@ public class MatchTests : IDisposable
 
         // Nothing is recorded on this machine: the share panel hides, the buttons hand on all the same.
         Assert.False(ScreenBuilder.Find<dfPanel>(_results, "SharingPanel").IsVisible);
+        Everyplay.hostViewsShown.Clear();
         Click(_results, "ReplayTextureSprite");
         Click(_results, "ShareButton");
+        Assert.Equal(new[] { "replay", "sharing" }, Everyplay.hostViewsShown);
         Click(_results, "OkButton");
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
     }

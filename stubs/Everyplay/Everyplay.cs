@@ -1,5 +1,6 @@
 // Stand-in for the Everyplay video-sharing plug-in. This machine records nothing: recording is
-// reported unsupported, and thumbnails fail to load.
+// reported unsupported, and thumbnails fail to load. The views asked for are kept for the host to read.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Everyplay
@@ -9,6 +10,9 @@ public class Everyplay
 	public delegate void ThumbnailLoadFailedDelegate(string error);
 
 	public static event ThumbnailReadyAtFilePathDelegate ThumbnailReadyAtFilePath;
+
+	/// <summary>Host side: the views the game asked for, in order ("replay", "sharing", "everyplay").</summary>
+	public static readonly List<string> hostViewsShown = new List<string>();
 
 	public static bool IsSupported()
 	{
@@ -26,11 +30,11 @@ public class Everyplay
 
 	public static void TakeThumbnail() { }
 
-	public static void PlayLastRecording() { }
+	public static void PlayLastRecording() { hostViewsShown.Add("replay"); }
 
-	public static void Show() { }
+	public static void Show() { hostViewsShown.Add("everyplay"); }
 
-	public static void ShowSharingModal() { }
+	public static void ShowSharingModal() { hostViewsShown.Add("sharing"); }
 
 	public static void LoadThumbnailFromFilePath(string filePath, ThumbnailLoadReadyDelegate readyDelegate, ThumbnailLoadFailedDelegate failedDelegate)
 	{
