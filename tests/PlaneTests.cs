@@ -226,28 +226,10 @@ public class PlaneBattleTests : System.IDisposable
         }
     }
 
-    /// <summary>The shop scene: the bound controls, those the shop finds by name, the plane marks.</summary>
+    /// <summary>The shop scene, with the plane marks.</summary>
     static GameObject Shop()
     {
-        GameObject root = ScreenBuilder.Build(Env.gui.shop);
-        foreach (string name in "PlaneSelectPanel UpgradesPanel PlaneInfoPanel ConsumablesPanel MultPanel".Split(' '))
-            Child<dfPanel>(root, name);
-        foreach (string name in "MultValLabel NameLabel LevelValLabel RankLabel HCValLabel SCValLabel ActionTimeLabel PlaneStateLabel PlaneActionPriceLabel PlaneNameLabel TierValLabel PlaneLevelValLabel HealthValLabel ControlValLabel GunsValLabel BombsValLabel".Split(' '))
-            Child<dfLabel>(root, name);
-        foreach (string name in "ActionIconSprite ActionProgress MoneyIconSprite PlaneClassSprite".Split(' '))
-            Child<dfSprite>(root, name);
-        Child<dfProgressBar>(root, "LevelProgressBar");
-        Child<dfButton>(root, "PlaneActionButton");
-        for (int i = 0; i < 5; i++)
-        {
-            var slot = Child<dfPanel>(root, "UpgradeListElemnt" + i).gameObject.AddComponent<UpgradeListElemntEvents>();
-            slot.upgradeTypeSprite = Child<dfSprite>(slot.gameObject, "Type");
-            slot.upgradePriceInfoPanel = Child<dfPanel>(slot.gameObject, "Info");
-            slot.upgradeNameLabel = Child<dfLabel>(slot.gameObject, "Name");
-            slot.upgradePriceLabel = Child<dfLabel>(slot.gameObject, "Price");
-            slot.upgradeTimeLabel = Child<dfLabel>(slot.gameObject, "Time");
-            slot.upgradeApplyButton = Child<dfButton>(slot.gameObject, "Apply");
-        }
+        GameObject root = ScreenKit.Shop();
         ScreenBuilder.Find<Transform>(root, "planeSpawnPosition").position = new Vector3(-30, 0, 0);
         ScreenBuilder.Find<Transform>(root, "planeDestroyPosition").position = new Vector3(30, 0, 0);
         return root;

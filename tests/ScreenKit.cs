@@ -62,7 +62,8 @@ public static class ScreenKit
         return root;
     }
 
-    static void Shop()
+    /// <summary>The shop scene: the bound controls and those the shop finds by name.</summary>
+    public static GameObject Shop()
     {
         GameObject root = Root(ScreenBuilder.Build(Env.gui.shop));
         foreach (string name in "PlaneSelectPanel UpgradesPanel PlaneInfoPanel ConsumablesPanel MultPanel".Split(' '))
@@ -84,6 +85,7 @@ public static class ScreenKit
             slot.upgradeTimeLabel = Add<dfLabel>(row.gameObject, "Time");
             slot.upgradeApplyButton = Add<dfButton>(row.gameObject, "Apply");
         }
+        return root;
     }
 
     static void Popups()
