@@ -276,27 +276,15 @@ namespace UnityEngine.SocialPlatforms
         void ShowLeaderboardUI();
     }
 
-    // The engine's own platform off device: a local user who signs in, scores and progress kept in memory.
+    // The engine's own platform off device: a local user who signs in; reports succeed once signed in and go nowhere.
     public class Local : ISocialPlatform, ILocalUser
     {
-        public readonly Dictionary<string, long> scores = new Dictionary<string, long>();
-        public readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
         public bool authenticated { get; private set; }
         public string id { get { return "1000"; } }
         public ILocalUser localUser { get { return this; } }
         public void Authenticate(Action<bool> callback) { authenticated = true; if (callback != null) callback(true); }
-        public void ReportScore(long score, string board, Action<bool> callback)
-        {
-            bool ok = authenticated;
-            if (ok) scores[board] = score;
-            if (callback != null) callback(ok);
-        }
-        public void ReportProgress(string achievementID, double progress, Action<bool> callback)
-        {
-            bool ok = authenticated;
-            if (ok) achievements[achievementID] = progress;
-            if (callback != null) callback(ok);
-        }
+        public void ReportScore(long score, string board, Action<bool> callback) { if (callback != null) callback(authenticated); }
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(authenticated); }
         public void ShowAchievementsUI() { }
         public void ShowLeaderboardUI() { }
     }
