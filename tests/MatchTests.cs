@@ -11,7 +11,6 @@ using ZenriRo.WarOfPlanes;
 /// </summary>
 public class MatchTests : IDisposable
 {
-    static readonly string[] Popups = { "WaitingPopup", "InfoPopup", "EnterTextPopup", "VictoryPopup", "DefeatPopup", "DrawPopup", "TutorialPopup", "FirstBattlePopup", "LevelUpPopup" };
     static readonly string[] Pointers = { "FriendlyMarker", "EnemyMarker", "FriendlyNameMarker", "EnemyNameMarker", "FriendlyGroundMarker", "EnemyGroundMarker" };
 
     GameObject _missions, _lobby, _results;
@@ -29,28 +28,13 @@ public class MatchTests : IDisposable
         Prefab("System/Channels/[system]MatchChannel", typeof(MatchSystemChannel));
         Prefab("System/Chat/[system]QuickChat", typeof(QuickChat));
         Prefab("System/Planes/planeRoot", typeof(PlaneRoot));
-        foreach (string name in Popups)
-        {
-            GameObject popup = Asset("Popups/" + name);
-            PopUpWindow window = popup.AddComponent<PopUpWindow>();
-            popup.AddComponent<dfPanel>();
-            window.rootObject = popup;
-            window.okButton = Child(popup, "OkButton").AddComponent<dfButton>();
-        }
+        ScreenKit.Popups();
+        foreach (string name in "VictoryPopup DefeatPopup DrawPopup FirstBattlePopup".Split(' '))
+            ScreenKit.Popup(name);
         foreach (string name in Pointers)
         {
             Asset("Pointers/" + name).AddComponent<dfLabel>();
         }
-        GameObject row = Asset("ListElements/AchievementListElement");
-        row.AddComponent<dfPanel>();
-        AchievementListElementUI ui = row.AddComponent<AchievementListElementUI>();
-        ui.descriptionLabel = Child(row, "Description").AddComponent<dfLabel>();
-        ui.achievementSprite = Child(row, "Icon").AddComponent<dfSprite>();
-        ui.claimButton = Child(row, "Claim").AddComponent<dfButton>();
-        ui.achievementProgress = Child(row, "Progress").AddComponent<dfProgressBar>();
-        ui.hcAmountLabel = Child(row, "HC").AddComponent<dfLabel>();
-        ui.hcIconSprite = Child(row, "HCIcon").AddComponent<dfSprite>();
-        ui.finishedLabel = Child(row, "Finished").AddComponent<dfLabel>();
         EngineHost.onLevelLoaded = BuildScene;
     }
 

@@ -166,11 +166,7 @@ public class PlaneBattleTests : System.IDisposable
         foreach (string name in Pointers)
             Asset("Pointers/" + name, typeof(dfLabel), typeof(FloatingGUIObject));
         foreach (string name in new[] { "TutorialPopup", "VictoryPopup", "DefeatPopup", "DrawPopup" })
-        {
-            GameObject popup = Asset("Popups/" + name, typeof(dfPanel), typeof(PopUpWindow));
-            popup.GetComponent<PopUpWindow>().rootObject = popup;
-            popup.GetComponent<PopUpWindow>().okButton = Child<dfButton>(popup, "OkButton");
-        }
+            ScreenKit.Popup(name);
         EngineHost.onLevelLoaded = BuildScene;
     }
 

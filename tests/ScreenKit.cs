@@ -88,7 +88,8 @@ public static class ScreenKit
         return root;
     }
 
-    static void Popups()
+    /// <summary>The popup prefabs, the achievement row and the sparks effect, as the assets hold them.</summary>
+    public static void Popups()
     {
         foreach (string name in "YesNoPopup HCConvertPopup InfoPopup EnterTextPopup WaitingPopup LevelUpPopup TutorialPopup".Split(' '))
             Popup(name);
@@ -146,7 +147,7 @@ public static class ScreenKit
     }
 
     /// <summary>The popup prefab of that name, built (panel, OK/cancel buttons, text) on first use.</summary>
-    static PopUpWindow Popup(string name)
+    public static PopUpWindow Popup(string name)
     {
         if (Prefab(name) != null) return Prefab(name).GetComponent<PopUpWindow>();
         GameObject go = new GameObject(name);
