@@ -52,6 +52,14 @@ public class PopupTests
         Assert.False(LocalNotificationsManager.hostEnabled);
         Assert.Equal(0, PlayerPrefs.GetInt("MusicOn"));
         Assert.False(options.gamepadInfoLabel.IsVisible);
+        // Reopened, it shows the saved options and saves nothing over them.
+        Answer("OptionsPopup");
+        PopUps.OptionsWindow();
+        EngineHost.RunFrame();
+        options = Open("OptionsPopup").Single().GetComponent<OptionsWindow>();
+        Assert.False(options.musicCheckBox.IsChecked);
+        Assert.True(options.soundCheckBox.IsChecked);
+        Assert.Equal(0, PlayerPrefs.GetInt("MusicOn"));
 
         SoundManager.HostReset();
         LocalNotificationsManager.HostReset();

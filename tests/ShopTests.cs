@@ -84,6 +84,11 @@ public class ShopTests
         Assert.Equal(451f, Env.user.currentXP);
         Assert.Equal("Upgrade", Action(shop));
         Assert.True(AchievementsController.instance.achievements["buy_tier_2_plane"].isUnlocked);
+        // An owned idle plane of the minimal tier goes through the consumables panel first.
+        Tap(shop, "PlayButton");
+        Assert.True(Find<dfPanel>(shop, "ConsumablesPanel").IsVisible);
+        Tap(shop, "PlayButton");
+        Shown("Game_Mode_Selection_UI");
     }
 
     [Fact]
@@ -114,12 +119,17 @@ public class ShopTests
     public void UpgradeFinishesWhenTheClockPassesIt()
     {
         GameObject shop = Boot();
+        // The upgrade's XP levels up, and the upgrade keeps running.
+        Env.user.currentXP = 95;
         Upgrade(shop);
+        Assert.Equal("2", Label(shop, "LevelValLabel"));
+        Assert.Equal("Finish now", Action(shop));
         Advance(30);
         Assert.Equal("30s", Label(shop, "ActionTimeLabel"));
         Advance(31);
         Assert.Equal("Upgrade", Action(shop));
         Assert.Equal("up_bip_hp1", PlayerPrefs.GetString("p_biplane_state_appliedUpgrades"));
+        Assert.Equal("110", Label(shop, "HealthValLabel"));
         Assert.NotNull(GameObject.Find("Sparks_FX(Clone)"));
     }
 
@@ -187,6 +197,8 @@ public class ShopTests
         GameObject missions = Shown("Game_Mode_Selection_UI");
         Tap(missions, "FindMatchButton");
         Assert.Equal("Enter your name", Text("EnterTextPopup"));
+        Answer("EnterTextPopup");
+        Assert.Single(Open("EnterTextPopup"));
         Open("EnterTextPopup")[0].textInput.Text = "Ace";
         Answer("EnterTextPopup");
         Assert.Equal("Ace", PlayerPrefs.GetString("LocalUser_name"));

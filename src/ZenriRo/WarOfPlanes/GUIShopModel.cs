@@ -434,7 +434,9 @@ namespace ZenriRo.WarOfPlanes
 					TutorialController.ShowTutorialForStep(TutorialStep.LevelUp);
 					ShowRateMe();
 				});
-				Env.user.selectedPlaneState.FinishRepair();
+				// A level-up finishes a running repair; a running upgrade keeps its timer.
+				if (Env.user.selectedPlaneState.GetPlaneState() == PlaneState.Repairing)
+					Env.user.selectedPlaneState.FinishRepair();
 			}
 			UpdateInfoForSelectedPlane();
 			// Updated last, so a nested call during this method still compares against the old
@@ -664,6 +666,8 @@ namespace ZenriRo.WarOfPlanes
 		private void UpdateInfoForSelectedPlane()
 		{
 			TutorialController.ShowTutorialForStep(TutorialStep.EnterName);
+			// Reading the state first finishes an expired upgrade, so the panel shows it applied.
+			Env.user.selectedPlaneState.GetPlaneState();
 			UpdatePlaneInfoPanel(Env.configs.GetUpgradedPlaneCfg(Env.user.selectedPlane.id, Env.user.selectedPlaneState.appliedUpgradesIds));
 			
 			if (Env.user.selectedPlaneState.GetPlaneState() == PlaneState.NoActions)

@@ -17,13 +17,13 @@ namespace ZenriRo.WarOfPlanes
 			// unconditionally.
 			if (musicCheckBox != null && soundCheckBox != null && notificationsCheckBox != null)
 			{
+				// Runs before subscribing, so showing the saved values fires no handler; the
+				// options are already applied at scene start by LoadOptions.
+				SetCurrentOptions();
+				
 				musicCheckBox.CheckChanged += OnMusicToggle;
 				soundCheckBox.CheckChanged += OnSoundToggle;
 				notificationsCheckBox.CheckChanged += OnNotificationsToggle;
-			
-				// Runs after subscribing, so setting IsChecked fires the handlers and re-saves and
-				// re-applies each value.
-				SetCurrentOptions();
 			}
 			CheckForGamepads();
 			

@@ -69,7 +69,7 @@ namespace ZenriRo.WarOfPlanes
 		}
 
 
-		public static void InputStringMsgBox(string	text, Action<string> okDelegate, Action nokDelegate = null, bool notNullReturn = false)
+		public static void InputStringMsgBox(string	text, Action<string> okDelegate, Action nokDelegate = null, bool notNullReturn = true)
 		{
 			DrawPopUp("Popups/EnterTextPopup", text, okDelegate, nokDelegate, notNullReturn);
 		}
