@@ -226,15 +226,21 @@ public class MatchTests : IDisposable
         Assert.True(EngineHost.RunUntil(() => EngineHost.loadedLevels.Last() == "Planes_Shop_UI", 10));
     }
 
-    [Fact]
-    public void TimeRunsOut_DrawWhenPowersAreEqual()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TimeRunsOut_DrawWhenPowersAreEqual_LossWhenBehind(bool behind)
     {
         PlayToMap();
+        if (behind)
+            BombingSetup.instance.GetTeamSetupedDestructibles(mode.userPlayer.team.teamName)[0].Destruct(-1);
         EngineHost.frameTime = 1f;
         Assert.True(EngineHost.RunUntil(() => mode.state == GameModeState.GameOver, 400));
-        Assert.Equal(GameResultState.Draw, mode.gameResults.gameState);
+        Assert.Equal(behind ? GameResultState.Lose : GameResultState.Draw, mode.gameResults.gameState);
         Assert.Equal(GameWinReason.Timeout, mode.gameResults.winReason);
         Assert.Equal("0 : 00", Text(GameObject.Find("UI Root"), "ScorePanel/Label"));
+        if (behind)
+            Assert.Equal("time_out", ScreenBuilder.Find<dfLabel>(GameObject.Find("UI Root"), "InfoLabel").Text);
     }
 
     [Fact]

@@ -411,6 +411,13 @@ public class PlaneBattleTests : System.IDisposable
 
         Assert.True(EngineHost.RunUntil(() => plane.destructible.health < plane.destructible.maxHealth, 400));
         Assert.True(Vector3.Angle(botPlane.flightController.direction, plane.transform.position - botPlane.transform.position) < 30);
+
+        // Its only target shot down mid-burst, the bot holds its fire.
+        int shots = 0;
+        botPlane.weaponController.GetWeaponInSlot(WeaponSlot.Gun).projectileDropped += (w, id, pos, dir) => shots++;
+        plane.destructible.Destruct(-1);
+        EngineHost.RunFrames(200);
+        Assert.Equal(0, shots);
     }
 
     [Fact]

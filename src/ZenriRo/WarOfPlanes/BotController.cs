@@ -157,6 +157,8 @@ namespace ZenriRo.WarOfPlanes
 			if (_currentAIFireAction != null)
 			{
 				_currentAIFireAction.Stop();
+				_warPlane.weaponController.StopFire(WeaponSlot.Gun);
+				_warPlane.weaponController.StopFire(WeaponSlot.Bomb);
 			}
 			_currentAIFireAction = null;
 		}

@@ -149,7 +149,7 @@ namespace ZenriRo.WarOfPlanes
         /// <summary>
         /// The game ends on timeout, disconnect or any team reaching zero power. The team with more
         /// power wins, equal power is a draw. The win reason is Mission while the losing team still
-        /// has planes, Kills otherwise, and Disconnect is kept once set.
+        /// has planes, Kills otherwise, and Disconnect or Timeout is kept once set.
         /// </summary>
         private void CheckWinByTeamPower(bool forceGameover)
         {
@@ -167,7 +167,7 @@ namespace ZenriRo.WarOfPlanes
                 if (power1 < power2)
                 {
                     _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team2 ? GameResultState.Win : GameResultState.Lose;
-                    if (_gameResults.winReason != GameWinReason.Disconnect)
+                    if (_gameResults.winReason != GameWinReason.Disconnect && _gameResults.winReason != GameWinReason.Timeout)
                     {
                         _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team1) > 0f ? GameWinReason.Mission : GameWinReason.Kills;
                     }
@@ -175,7 +175,7 @@ namespace ZenriRo.WarOfPlanes
                 else if (power1 > power2)
                 {
                     _gameResults.gameState = this.userPlayer.team.teamName == TeamNames.Team1 ? GameResultState.Win : GameResultState.Lose;
-                    if (_gameResults.winReason != GameWinReason.Disconnect)
+                    if (_gameResults.winReason != GameWinReason.Disconnect && _gameResults.winReason != GameWinReason.Timeout)
                     {
                         _gameResults.winReason = GetTeamPlanesPower(TeamNames.Team2) > 0f ? GameWinReason.Mission : GameWinReason.Kills;
                     }
