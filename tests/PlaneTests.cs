@@ -96,6 +96,7 @@ public class PlaneTests
         dropper.transform.localPosition = Vector3.zero;
         dropper._bombPrefab = bombPrefab; dropper._reloadTime = 0.1f; dropper._rateOfFire = 1; dropper._safeTimeForBomb = 0.2f;
         var bunker = Target("bunker", new Vector3(0, 0, 0), 100);
+        new GameObject("roof").AddComponent<BoxCollider>().transform.parent = bunker.transform;
 
         var win = new GameObject("mission").AddComponent<WinConditionChecker>();
         win.objectsToDestroyPrimary = new[] { plane2.gameObject, bunker.gameObject };
@@ -109,6 +110,8 @@ public class PlaneTests
         gun.Enable(false);
         dropper.Enable(true);
         Assert.True(EngineHost.RunUntil(() => !bunker.gameObject.activeSelf, 60));
+        // One bomb takes the bunker's two parts as one hit.
+        Assert.Equal(0, bunker._health);
 
         EngineHost.QueueButton("WIN!");
         EngineHost.RunFrames(2);
@@ -362,13 +365,21 @@ public class PlaneBattleTests : System.IDisposable
         IPlayer enemy = mode.players.First(p => p.team.isEnemy);
         WarPlane target = Place(enemy, new Vector3(10, 40, 0), Vector3.left, false);
         WarPlane plane = Place(user, new Vector3(0, 40, 0), Vector3.right, false);
+        // A gun set after the owner and the owner's shared seed takes the team mask and the seed.
+        plane.GetComponent<PhotonView>().RPC("SetRandomSeedRPC", PhotonTargets.All, 7);
+        plane.weaponController.SetWeapon(WeaponSlot.Gun, user.finalPlaneCfg.gunCfg);
+        IProjectileWeapon gun = plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun);
+        var shots = new System.Collections.Generic.List<Vector3>();
+        gun.projectileDropped += (w, id, pos, dir) => shots.Add(dir);
         int destroyer = -2;
         target.destructible.destroyedEvent += (d, id) => destroyer = id;
-        float damage = plane.weaponController.GetWeaponInSlot(WeaponSlot.Gun).damage;
+        float damage = gun.damage;
 
         ScreenBuilder.Find<dfButton>(_hud, "ButtonGuns").DoMouseDown();
         Assert.True(EngineHost.RunUntil(() => target.destructible.health < target.destructible.maxHealth, 20));
         Assert.Equal(target.destructible.maxHealth - damage, target.destructible.health);
+        float half = user.finalPlaneCfg.gunCfg.projectileCone / 2;
+        Assert.Equal(Quaternion.Euler(0, 0, -half + 2 * half * (float)new System.Random(7).NextDouble()) * gun.jointTransform.forward, shots[0]);
         Assert.True(EngineHost.RunUntil(() => target.destructible.isDestructed, 400));
         Assert.Equal(user.id, destroyer);
     }
@@ -384,6 +395,13 @@ public class PlaneBattleTests : System.IDisposable
         float fall = 6 - 3 - (target.transform.position.y + 2);
         float lead = (cfg.flightParameters.speed + cfg.bombCfg.projectileSpeed) * Mathf.Sqrt(2 * fall / cfg.bombCfg.projectileGravity);
         Place(user, new Vector3(target.transform.position.x - lead, 6, 0), Vector3.right, true);
+        // A hut of two parts beside the target takes the blast once.
+        var hut = new GameObject("hut");
+        Child<BoxCollider>(hut, "wall");
+        Child<BoxCollider>(hut, "roof");
+        hut.transform.position = target.transform.position + new Vector3(0, 0, 4);
+        Destructible hutHealth = hut.AddComponent<Destructible>();
+        hutHealth.Init(1.5f * cfg.bombCfg.damage, new[] { 1f, 1f, 1f });
 
         dfButton bombs = ScreenBuilder.Find<dfButton>(_hud, "ButtonBombs");
         bombs.DoMouseDown();
@@ -391,6 +409,7 @@ public class PlaneBattleTests : System.IDisposable
         bombs.DoMouseUp();
         Assert.Equal(cfg.bombCfg.clipSize - 1, user.warPlane.weaponController.GetWeaponInSlot(WeaponSlot.Bomb).clipAmount);
         Assert.True(EngineHost.RunUntil(() => target.isDestructed, 60));
+        Assert.Equal(0.5f * cfg.bombCfg.damage, hutHealth.health);
     }
 
     [Fact]
@@ -442,6 +461,11 @@ public class PlaneBattleTests : System.IDisposable
         WarPlane watched = CameraController.instance.targetObjectTransform.GetComponent<WarPlane>();
         Assert.Same(user.team, watched.owner.team);
         Assert.False(watched.destructible.isDestructed);
+
+        // A plane with no owner crashes as well.
+        WarPlane stray = Place(mate, new Vector3(50, -19.5f, 0), Vector3.down, true);
+        stray.owner = null;
+        Assert.True(EngineHost.RunUntil(() => stray.destructible.isDestructed, 5));
     }
 
     [Fact]

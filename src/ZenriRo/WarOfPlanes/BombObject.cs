@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 namespace ZenriRo.WarOfPlanes
 {
@@ -22,6 +23,8 @@ namespace ZenriRo.WarOfPlanes
         private Vector3 _currentSpeedVector = new Vector3(0.0f, -1.0f, 0.0f);
         private Transform _thisGOTransform;
         private float _currentSafeCounter = 0.0f;
+        private List<OldDestructible> _damagedDestructibles = new List<OldDestructible>();
+        private bool _isExploded = false;
 
 
         private Vector3 _currentObjDirection;
@@ -95,26 +98,30 @@ namespace ZenriRo.WarOfPlanes
             for (int i = 0; i < hitColliders.Length; i++)
             {
                 // The bomb is destroyed while handling the first collider, but the loop still
-                // damages every collider in range, and each one spawns an explosion effect.
+                // damages each destructible in range once, and only the first collider spawns the
+                // explosion effect.
                 ExplodeTarget(hitColliders[i].gameObject);
             }
         }
 
         private void ExplodeTarget(GameObject target)
         {
-            // Several colliders on one plane resolve to the same root destructible, so a plane can
-            // be hit more than once by one bomb.
+            // Several colliders on one plane resolve to the same root destructible, which one
+            // bomb hits once.
             OldDestructible destractible = OldDestructible.GetDestructibleForObject(target);
 
-            if (destractible != null)
+            if (destractible != null && _damagedDestructibles.Contains(destractible) == false)
             {
+                _damagedDestructibles.Add(destractible);
                 destractible.GetHit(_damageInfo);
             }
 
-            if (_explosionPrefab != null)
+            if (_explosionPrefab != null && _isExploded == false)
             {
                 Instantiate(_explosionPrefab, gameObject.transform.position, transform.rotation);
             }
+
+            _isExploded = true;
 
             Destroy(gameObject);
         }

@@ -48,7 +48,7 @@ namespace ZenriRo.WarOfPlanes
 				{
 					// Resetting the previous position stops a switch of target from reading as a
 					// jump in speed.
-					_prevPos = _targetObjectTransform.position;
+					_prevPos = _targetObjectTransform.position + positionOffset;
 				}
 			}
 		}

@@ -343,6 +343,8 @@ namespace ZenriRo.WarOfPlanes {
 		
 		private void MakeDamageByExplosion(Vector3 pos) {
 			Collider[] ss = Physics.OverlapSphere(pos, _projectileExplosionRadius, _hitMask);
+			// A Destructible with several colliders in the blast is hit once.
+			HashSet<Destructible> damaged = new HashSet<Destructible>();
 			foreach(Collider col in ss) {
 				Destructible destructible = null;
 				if(_cachedDestructibles.ContainsKey(col)) {
@@ -353,7 +355,7 @@ namespace ZenriRo.WarOfPlanes {
 					_cachedDestructibles[col] = destructible;
 				}
 				
-				if(destructible != null) {
+				if(destructible != null && damaged.Add(destructible)) {
 	 				DamageInfo damageInfo = new DamageInfo();
 	 				damageInfo.weapon = this;
 	                damageInfo.damage = damage;	

@@ -127,12 +127,12 @@ namespace ZenriRo.WarOfPlanes
         private void OnBorderHit(LevelBorders.HitInfo hit)
         {
             // Only a pure Bottom hit with the start at or below the bottom border destroys the
-            // plane. A combined flag such as Bottom|Left fails the == test. The owner must be set
-            // here.
+            // plane. A combined flag such as Bottom|Left fails the == test. With no owner, the
+            // destroyer id is -1.
             if (hit.hitBorders == LevelBorders.HitInfo.HitBorders.Bottom
                 && hit.toBordersDistances.y <= 0.0f && _destructible != null)
             {
-                _destructible.Destruct(_ownerPlayer.id);
+                _destructible.Destruct(_ownerPlayer != null ? _ownerPlayer.id : -1);
             }
         }
     }

@@ -29,6 +29,7 @@ namespace ZenriRo.WarOfPlanes {
 					// with the enum values.
 					_weaponsHitMask = _hitLayers[(int)_ownerPlayer.team.teamName];
 				}
+				InitWeaponArray();
 				foreach(IWeapon weapon in _weapons) {
 					if(weapon == null) continue;
 					weapon.ownerPlayer = _ownerPlayer;
@@ -111,11 +112,10 @@ namespace ZenriRo.WarOfPlanes {
 			// AddComponent runs Awake at once, so jointTransform is ready before Setup.
 			ProjectileWeapon weapon = parent.gameObject.AddComponent<ProjectileWeapon>();
 			weapon.Setup(this, (int)slot, weaponCfg);
-			// Assigned before the mask is cleared, so this new weapon hits nothing until
-			// ownerPlayer is set again.
 			weapon.ownerPlayer = ownerPlayer;
-			//by default every weapon cant hit nothing
-			weapon.hitMask = 0;
+			weapon.SetRandomSeed(_randomSeed);
+			//by default every weapon cant hit nothing, until an owner gives the team mask
+			weapon.hitMask = _weaponsHitMask == 0 || weapon.weaponClass != WeaponClass.Bomb ? _weaponsHitMask : _hitLayers[0];
 			
 			weapon.projectileDropped += OnProjectileDropped;
 			weapon.projectileRemoved += OnProjectileRemoved;
@@ -127,12 +127,13 @@ namespace ZenriRo.WarOfPlanes {
 		}	
 		
 		public IProjectileWeapon GetWeaponInSlot(WeaponSlot slot) {
-			// Throws before the first SetWeapon, because _weapons is still null then.
+			// Null before the first SetWeapon, because _weapons is still null then.
+			if(_weapons == null) return null;
 			return _weapons[(int)slot];
 		}
 		
 		public bool HasWeaponInSlot(WeaponSlot slot) {
-			if(_weapons[(int)slot] != null) { return true; };
+			if(_weapons != null && _weapons[(int)slot] != null) { return true; };
 			return false;
 		}
 		
@@ -203,8 +204,8 @@ namespace ZenriRo.WarOfPlanes {
 		[RPC]
 		private void SetRandomSeedRPC(int seed) {
 			_randomSeed = seed;	
-			// A seed that arrives before any weapon exists is stored but not applied to weapons
-			// added later.
+			// A seed that arrives before any weapon exists is stored, and SetWeapon applies it to
+			// weapons added later.
 			if(_weapons == null) return;
 			for(int i=0;i<_weapons.Length;++i) {
 				if(_weapons[i] != null) _weapons[i].SetRandomSeed(seed);
