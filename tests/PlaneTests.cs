@@ -99,9 +99,14 @@ public class PlaneTests
 
         var win = new GameObject("mission").AddComponent<WinConditionChecker>();
         win.objectsToDestroyPrimary = new[] { plane2.gameObject, bunker.gameObject };
-        win.objectsToDestroySecondary = win.objectsToDestroyPrimary;
+        win.objectsToDestroySecondary = new GameObject[0];
         win.planeToSave = plane;
-        win.objectsToSave = new[] { plane };
+        win.objectsToSave = new GameObject[0];
+        // Empty lists decide nothing: neither button is drawn yet.
+        EngineHost.QueueButton("WIN!");
+        EngineHost.QueueButton("You loose!");
+        EngineHost.RunFrame();
+        Assert.Empty(EngineHost.loadedLevels);
 
         gun.Enable(true);
         Assert.True(EngineHost.RunUntil(() => !plane2.gameObject.activeSelf, 40));
@@ -130,12 +135,22 @@ public class PlaneTests
         ai._planeTargetTag = "Enemy";
         ai._chanceToSelectPlaneAboveGroung = 1;
         ai._chanceToShoot = 1;
-        ai._distanceToReactPlanes = ai._distanceToShoot = 1000;
-        ai._lostDistance = 10000;
+        ai._distanceToReactPlanes = ai._distanceToShoot = 20;
 
         Assert.True(EngineHost.RunUntil(() => gun.IsEnabled(), 100));
         Vector3 toEnemy = (enemy.transform.position - plane.transform.position).normalized;
         Assert.True(Vector3.Dot(flight.GetGurrentDirection(), toEnemy) > 0);
+        enemy.gameObject.SetActive(false);
+        EngineHost.RunFrames(2);
+        Assert.False(gun.IsEnabled());
+
+        // Random pilots flying at once each pick their own heading.
+        var random1 = new GameObject("random1").AddComponent<PlaneController>();
+        var random2 = new GameObject("random2").AddComponent<PlaneController>();
+        random1.gameObject.AddComponent<TestRandomAI>();
+        random2.gameObject.AddComponent<TestRandomAI>();
+        EngineHost.RunFrames(10);
+        Assert.NotEqual(random1.GetGurrentDirection(), random2.GetGurrentDirection());
     }
 }
 
@@ -227,6 +242,7 @@ public class PlaneBattleTests : System.IDisposable
     {
         GameObject root = ScreenKit.Shop();
         ScreenBuilder.Find<Transform>(root, "planeSpawnPosition").position = new Vector3(-30, 0, 0);
+        ScreenBuilder.Find<Transform>(root, "planeSpawnPosition").rotation = Quaternion.Euler(0, 90, 0);
         ScreenBuilder.Find<Transform>(root, "planeDestroyPosition").position = new Vector3(30, 0, 0);
         return root;
     }
@@ -442,6 +458,12 @@ public class PlaneBattleTests : System.IDisposable
         WarPlane watched = CameraController.instance.targetObjectTransform.GetComponent<WarPlane>();
         Assert.Same(user.team, watched.owner.team);
         Assert.False(watched.destructible.isDestructed);
+
+        user.Spawn(null);
+        Assert.True(EngineHost.RunUntil(() => user.warPlane != plane, 10));
+        EngineHost.RunFrame();
+        Assert.False(ScreenBuilder.Find<dfPanel>(_hud, "DeathCameraPanel").IsVisible);
+        Assert.True(ScreenBuilder.Find<dfPanel>(_hud, "ControlsPanel").IsVisible);
     }
 
     [Fact]
@@ -479,6 +501,9 @@ public class PlaneBattleTests : System.IDisposable
         Assert.Equal(Env.user.selectedPlane.id, plane.constructionCfg.id);
         Assert.NotNull(plane.visual.GetComponent<MeshRenderer>());
         Vector3 shopPos = ScreenBuilder.Find<Transform>(_shop, "planeShopPosition").position;
+        float away = (plane.transform.position - shopPos).magnitude;
+        EngineHost.RunFrame();
+        Assert.True((plane.transform.position - shopPos).magnitude < away);
         Assert.True(EngineHost.RunUntil(() => plane.transform.position == shopPos, 40));
 
         Assert.True(ScreenBuilder.Find<dfButton>(_shop, "LeftSelectButton").DoClick());

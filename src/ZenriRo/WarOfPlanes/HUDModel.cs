@@ -263,13 +263,16 @@ namespace ZenriRo.WarOfPlanes
 
  
 		/// <summary>
-		/// Hooks damage and weapon events on each newly spawned user plane, fills in the starting
-		/// values, places ground-target markers and starts recording.
+		/// Hooks damage and weapon events on each newly spawned user plane, swaps the death-camera
+		/// panel back for the controls, fills in the starting values, places ground-target markers
+		/// and starts recording.
 		/// </summary>
 		void OnUserPlaneSpawned( IPlayer userPlayer )
 		{
 			Debug.Log( "OnUserPlaneSpawned" );
 			_userWarPlane = userPlayer.warPlane;
+			_destroyCameraPanel.IsVisible = false;
+			ShowPlayerControls( true );
 
 			_userWarPlane.destructible.damageEvent += OnUserPlaneDamage;
 

@@ -36,9 +36,8 @@ namespace ZenriRo.WarOfPlanes
             {
                 Vector3 move = _direction * _speed * Time.deltaTime;
                 _pathLength += move.magnitude;
-                // Translate moves in the object's local space by default, so direction is read
-                // along its own axes.
-                _goTransform.Translate(move);
+                // The direction is in world space, whatever the object's rotation.
+                _goTransform.Translate(move, Space.World);
             }
 
             if (Time.time > _flyByEndTime && _destroyOnTheEnd)

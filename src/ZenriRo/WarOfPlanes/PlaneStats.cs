@@ -140,12 +140,12 @@ namespace ZenriRo.WarOfPlanes
 		/// exactly, with case counting. If no node matches, the current values stay. Every plane
 		/// node checked up to the match needs a "type" attribute, or the lookup throws.
 		/// </summary>
-		public void LoadStatsFromXMLByName(string xmlPath, string planeTypeName)
+		public void LoadStatsFromXMLByName(string xmlText, string planeTypeName)
 		{
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			// With no resolver, external DTDs and entities are not fetched during the load.
 			doc.XmlResolver = null;
-			doc.Load(xmlPath);
+			doc.LoadXml(xmlText);
 			System.Xml.XmlNodeList nodes = doc.SelectNodes("planes/plane");
 			foreach (System.Xml.XmlNode node in nodes)
 			{

@@ -200,6 +200,12 @@ namespace ZenriRo.WarOfPlanes
             if (_target != null)
                 return;
 
+            // A lost target stops both weapons; the next target's shot check turns one on again.
+            if (_machineGuns != null)
+                _machineGuns.Enable(false);
+            if (_bombDopper != null)
+                _bombDopper.Enable(false);
+
             float chanceToSelect = UnityEngine.Random.Range(0f, 1f);
 
             if (chanceToSelect < _chanceToSelectPlaneAboveGroung)
@@ -293,7 +299,7 @@ namespace ZenriRo.WarOfPlanes
         float GetDistanceBetween2Points(Vector3 point1, Vector3 point2)
         {
             Vector3 diff = point1 - point2;
-            float curDistance = diff.sqrMagnitude;
+            float curDistance = diff.magnitude;
             return curDistance;
         }
 

@@ -30,9 +30,9 @@ namespace ZenriRo.WarOfPlanes
             }
 
             PlaneStats usPlaneStat = new PlaneStats();
-            // The stats file is read from the project data folder at run time, and the entry named
-            // "jap_1" is the only one spawned here.
-            usPlaneStat.LoadStatsFromXMLByName(Application.dataPath + "/Resources/Configs/XML/Planes/planes.xml", "jap_1");
+            // The stats file ships in Resources (planes.xml loads as a TextAsset), and the entry
+            // named "jap_1" is the only one spawned here.
+            usPlaneStat.LoadStatsFromXMLByName(((TextAsset)Resources.Load("Configs/XML/Planes/planes")).text, "jap_1");
             SpawnPlaneWithStats(usPlaneStat);
 
         }

@@ -21,8 +21,6 @@ namespace  ZenriRo.WarOfPlanes
 
             currentTimeCounter -= Time.deltaTime;
 
-            UnityEngine.Random.seed = (int)Time.timeSinceLevelLoad;
-
             if (currentTimeCounter < 0)  
             {
                 currentTimeCounter = UnityEngine.Random.Range(0, timeToRethink);

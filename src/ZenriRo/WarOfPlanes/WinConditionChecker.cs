@@ -35,7 +35,7 @@ namespace ZenriRo.WarOfPlanes
                     objectsDestoyed++;
             }
 
-            if (objectsDestoyed == objectsToDestroy.Length)
+            if (objectsToDestroy.Length > 0 && objectsDestoyed == objectsToDestroy.Length)
                 return true;
 
             return false;
@@ -76,7 +76,7 @@ namespace ZenriRo.WarOfPlanes
                 }
             }
 
-            if (gameLoose == true)
+            if (gameLoose == true && gameWin == false)
             {
                 if (GUI.Button(new Rect(Screen.width / 2 - 50, Screen.height / 2 - 40, 120, 80), "You loose!") == true)
                 {
