@@ -29,7 +29,12 @@ using UnityEngine;
         private void OnUpdateClick(dfControl control, dfMouseEventArgs mouseEvent)
         {
             //update and quit
-            Application.OpenURL(updateUrlAndroid);
+            string updateUrl = updateUrlAndroid;
+            if (Application.platform == RuntimePlatform.IPhonePlayer)
+                updateUrl = updateUrlIOS;
+            else if (Application.platform == RuntimePlatform.WindowsPlayer)
+                updateUrl = updateUrlWindows;
+            Application.OpenURL(updateUrl);
             // Quits right after opening the update page, so the running build isn't used further.
             Application.Quit();
 		}

@@ -8,9 +8,8 @@ public class WOPAnalytic
         var debugText = string.Empty;
         if (UnityEngine.Debug.isDebugBuild)
             debugText = "[Debug]:";
-        // Truncates rather than rounds, so 4.99 becomes 499 cents and a float just under a whole
-        // cent loses that cent.
-        var cents = (int)(usdCost*100);
+        // Rounds to the nearest cent, so a float just under a whole cent keeps that cent.
+        var cents = UnityEngine.Mathf.RoundToInt(usdCost*100);
 
         // The business event is sent in cents; debug builds prefix the event id so test purchases
         // can be told apart from real ones.
@@ -63,9 +62,7 @@ public class WOPAnalytic
         GA.API.Design.NewEvent(string.Format("Battle:Result:Frags:{0}", planeId), userResult.kills - userResult.teammatesKills);
         GA.API.Design.NewEvent(string.Format("Battle:Result:FriendlyFrags:{0}", planeId), userResult.teammatesKills);
         GA.API.Design.NewEvent(string.Format("Battle:Result:EnemyGround:{0}", planeId), userResult.gameGoodActions);
-        // Good and bad actions share the EnemyGround event id, so the two values land in the same
-        // event and cannot be told apart by name.
-        GA.API.Design.NewEvent(string.Format("Battle:Result:EnemyGround:{0}", planeId), userResult.gameBadActions);
+        GA.API.Design.NewEvent(string.Format("Battle:Result:FriendlyGround:{0}", planeId), userResult.gameBadActions);
         GA.API.Design.NewEvent(string.Format("Battle:Result:{0}:{1}", userResult.planeDestroyed ? "Killed" : "Alive", planeId));
     }
 

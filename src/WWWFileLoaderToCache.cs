@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using UnityEngine;
@@ -189,15 +190,15 @@ public class WWWFileLoaderToCache : MonoBehaviour
         float revision = -1;
         char[] delimiterChars = { ' ', ',', '\"', ':', '\t', '\n', '\\', '/', '<', '>' };
 
-        string[] words = text.Split(delimiterChars);
+        string[] words = text.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
-        for (int w = 0; w < words.Length; w++)
+        for (int w = 0; w < words.Length - 1; w++)
         {
             if (words[w] == keyWord)
             {
                 Debug.Log("Found key word " + words[w] + "  " + words[w + 1]);
 
-                return float.Parse(words[w + 1]);
+                return float.Parse(words[w + 1], CultureInfo.InvariantCulture);
             }
         }
         return revision;
@@ -348,7 +349,7 @@ public class WWWFileLoaderToCache : MonoBehaviour
         if (_downloader == null)
             return;
 
-        _currentProgress = _downloader.progress * (_currentFileIndex + 1) * _progresChanks;
+        _currentProgress = (_currentFileIndex + _downloader.progress) * _progresChanks;
         UpdateText(string.Format("{0}  {1:0}{2}", "download: ", _currentProgress * 100, "%"));
 
         if (_downloader.isDone && _currentFileIndex < _filesForDownload.Length)

@@ -45,9 +45,15 @@ public class ConfigsTests
 		byte[] xls = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources/DefaultConfigs/Game.xls.bytes"));
 		byte[] from = Encoding.Unicode.GetBytes("Heavy Bomber"), to = Encoding.Unicode.GetBytes("Night Bomber");
 		to.CopyTo(xls, xls.AsSpan().IndexOf(from));
+		// Two cells left empty: the game mode's scenes and the id of the second flight row (LABEL record 0x204 made BLANK 0x201).
+		foreach (string cell in new[] { "Map_Bombing_01", "fp_stormer" })
+			xls[xls.AsSpan().LastIndexOf(Encoding.Unicode.GetBytes(cell)) - 13] = 0x01;
 		File.WriteAllBytes(Path.Combine(folder, "Game.xls"), xls);
 
-		Assert.Equal("Night Bomber", Load(folder).GetConfig<PlaneCfg>("p_bomber").uiName);
+		GameConfigs loaded = Load(folder);
+		Assert.Equal("Night Bomber", loaded.GetConfig<PlaneCfg>("p_bomber").uiName);
+		Assert.Null(loaded.GetConfig<GameModeCfg>("bombing").scenes);
+		Assert.Same(loaded.GetConfig<PlaneMovementCfg>("fp_bomber"), loaded.GetConfig<PlaneCfg>("p_bomber").flightParameters);
 		Assert.Equal("Heavy Bomber", Load(Path.Combine(folder, "missing")).GetConfig<PlaneCfg>("p_bomber").uiName);
 		Directory.Delete(folder, true);
 	}

@@ -200,6 +200,10 @@ public class MatchTests : IDisposable
         Assert.Equal(GameResultState.Win, result.gameState);
         Assert.Equal(GameWinReason.Mission, result.winReason);
         Assert.Equal(2, result.userResult.gameGoodActions);
+        string plane = Env.user.selectedPlane.id;
+        // The battle end report: destroyed enemy targets and own ones under their own events.
+        Assert.Equal(new[] { 2f }, GA.API.Design.events.Where(e => e.Key == "Battle:Result:EnemyGround:" + plane).Select(e => e.Value));
+        Assert.Equal(new[] { 0f }, GA.API.Design.events.Where(e => e.Key == "Battle:Result:FriendlyGround:" + plane).Select(e => e.Value));
 
         float xp = Env.user.currentXP;
         float vp = Env.user.victoryPointsAmount; int wins = Env.user.winCounts;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,6 +21,8 @@ public class StartTests : IDisposable
 	private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
 	private readonly List<string> _requests = new List<string>();
 
+	private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
 	public StartTests()
 	{
 		ScreenKit.World();
@@ -27,6 +30,7 @@ public class StartTests : IDisposable
 
 	public void Dispose()
 	{
+		CultureInfo.CurrentCulture = _culture;
 		if (_http != null) _http.Close();
 		if (Directory.Exists(EngineHost.persistentDataPath)) Directory.Delete(EngineHost.persistentDataPath, true);
 	}
@@ -82,10 +86,15 @@ public class StartTests : IDisposable
 		EngineHost.RunFrame();
 	}
 
-	[Fact]
-	public void FirstStartMakesTheDefaultProfileAndTheServerUser()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void FirstStartMakesTheDefaultProfileAndTheServerUser(bool skipDownload)
 	{
-		StartToShop(null);
+		FirstScene(null).skipDownload = skipDownload;
+		EngineHost.RunUntil(() => EngineHost.loadedLevels.Contains("Planes_Shop_UI"), 40);
+		EngineHost.RunFrame();
+		Assert.Equal(new[] { "LoadingScreen", "Planes_Shop_UI" }, EngineHost.loadedLevels);
 
 		GameGlobalsCfg globals = Env.configs.globals;
 		Assert.Equal(1, Env.user.level);
@@ -99,10 +108,14 @@ public class StartTests : IDisposable
 		Assert.Empty(EngineHost.exceptions);
 	}
 
-	[Fact]
-	public void DownloaderCachesConfigsFromServerAndSkipsUnchangedRevision()
+	[Theory]
+	[InlineData("Revision 3 MinVersion 0.1", "en-US")]
+	[InlineData("{\"Revision\": 3, \"MinVersion\": \"0.1\"}", "en-US")]
+	[InlineData("Revision 3 MinVersion 0.1", "de-DE")]
+	public void DownloaderCachesConfigsFromServerAndSkipsUnchangedRevision(string meta, string culture)
 	{
-		string url = Serve("Revision 3 MinVersion 0.1");
+		CultureInfo.CurrentCulture = new CultureInfo(culture);
+		string url = Serve(meta);
 		// With no usable bundled workbook, configs can only come from the download.
 		EngineHost.RegisterResource("DefaultConfigs/Game.xls", new TextAsset());
 		StartToShop(url);

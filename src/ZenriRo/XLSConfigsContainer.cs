@@ -60,9 +60,10 @@ namespace ZenriRo
     {
       if (!File.Exists(filePath))
         return false;
-      FileStream fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read);
-
-      return AddXLSConfig(fileStream);
+      using (FileStream fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read))
+      {
+        return AddXLSConfig(fileStream);
+      }
     }
 
     public bool AddXLSAsset(string assetPath)
@@ -199,8 +200,8 @@ namespace ZenriRo
         {
           foreach (object config in configSheet.Value)
           {
-            // A config whose key field is null throws here instead of being skipped.
-            if ((idField.GetValue(config) as string).Equals(id))
+            string confID = idField.GetValue(config) as string;
+            if (confID != null && confID.Equals(id))
             {
               return config as T;
             }
@@ -363,7 +364,8 @@ namespace ZenriRo
         {
           foreach (object config in configSheet.Value)
           {
-            if ((idField.GetValue(config) as string).Equals(id))
+            string confId = idField.GetValue(config) as string;
+            if (confId != null && confId.Equals(id))
             {
               return config;
             }
@@ -571,7 +573,12 @@ namespace ZenriRo
       {
         Type elementType = fieldType.GetElementType();
         if (elementType == typeof(string))
-          return (obj) => { field.SetValue(obj, _excelReader.GetString(columnIdx).Split(';')); };
+          return (obj) =>
+          {
+            string line = _excelReader.GetString(columnIdx);
+            if (line != null)
+              field.SetValue(obj, line.Split(';'));
+          };
 
         return (obj) =>
         {

@@ -47,9 +47,7 @@ namespace ZenriRo.WarOfPlanes
         {
             var names = QualitySettings.names;
             var midLevelIndex = (int)(names.Length / 2f);
-            // Applies the level one above the one named in the log; with 6 levels the log shows
-            // index 3 but index 4 is set.
-            QualitySettings.SetQualityLevel((int)(names.Length / 2f) + 1, true);
+            QualitySettings.SetQualityLevel(midLevelIndex, true);
             Debug.Log("Set medium quality: " + names[midLevelIndex]);
         }
 

@@ -32,14 +32,14 @@ namespace ZenriRo.WarOfPlanes
 
             Env.ads.InitAds();
 
-            if (cacheDownloader != null)
+            if (cacheDownloader != null && !skipDownload)
             {
                 cacheDownloader.downloadFinished += OnDownloadComplete;
                 cacheDownloader.downloadError += OnDownloadError;
 
                 cacheDownloader.needUpdate += OnNeedUpdate;
             }
-            else StartGame(null);
+            else if (!skipDownload) StartGame(null);
 
             if (disableSleep)
                 Screen.sleepTimeout = -1;

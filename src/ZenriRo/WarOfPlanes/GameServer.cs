@@ -341,7 +341,7 @@ namespace ZenriRo.WarOfPlanes
 
         /// <summary>
         /// Only checks whether a session is cached locally and never contacts the server. A missing
-        /// user is reported as AccountAlreadyLinked, not UserNotLogged.
+        /// user is reported as UserNotLogged.
         /// </summary>
         public void LoginSavedUser(Action onSuccess, Action<ErrorCode> onError)
         {
@@ -353,7 +353,7 @@ namespace ZenriRo.WarOfPlanes
             else
             {
                 if (onError != null)
-                    onError(ErrorCode.AccountAlreadyLinked);
+                    onError(ErrorCode.UserNotLogged);
             }
         }
 
