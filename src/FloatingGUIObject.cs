@@ -49,7 +49,8 @@ public class FloatingGUIObject : MonoBehaviour
         }
 
         _targetTransform = _targetGameObject.transform;
-        _guiCamera = GameObject.Find(uiCameraName).camera;
+        GameObject uiCamera = GameObject.Find(uiCameraName);
+        _guiCamera = uiCamera != null ? uiCamera.camera : null;
         _worldCamera = Camera.main;
 
         _previousScale = transform.localScale;

@@ -16,6 +16,7 @@ public class BinderTests
         {
             [BindToLabelText("NameLabel")] public string name = "empty";
             [BindGetComponent(typeof(dfPanel))] public dfPanel panel;
+            [BindGetTransform] public Transform frame;
         }
 
         [BindGetComponent(typeof(dfLabel), "ScorePanel/Label")] public dfLabel scoreLabel;
@@ -47,6 +48,7 @@ public class BinderTests
         Assert.Same(root.transform.Find("OkButton").gameObject, screen.okObject);
         Assert.Equal("Victory", ScreenBuilder.Find<dfLabel>(root, "CaptionLabel").Text);
         Assert.Same(root.transform.Find("Line2").GetComponent<dfPanel>(), screen.lines[1].panel);
+        Assert.Same(root.transform.Find("Line2"), screen.lines[1].frame);
         screen.lines[1].name = "Bob";
         Assert.Equal("empty", root.transform.Find("Line2/NameLabel").GetComponent<dfLabel>().Text);
         screen.Refresh();

@@ -36,6 +36,12 @@ public class PopupTests
         Answer("EnterTextPopup");
         Assert.Equal("Ace", entered);
         Assert.Empty(Open("EnterTextPopup"));
+        // Cancel needs no input.
+        bool cancelled = false;
+        PopUps.InputStringMsgBox(LocalizationUtil.Localize("#input_name_promt"), s => entered = s, () => cancelled = true, true);
+        Answer("EnterTextPopup", ok: false);
+        Assert.True(cancelled);
+        Assert.Empty(Open("EnterTextPopup"));
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class ProfileTests
     {
         Profile();
         bool paid = false;
-        User.SpendSC(200, () => paid = true, null);
+        User.SpendSC(200, () => paid = true, () => Assert.Fail("failed"));
         Assert.True(paid);
         Assert.Equal(300, User.scAmount);
         Assert.Equal("300", PlayerPrefs.GetInt("LocalUser_scAmount").ToString());
@@ -36,7 +36,7 @@ public class ProfileTests
     {
         Profile();
         bool paid = false;
-        User.SpendSC(800, () => paid = true, null);
+        User.SpendSC(800, () => paid = true, () => Assert.Fail("failed"));
         // 300 SC short: round(300 / 100) + 1 crystals, shown on the OK button.
         Assert.Equal("4", Open("HCConvertPopup")[0].okButton.Text);
         Assert.Contains("Not enough coins. Buy", Text("HCConvertPopup"));
@@ -50,10 +50,12 @@ public class ProfileTests
     public void ConvertingCancelledOrShortOfCrystalsSpendsNothing()
     {
         Profile();
-        User.SpendSC(800, () => Assert.Fail("paid"), null);
+        int failed = 0;
+        User.SpendSC(800, () => Assert.Fail("paid"), () => failed++);
         Answer("HCConvertPopup", ok: false);
-        User.SpendSC(2000, () => Assert.Fail("paid"), null);
+        User.SpendSC(2000, () => Assert.Fail("paid"), () => failed++);
         Answer("HCConvertPopup");
+        Assert.Equal(2, failed);
         // 16 crystals needed, 10 held: the bank opens instead.
         Assert.Single(Open("BankPopup"));
         Assert.Equal(500, User.scAmount);
@@ -64,11 +66,13 @@ public class ProfileTests
     public void SpendHCDebitsOrOpensTheBank()
     {
         Profile();
-        User.SpendHC(4, null, null);
+        int failed = 0;
+        User.SpendHC(4, null, () => failed++);
         Assert.Equal(6, User.hcAmount);
         Assert.Empty(Open("BankPopup"));
-        User.SpendHC(7, () => Assert.Fail("paid"), null);
+        User.SpendHC(7, () => Assert.Fail("paid"), () => failed++);
         Assert.Single(Open("BankPopup"));
+        Assert.Equal(1, failed);
         Assert.Equal(6, User.hcAmount);
     }
 
@@ -168,6 +172,10 @@ public class ProfileTests
         User.selectedPlaneState.StartRepair();
         Assert.Equal(1, User.cheaterCounter);
         Advance(61);
+        User.selectedPlaneState.GetPlaneState();
+        Assert.Equal(3, User.cheaterCounter);
+        // A plane with nothing left to do runs no timer: querying it counts nothing.
+        User.selectedPlaneState.SetNoActions();
         User.selectedPlaneState.GetPlaneState();
         Assert.Equal(3, User.cheaterCounter);
     }

@@ -227,8 +227,6 @@ namespace ZenriRo
 		{
 			if(PhotonNetwork.room != null)
 			{
-				PhotonNetwork.LeaveRoom();
-				
 				if(!PhotonNetwork.autoCleanUpPlayerObjects)
 				{
 					PhotonNetwork.CleanUpInstantiationList();
@@ -237,9 +235,11 @@ namespace ZenriRo
 				if(onLeave != null)
 				{
 					// Appended rather than assigned, so several pending LeaveRoom callers are all
-					// notified on OnLeftRoom.
+					// notified on OnLeftRoom; before leaving, as offline mode reports it at once.
 					_tempOnRoomExit += onLeave;
 				}
+				
+				PhotonNetwork.LeaveRoom();
 			}
 			else
 			{

@@ -19,7 +19,6 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, bool>> _pendingLevels = new List<KeyValuePair<string, bool>>();
         static readonly Dictionary<(Type, string), MethodInfo[]> _messages = new Dictionary<(Type, string), MethodInfo[]>();
         internal static readonly List<System.Threading.Tasks.Task> _downloads = new List<System.Threading.Tasks.Task>();
-        static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 
         /// <summary>Seconds one frame advances Time.time (times Time.timeScale).</summary>
         public static float frameTime = 0.05f;
@@ -212,20 +211,6 @@ namespace UnityEngine
             return true;
         }
         static void Report(Exception e) { exceptions.Add(e); Debug.LogException(e); }
-
-        internal static Type FindType(string name)
-        {
-            Type t;
-            if (_types.TryGetValue(name, out t)) return t;
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] all;
-                try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(x => x != null).ToArray(); }
-                t = all.FirstOrDefault(x => (x.Name == name || x.FullName == name) && typeof(Component).IsAssignableFrom(x));
-                if (t != null) break;
-            }
-            return _types[name] = t;
-        }
 
         // ---- coroutines ----
 

@@ -106,12 +106,6 @@ namespace UnityEngine
         public Camera camera { get { return GetComponent<Camera>(); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(string className)
-        {
-            var t = EngineHost.FindType(className);
-            if (t == null) { Debug.LogError("AddComponent asking for invalid class name '" + className + "'"); return null; }
-            return AddComponent(t);
-        }
         public Component AddComponent(Type componentType)
         {
             if (componentType == typeof(Transform) || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)

@@ -82,7 +82,7 @@ namespace SmartBinder.Unity
 			var list = new List<object>();
 			
 			// Without names the sub-parent itself becomes the single target.
-			if (_gameObjectNames != null) 
+			if (_gameObjectNames != null && _gameObjectNames.Length > 0) 
 			{
 				foreach (string name in _gameObjectNames)
 				{
@@ -129,7 +129,7 @@ namespace SmartBinder.Unity
 						}
 						else
 						{
-							comp = go.AddComponent(_componentType.Name);
+							comp = go.AddComponent(_componentType);
 						}
 					}
 					

@@ -36,8 +36,7 @@ public class BaseSelfBindModel
 
     protected void BindTo(string viewGOName)
     {
-        // The argument is used only in the warning; the lookup always uses GetViewObjectName().
-        GameObject binderGO = GameObject.Find(GetViewObjectName());
+        GameObject binderGO = GameObject.Find(viewGOName);
         if ( binderGO != null )
         {
             BindTo(binderGO);

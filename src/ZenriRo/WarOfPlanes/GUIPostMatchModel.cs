@@ -159,8 +159,8 @@ namespace ZenriRo.WarOfPlanes
         }
 
         /// <summary>
-        /// Also called from Show after the level loads; it reads _gr, so it must follow
-        /// Binder_OnBindFinished.
+        /// Also called from Show after the level loads, while a game mode is active; it reads _gr,
+        /// so it must follow Binder_OnBindFinished.
         /// </summary>
         void Start()
         {
@@ -174,13 +174,12 @@ namespace ZenriRo.WarOfPlanes
 
         private void CheckFirstBattleOfADay()
         {
-            // Only battles that gave victory points count; the flag reset prevents the
-            // self-destroy achievement for this battle.
+            // Only battles that gave victory points count; the flag reset spares the repair the
+            // shop would start for a destroyed plane.
             if (_gr.rewardVP != 0 && Env.user.IsFirstWinOfADay())
             {
                 Env.user.GetRewardsForFirstBattle();
-                // Must run before UpdateAchievements reads planeDestroyed to have any effect;
-                // called from Start, which runs after binding.
+                // Runs after UpdateAchievements, so the self-destroy achievement still counts.
                 Env.game.activeGameMode.gameResults.userResult.planeDestroyed = false;
                 PopUps.FirstBattlePopup(Env.configs.globals.hcForFirstBattle.ToString(), null, null);
             }
@@ -216,7 +215,8 @@ namespace ZenriRo.WarOfPlanes
         
         private void UpdateAchievements()
         {
-            UpdateWinLoseAchievements(_gr.gameState == GameResultState.Win);
+            if (_gr.gameState != GameResultState.Draw)
+                UpdateWinLoseAchievements(_gr.gameState == GameResultState.Win);
             // Same split as the table: only enemy planes count toward the destroy achievements.
             UpdateDestroyedPlanes(_gr.userResult.kills - _gr.userResult.teammatesKills);
             UpdateDestroyedBuildings(_gr.userResult.gameGoodActions);
@@ -332,7 +332,8 @@ namespace ZenriRo.WarOfPlanes
             var levelName = "BattleStatisticsUI";
             OnLevelLoadAction.Add(levelName, () => {
                 UpdateBind();
-                Start();
+                if (Env.game.activeGameMode != null)
+                    Start();
             });
             LevelLoader.Load(new LevelLoader.LoadingCfg
             {

@@ -369,15 +369,12 @@ namespace ZenriRo.WarOfPlanes
 				int requiredHC = amount - _scAmount;
 				ConvertHCtoSC( requiredHC, true, () => {
 					scAmount = 0;
-					success();
+					if( success != null ) success();
 				}, failed );
 			} else {
 				scAmount-=amount;
 				if( success != null ) success();
 			}
-			
-			if( failed != null )
-				failed();
 		}
 		
 		public void SpendHC( int amount, Action success, Action failed ){
@@ -389,8 +386,6 @@ namespace ZenriRo.WarOfPlanes
 				hcAmount-=amount;
 				if( success != null ) success();
 			}
-			if( failed != null )
-				failed();
 		}
 		
 		public void SpeedUp( float seconds, Action success, Action failed )

@@ -13,8 +13,7 @@ namespace ZenriRo.WarOfPlanes
 		// Use this for initialization
 		void Start ()
 		{
-			// Handlers are attached only when all three boxes are set, yet OnDestroy detaches them
-			// unconditionally.
+			// Handlers are attached, and detached in OnDestroy, only when all three boxes are set.
 			if (musicCheckBox != null && soundCheckBox != null && notificationsCheckBox != null)
 			{
 				// Runs before subscribing, so showing the saved values fires no handler; the
@@ -37,9 +36,12 @@ namespace ZenriRo.WarOfPlanes
 		
 		void OnDestroy()
 		{
-			musicCheckBox.CheckChanged -= OnMusicToggle;
-			soundCheckBox.CheckChanged -= OnSoundToggle;
-			notificationsCheckBox.CheckChanged -= OnNotificationsToggle;
+			if (musicCheckBox != null && soundCheckBox != null && notificationsCheckBox != null)
+			{
+				musicCheckBox.CheckChanged -= OnMusicToggle;
+				soundCheckBox.CheckChanged -= OnSoundToggle;
+				notificationsCheckBox.CheckChanged -= OnNotificationsToggle;
+			}
 		}
 		
 		

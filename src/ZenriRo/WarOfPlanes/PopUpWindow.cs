@@ -60,10 +60,6 @@ namespace ZenriRo.WarOfPlanes
 		
 		void nokButtonPressed(dfControl control, dfMouseEventArgs mouseEvent)
 		{
-			// The cancel button is blocked by the same empty-input rule as OK.
-			if (string.IsNullOrEmpty (_returnValue) && _notNullReturn) { // The string is null, dont close unless not null return flag is unset
-				return;
-			}
             if (nokButtonPress != null)
             {
                 nokButtonPress();

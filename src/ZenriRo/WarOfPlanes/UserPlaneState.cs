@@ -98,9 +98,8 @@ namespace ZenriRo.WarOfPlanes
 
 		//upgrades
 		private void UpdateStateToCurrentTime(){
-			// Only Ready short-circuits. NoActions also falls through, but neither finish branch
-			// matches it.
-			if(_currentState == PlaneState.Ready)return;
+			// Ready and NoActions run no timer, so there is nothing to finish or count.
+			if(_currentState == PlaneState.Ready || _currentState == PlaneState.NoActions)return;
 			
 			float remainSeconds = GetRemainSecondsForState();
 			
