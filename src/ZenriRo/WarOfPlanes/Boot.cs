@@ -39,6 +39,7 @@ namespace ZenriRo.WarOfPlanes
 
                 cacheDownloader.needUpdate += OnNeedUpdate;
             }
+            else if (cacheDownloader != null) cacheDownloader.needUpdate += OnNeedUpdate;
             else if (!skipDownload) StartGame(null);
 
             if (disableSleep)
