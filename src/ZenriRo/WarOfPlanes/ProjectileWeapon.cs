@@ -342,10 +342,10 @@ namespace ZenriRo.WarOfPlanes {
 		}
 		
 		private void MakeDamageByExplosion(Vector3 pos) {
-			Collider[] ss = Physics.OverlapSphere(pos, _projectileExplosionRadius, _hitMask);
+			Collider[] colliders = Physics.OverlapSphere(pos, _projectileExplosionRadius, _hitMask);
 			// A Destructible with several colliders in the blast is hit once.
 			HashSet<Destructible> damaged = new HashSet<Destructible>();
-			foreach(Collider col in ss) {
+			foreach(Collider col in colliders) {
 				Destructible destructible = null;
 				if(_cachedDestructibles.ContainsKey(col)) {
 					destructible = _cachedDestructibles[col];
