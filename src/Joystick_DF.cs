@@ -194,8 +194,8 @@ public class Joystick_DF : MonoBehaviour
 	/// <param name="forceUpdate">If set to <c>true</c> force update.</param>
 	void UpdatesCoordinatesToRadius(bool forceUpdate)
 	{
-		Vector2 tmpn = (Vector2)center.RelativePosition - _localCenter;
-		float squredMagnitude = tmpn.sqrMagnitude;
+		Vector2 offset = (Vector2)center.RelativePosition - _localCenter;
+		float squredMagnitude = offset.sqrMagnitude;
 		// Squared lengths avoid a square root; with radius 10, an offset of (8, 8) has 128 > 100
 		// and is clamped.
 		if(squredMagnitude > joystickRadius * joystickRadius || forceUpdate)
