@@ -276,20 +276,20 @@ namespace ZenriRo.WarOfPlanes
 
 			_userWarPlane.destructible.damageEvent += OnUserPlaneDamage;
 
-			var weapon1 = _userWarPlane.weaponController.GetWeaponInSlot( WeaponSlot.Gun );
-			var weapon2 = _userWarPlane.weaponController.GetWeaponInSlot( WeaponSlot.Bomb );
+			var gunWeapon = _userWarPlane.weaponController.GetWeaponInSlot( WeaponSlot.Gun );
+			var bombWeapon = _userWarPlane.weaponController.GetWeaponInSlot( WeaponSlot.Bomb );
 
 			SetHealthText( _userWarPlane.destructible.health );
 			// A plane may lack a gun or bomb slot; the matching HUD value is then left as it was.
-			if ( weapon1 != null ) {
-				weapon1.clipAmountChangedEvent += GunAmmoChanged;
-				weapon1.reloadingStartedEvent += GunReloadingStarted;
-				SetGunClip( weapon1.clipAmount );
+			if ( gunWeapon != null ) {
+				gunWeapon.clipAmountChangedEvent += GunAmmoChanged;
+				gunWeapon.reloadingStartedEvent += GunReloadingStarted;
+				SetGunClip( gunWeapon.clipAmount );
 			}
-			if ( weapon2 != null ) {
-				weapon2.clipAmountChangedEvent += BombsAmmoChanged;
-				weapon2.reloadingStartedEvent += BombReloadingStarted;
-				SetBombClip( weapon2.clipAmount );
+			if ( bombWeapon != null ) {
+				bombWeapon.clipAmountChangedEvent += BombsAmmoChanged;
+				bombWeapon.reloadingStartedEvent += BombReloadingStarted;
+				SetBombClip( bombWeapon.clipAmount );
 			}
 			SetupTargetsPointers( userPlayer.team.teamName );
 			StartVideoRecording();
