@@ -142,11 +142,11 @@ namespace ZenriRo.WarOfPlanes
             // Every floating GUI spawner under the plane gets the same name.
             Component[] cSpawnGUIObjs = plane.GetComponentsInChildren<SpawnFloatingGUIObject>();
 
-            foreach (SpawnFloatingGUIObject t_obj in cSpawnGUIObjs)
+            foreach (SpawnFloatingGUIObject spawner in cSpawnGUIObjs)
             {
-                if (t_obj != null)
+                if (spawner != null)
                 {
-                    t_obj._floatingText = name;
+                    spawner._floatingText = name;
                 }
             }
         }
