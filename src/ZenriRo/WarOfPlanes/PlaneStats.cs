@@ -182,13 +182,13 @@ namespace ZenriRo.WarOfPlanes
 			controlStats.rotateSpeed = System.Convert.ToSingle((aDynNode.Attributes).GetNamedItem("rotateSpeed").Value);
 			controlStats.upDirectionGravityCoeff = System.Convert.ToSingle((aDynNode.Attributes).GetNamedItem("upDirectionGravityCoeff").Value);
 			
-			System.Xml.XmlNode libGunNode = node.SelectSingleNode("machineGun");
-			machineGunStats.baseParam.clipSize = System.Convert.ToInt32((libGunNode.Attributes).GetNamedItem("clipSize").Value);
-			machineGunStats.baseParam.damagePerShot = System.Convert.ToSingle((libGunNode.Attributes).GetNamedItem("damagePerShot").Value);
-			machineGunStats.baseParam.rateOfFire = System.Convert.ToSingle((libGunNode.Attributes).GetNamedItem("rateOfFire").Value);
-			machineGunStats.baseParam.reloadTime = System.Convert.ToSingle((libGunNode.Attributes).GetNamedItem("reloadTime").Value);
-			machineGunStats.rangeOfGun = System.Convert.ToSingle((libGunNode.Attributes).GetNamedItem("rangeOfGun").Value);
-			machineGunStats.spreadAngle = (System.Convert.ToSingle((libGunNode.Attributes).GetNamedItem("spreadAngle").Value));
+			System.Xml.XmlNode machineGunNode = node.SelectSingleNode("machineGun");
+			machineGunStats.baseParam.clipSize = System.Convert.ToInt32((machineGunNode.Attributes).GetNamedItem("clipSize").Value);
+			machineGunStats.baseParam.damagePerShot = System.Convert.ToSingle((machineGunNode.Attributes).GetNamedItem("damagePerShot").Value);
+			machineGunStats.baseParam.rateOfFire = System.Convert.ToSingle((machineGunNode.Attributes).GetNamedItem("rateOfFire").Value);
+			machineGunStats.baseParam.reloadTime = System.Convert.ToSingle((machineGunNode.Attributes).GetNamedItem("reloadTime").Value);
+			machineGunStats.rangeOfGun = System.Convert.ToSingle((machineGunNode.Attributes).GetNamedItem("rangeOfGun").Value);
+			machineGunStats.spreadAngle = (System.Convert.ToSingle((machineGunNode.Attributes).GetNamedItem("spreadAngle").Value));
 			
 			System.Xml.XmlNode bombDropperNode = node.SelectSingleNode("bombDropper");
 			bombDropperStats.baseParam.clipSize = System.Convert.ToInt32((bombDropperNode.Attributes).GetNamedItem("clipSize").Value);
