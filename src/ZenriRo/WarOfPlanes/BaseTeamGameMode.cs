@@ -121,7 +121,7 @@ namespace ZenriRo.WarOfPlanes
                     }
                 }
 
-                return (float)planesCount / (float)teamInfo.startedPlayers;
+                return (float)planesCount / teamInfo.startedPlayers;
             }
 
             return 0f;

@@ -63,7 +63,7 @@ namespace ZenriRo.WarOfPlanes
                 return;
 
             float oldPower = GetTeamPower(teamName);
-            float power = (float)aliveTargetsCount / (float)totalTargetsCount;
+            float power = (float)aliveTargetsCount / totalTargetsCount;
 
             IPlayer player = GetPlayer(destroyerId);
 
