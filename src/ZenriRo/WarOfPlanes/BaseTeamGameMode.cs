@@ -408,7 +408,7 @@ namespace ZenriRo.WarOfPlanes
                 botCfg = registryInfo.botCfg
             };
 
-            IPlayer player = RegisterNewPlayer(playerInfo);
+            RegisterNewPlayer(playerInfo);
         }
 
         /// <summary>
@@ -476,14 +476,13 @@ namespace ZenriRo.WarOfPlanes
                 }
                 DetachFromSystemChannel();
                 Env.gameNet.onPlayerDisconnected -= OnPhotonPlayerDisconnected;
-                Action c = () =>
+                Env.gameNet.Disconnect(() =>
                 {
                     if (onGameStopped != null)
                     {
                         onGameStopped(info);
                     }
-                };
-                Env.gameNet.Disconnect(c);
+                });
 
                 MatchSystemChannel.DestroyChannel();
             }
