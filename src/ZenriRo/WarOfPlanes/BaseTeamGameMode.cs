@@ -373,7 +373,7 @@ namespace ZenriRo.WarOfPlanes
         {
 
             int playerId = AllocatePlayerId();
-            int[] teamsArray = new int[] { 1, 2 };
+            int[] teamsArray = new int[] { (int)TeamNames.Team1, (int)TeamNames.Team2 };
             int teamId = teamsArray[playerId % 2];
             channel.SendPlayerRegistered(request, playerId, teamId, botCfgId);
         }
