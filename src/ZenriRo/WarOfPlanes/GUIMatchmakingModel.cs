@@ -176,7 +176,7 @@ public class GUIMatchmakingModel : BaseSelfBindModel
         _gameMode.playerRemovedEvent -= PlayerRemoved;
     }
 
-    private void PlayerRegistered(IPlayer userPlayer)
+    private void PlayerRegistered(IPlayer registeredPlayer)
     {
         UpdateMembersInfo();
     }
