@@ -37,9 +37,9 @@ namespace ZenriRo.WarOfPlanes
         private static void SetLowestQuality()
         {
             var names = QualitySettings.names;
-            var lastLevelIndex = 0;
-            QualitySettings.SetQualityLevel(lastLevelIndex, true);
-            Debug.Log("Set lowest quality: " + names[lastLevelIndex]);
+            var lowestLevelIndex = 0;
+            QualitySettings.SetQualityLevel(lowestLevelIndex, true);
+            Debug.Log("Set lowest quality: " + names[lowestLevelIndex]);
         }
 
 
