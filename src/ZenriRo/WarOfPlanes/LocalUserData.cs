@@ -304,9 +304,8 @@ namespace ZenriRo.WarOfPlanes
 		public bool IsFirstWinOfADay(){
 			bool retVal = false;
 			TimeSpan lastConnectionDifference = ServerTimeProvider.instance.GetTime() - _winOfADayTime;
-			// The value is in seconds despite the variable's name.
-			float totalHoursFromLastConnection = (float)lastConnectionDifference.TotalSeconds;
-			if(totalHoursFromLastConnection >= _dayIntervalInSeconds){
+			float totalSecondsFromLastConnection = (float)lastConnectionDifference.TotalSeconds;
+			if(totalSecondsFromLastConnection >= _dayIntervalInSeconds){
 				_winOfADayTime = ServerTimeProvider.instance.GetTime();
 				SaveToPreferences();
 				retVal = true;
