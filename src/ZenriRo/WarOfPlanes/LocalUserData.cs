@@ -389,7 +389,6 @@ namespace ZenriRo.WarOfPlanes
 		
 		public void SpeedUp( float seconds, Action success, Action failed )
 		{
-			float hcAmount = GetSpeedUpPrice(seconds);
 			ConvertHCtoTime( seconds, success, failed );
 		}
 		
