@@ -430,7 +430,7 @@ namespace ZenriRo.WarOfPlanes
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoSC)+
 				"\n [color #AAAAFF] "+scAmountToConvert+" [sprite \""+UIGlobals.icon_SC+"\"][/color]  "+
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoSC_End), 
-				(succesCallback) => {
+				(returnValue) => {
 					if(requiredHC > hcAmount){
 						SpendHC(requiredHC,success,failed);
 					}else{
@@ -460,7 +460,7 @@ namespace ZenriRo.WarOfPlanes
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoTime)+
 				"\n [color #AAAAFF] "+beautyString+"[/color]  "+
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoTime_End), 
-				(succesCallback) => {
+				(returnValue) => {
 					if(requiredHC > hcAmount){
 						SpendHC(requiredHC,success,failed);
 					}else{
