@@ -99,7 +99,7 @@ public class StartTests : IDisposable
 		GameGlobalsCfg globals = Env.configs.globals;
 		Assert.Equal(1, Env.user.level);
 		Assert.True(Env.user.IsPlaneBelongToUser(globals.startPlaneID));
-		Assert.Equal(globals.startPlaneID, Env.user.selectedPlaneIndex);
+		Assert.Equal(globals.startPlaneID, Env.user.selectedPlaneId);
 		Assert.Equal(globals.startSC, Env.user.scAmount);
 		Assert.Equal((decimal)globals.startHC, Unibiller.GetCurrencyBalance("crystal"));
 		// The shop's on-load step made the server user and fetched it; the device settings are applied.

@@ -127,7 +127,7 @@ namespace ZenriRo.WarOfPlanes
 				Env.game.activeGameMode.gameResults.userResult.planeDestroyed = false;
 			}
 			//select last plane player played with
-			UpdatePlaneById(Env.user.selectedPlaneIndex);		
+			UpdatePlaneById(Env.user.selectedPlaneId);		
 			UpdatePlayerInfoInUI();
 		}		
 		
@@ -644,7 +644,7 @@ namespace ZenriRo.WarOfPlanes
 			Env.user.selectedPlane = planes[_selectedPlaneIdx] as PlaneCfg;
 			// Stores the plane id, which Binder_OnBindFinished later passes back to
 			// UpdatePlaneById to restore the selection.
-			Env.user.selectedPlaneIndex = Env.user.selectedPlane.id;
+			Env.user.selectedPlaneId = Env.user.selectedPlane.id;
 			
 			_planeGO = PlaneConstructor.Construct(new PlaneConstructor.ConstructionProfile() { context = PlaneConstructor.ConstructionContext.Shop, planeCfg = Env.user.selectedPlane }, _planeStartPosition);
 			

@@ -123,21 +123,21 @@ namespace ZenriRo.WarOfPlanes
 		
 		private string _selectedPlaneId = string.Empty;
 		/// <summary>
-		/// Despite the name, this holds a plane id string, which SetDefaultValues seeds from
-		/// startPlaneID.
+		/// The selected plane's id, which SetDefaultValues seeds from startPlaneID; it is saved
+		/// under the "selectedPlaneIndex" key.
 		/// </summary>
-		public string selectedPlaneIndex {
+		public string selectedPlaneId {
 			get { 
 				return _selectedPlaneId;
 			}
 			set {
 				_selectedPlaneId = value;
 				SaveToPreferences();
-				if( SelectedPlaneIndexChanged != null ) 
-					SelectedPlaneIndexChanged( value );
+				if( SelectedPlaneIdChanged != null ) 
+					SelectedPlaneIdChanged( value );
 			}
 		}
-		public event Action<string> SelectedPlaneIndexChanged;
+		public event Action<string> SelectedPlaneIdChanged;
 		
 		private float _victoryPointsAmount;
 		public float victoryPointsAmount {
