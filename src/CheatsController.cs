@@ -183,17 +183,17 @@ public class CheatsController : MonoBehaviour
   }
 
   /// <summary>
-  /// Scroll area is 75% of the window width and 65% of its height, centred inside the window; the
-  /// returned x and y are offsets despite the names.
+  /// Scroll area is 75% of the window width and 65% of its height, centred inside the window; x
+  /// and y are offsets within the window.
   /// </summary>
   private Rect GetScrolViewRect()
   {
     float scrollWidth = _windowRect.width * 0.75f;
     float scrollHeight = _windowRect.height * 0.65f;
-    float width = _windowRect.width / 2 - scrollWidth / 2;
-    float height = _windowRect.height / 2 - scrollHeight / 2;
+    float x = _windowRect.width / 2 - scrollWidth / 2;
+    float y = _windowRect.height / 2 - scrollHeight / 2;
 
-    return new Rect(width, height, scrollWidth, scrollHeight);
+    return new Rect(x, y, scrollWidth, scrollHeight);
   }
 
   protected void ShowCheatWindow()
