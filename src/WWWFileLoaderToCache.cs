@@ -207,8 +207,7 @@ public class WWWFileLoaderToCache : MonoBehaviour
 
     string GenerateFullURLByIndex(int index)
     {
-        string res = _filesForDownload[index].URL;
-        return res;
+        return _filesForDownload[index].URL;
     }
 
     private bool CheckFilesIntegrity()
