@@ -31,8 +31,7 @@ namespace SmartBinder.Unity
         /// </summary>
         public override object[] GetTargets(object viewSubParent, object viewRoot, Action<string> errorLogCallback)
         {
-            object[] targets = base.GetTargets(viewSubParent, viewRoot, errorLogCallback);
-            return targets;
+            return base.GetTargets(viewSubParent, viewRoot, errorLogCallback);
         }
 
         /// <summary>
