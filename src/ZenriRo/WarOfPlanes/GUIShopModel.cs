@@ -1247,7 +1247,7 @@ namespace ZenriRo.WarOfPlanes
 			
 			if (planeFx != null)
 			{
-				UnityEngine.Object F = GameObject.Instantiate(planeFx, _planeGO.transform.position, Quaternion.identity );
+				GameObject.Instantiate(planeFx, _planeGO.transform.position, Quaternion.identity );
 			}
 		}
 		
