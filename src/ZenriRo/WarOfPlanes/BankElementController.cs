@@ -75,8 +75,7 @@ namespace ZenriRo.WarOfPlanes
         {
             _priceVal = price;
             // The price is rounded to whole units, e.g. 4.99 and USD gives "5 USD".
-            string str = string.Format("{0:0} {1}",_priceVal, currency);
-            SetPrice(str);
+            SetPrice(string.Format("{0:0} {1}",_priceVal, currency));
         }
 
 
