@@ -625,13 +625,13 @@ namespace ZenriRo.WarOfPlanes
 		private void UpdateSelectedPlane( bool flyInBackward)
 		{			
 			object[] planes = Env.configs["Planes"];
-			int index = planes.Length;
+			int planesCount = planes.Length;
 			
 			if (_selectedPlaneIdx < 0)
 			{
-				_selectedPlaneIdx = index + _selectedPlaneIdx % index;
+				_selectedPlaneIdx = planesCount + _selectedPlaneIdx % planesCount;
 			} else {
-				_selectedPlaneIdx = _selectedPlaneIdx % index;
+				_selectedPlaneIdx = _selectedPlaneIdx % planesCount;
 			}
 			
 			if (_planeGO)	
