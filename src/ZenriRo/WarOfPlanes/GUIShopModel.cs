@@ -465,14 +465,14 @@ namespace ZenriRo.WarOfPlanes
 			if (_xpProgressBar == null)
 				return;
 			
-			GameConfigs globals = Env.configs;
+			GameConfigs configs = Env.configs;
 			int currentLevelIndex = Env.user.level - 1;
 			int nextLevelIndex = Env.user.level;
-			if (nextLevelIndex >= globals.rewards.Length)
-				nextLevelIndex = globals.rewards.Length - 1;
+			if (nextLevelIndex >= configs.rewards.Length)
+				nextLevelIndex = configs.rewards.Length - 1;
 			
-			_xpProgressBar.MinValue = globals.rewards[currentLevelIndex].xpRequired;//xp required for current level
-			_xpProgressBar.MaxValue = globals.rewards[nextLevelIndex].xpRequired;//xp required for next level			
+			_xpProgressBar.MinValue = configs.rewards[currentLevelIndex].xpRequired;//xp required for current level
+			_xpProgressBar.MaxValue = configs.rewards[nextLevelIndex].xpRequired;//xp required for next level			
 			
 			_xpProgressBar.Value = Env.user.currentXP;
 		}
