@@ -1050,22 +1050,22 @@ namespace ZenriRo.WarOfPlanes
 					if (found is PlaneHealthUpgradeCfg)
 					{ 
 						sprite = UIGlobals.icon_PlaneHealth;
-						PlaneHealthUpgradeCfg fcfg = (PlaneHealthUpgradeCfg) found;
-						newHealth 	= fcfg.uiHealthAddition;						
+						PlaneHealthUpgradeCfg hcfg = (PlaneHealthUpgradeCfg) found;
+						newHealth 	= hcfg.uiHealthAddition;						
 					}
 					
 					if (found is PlaneGunUpgradeCfg)
 					{ 
 						sprite = UIGlobals.icon_PlaneGuns;
-						PlaneGunUpgradeCfg fcfg = (PlaneGunUpgradeCfg) found;
-						newGuns 	= fcfg.uiParamAddition;						
+						PlaneGunUpgradeCfg gcfg = (PlaneGunUpgradeCfg) found;
+						newGuns 	= gcfg.uiParamAddition;						
 					}
 					
 					if (found is PlaneBombUpgradeCfg)
 					{  
 						sprite = UIGlobals.icon_PlaneBombs;
-						PlaneBombUpgradeCfg fcfg = (PlaneBombUpgradeCfg) found;
-						newBombs 	= fcfg.uiParamAddition;										
+						PlaneBombUpgradeCfg bcfg = (PlaneBombUpgradeCfg) found;
+						newBombs 	= bcfg.uiParamAddition;										
 					}
 					
 					_upgradeSlots[i].gameObject.SetActive(true);					
@@ -1083,7 +1083,7 @@ namespace ZenriRo.WarOfPlanes
 			UpdateInfoForSelectedPlane();
 			PlaneHealthUpgradeCfg hcfg = data as PlaneHealthUpgradeCfg;
 			PlaneFlightUpgradeCfg fcfg = data as PlaneFlightUpgradeCfg;
-			PlaneGunUpgradeCfg ucfg = data as PlaneGunUpgradeCfg;
+			PlaneGunUpgradeCfg gcfg = data as PlaneGunUpgradeCfg;
 			PlaneBombUpgradeCfg bcfg = data as PlaneBombUpgradeCfg;
 			string green = "[color #AAFFAA]";
 			if (hcfg != null)
@@ -1095,9 +1095,9 @@ namespace ZenriRo.WarOfPlanes
 				_planeControlLabel.Text = _planeControlLabel.Text + " " + green + "+"+ fcfg.uiControlAddition + "[/color]";
 			}
 			
-			if (ucfg != null)
+			if (gcfg != null)
 			{
-				_planeGunsLabel.Text = _planeGunsLabel.Text + " " + green + "+"+ ucfg.uiParamAddition + "[/color]";
+				_planeGunsLabel.Text = _planeGunsLabel.Text + " " + green + "+"+ gcfg.uiParamAddition + "[/color]";
 			}
 			
 			if (bcfg != null)
