@@ -1016,7 +1016,7 @@ namespace ZenriRo.WarOfPlanes
 		{
 			// Must not exceed _upgradeSlostCount, or _upgradeSlots[i] goes out of range. Slots
 			// beyond the upgrades found are deactivated.
-			int slotsCount = 5;//the only slots count for upgrading
+			int slotsCount = _upgradeSlostCount;//the only slots count for upgrading
 			float newHealth = 0;
 			float newControl = 0;
 			float newGuns = 0;
