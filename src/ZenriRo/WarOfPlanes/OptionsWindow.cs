@@ -52,8 +52,8 @@ namespace ZenriRo.WarOfPlanes
 			// Only the first reported gamepad is shown.
 			if (joystickslist.Length > 0 ){
 				gamepadInfoLabel.IsVisible = true;
-				string gameName = joystickslist[0];
-				gamepadInfoLabel.Text =  string.Format("gamepad: {0} ", gameName);
+				string gamepadName = joystickslist[0];
+				gamepadInfoLabel.Text =  string.Format("gamepad: {0} ", gamepadName);
 			}				
 		
 		}
