@@ -42,9 +42,9 @@ public class SpawnFloatingGUIObject : MonoBehaviour
         if (guiType == GUIType.DFGUI)
         {
             // The panel is looked up by name and must exist, or setting the parent fails.
-            GameObject manager = GameObject.Find(_targetPanelName);
+            GameObject targetPanel = GameObject.Find(_targetPanelName);
             instancedElement = Instantiate(_floatingGUIElement, Vector3.zero, Quaternion.identity) as GameObject;
-            instancedElement.transform.parent = manager.transform;
+            instancedElement.transform.parent = targetPanel.transform;
         }
 
         AssignTargetToGUIElement(instancedElement);
