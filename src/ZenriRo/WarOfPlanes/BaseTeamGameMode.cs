@@ -121,7 +121,7 @@ namespace ZenriRo.WarOfPlanes
                     }
                 }
 
-                return (float)planesCount / (float)teamInfo.startedPlayers;
+                return (float)planesCount / teamInfo.startedPlayers;
             }
 
             return 0f;
@@ -373,7 +373,7 @@ namespace ZenriRo.WarOfPlanes
         {
 
             int playerId = AllocatePlayerId();
-            int[] teamsArray = new int[] { 1, 2 };
+            int[] teamsArray = new int[] { (int)TeamNames.Team1, (int)TeamNames.Team2 };
             int teamId = teamsArray[playerId % 2];
             channel.SendPlayerRegistered(request, playerId, teamId, botCfgId);
         }
@@ -408,7 +408,7 @@ namespace ZenriRo.WarOfPlanes
                 botCfg = registryInfo.botCfg
             };
 
-            IPlayer player = RegisterNewPlayer(playerInfo);
+            RegisterNewPlayer(playerInfo);
         }
 
         /// <summary>
@@ -476,14 +476,13 @@ namespace ZenriRo.WarOfPlanes
                 }
                 DetachFromSystemChannel();
                 Env.gameNet.onPlayerDisconnected -= OnPhotonPlayerDisconnected;
-                Action c = () =>
+                Env.gameNet.Disconnect(() =>
                 {
                     if (onGameStopped != null)
                     {
                         onGameStopped(info);
                     }
-                };
-                Env.gameNet.Disconnect(c);
+                });
 
                 MatchSystemChannel.DestroyChannel();
             }

@@ -127,7 +127,7 @@ namespace ZenriRo.WarOfPlanes
 				Env.game.activeGameMode.gameResults.userResult.planeDestroyed = false;
 			}
 			//select last plane player played with
-			UpdatePlaneById(Env.user.selectedPlaneIndex);		
+			UpdatePlaneById(Env.user.selectedPlaneId);		
 			UpdatePlayerInfoInUI();
 		}		
 		
@@ -465,14 +465,14 @@ namespace ZenriRo.WarOfPlanes
 			if (_xpProgressBar == null)
 				return;
 			
-			GameConfigs globals = Env.configs;
+			GameConfigs configs = Env.configs;
 			int currentLevelIndex = Env.user.level - 1;
 			int nextLevelIndex = Env.user.level;
-			if (nextLevelIndex >= globals.rewards.Length)
-				nextLevelIndex = globals.rewards.Length - 1;
+			if (nextLevelIndex >= configs.rewards.Length)
+				nextLevelIndex = configs.rewards.Length - 1;
 			
-			_xpProgressBar.MinValue = globals.rewards[currentLevelIndex].xpRequired;//xp required for current level
-			_xpProgressBar.MaxValue = globals.rewards[nextLevelIndex].xpRequired;//xp required for next level			
+			_xpProgressBar.MinValue = configs.rewards[currentLevelIndex].xpRequired;//xp required for current level
+			_xpProgressBar.MaxValue = configs.rewards[nextLevelIndex].xpRequired;//xp required for next level			
 			
 			_xpProgressBar.Value = Env.user.currentXP;
 		}
@@ -625,13 +625,13 @@ namespace ZenriRo.WarOfPlanes
 		private void UpdateSelectedPlane( bool flyInBackward)
 		{			
 			object[] planes = Env.configs["Planes"];
-			int index = planes.Length;
+			int planesCount = planes.Length;
 			
 			if (_selectedPlaneIdx < 0)
 			{
-				_selectedPlaneIdx = index + _selectedPlaneIdx % index;
+				_selectedPlaneIdx = planesCount + _selectedPlaneIdx % planesCount;
 			} else {
-				_selectedPlaneIdx = _selectedPlaneIdx % index;
+				_selectedPlaneIdx = _selectedPlaneIdx % planesCount;
 			}
 			
 			if (_planeGO)	
@@ -644,7 +644,7 @@ namespace ZenriRo.WarOfPlanes
 			Env.user.selectedPlane = planes[_selectedPlaneIdx] as PlaneCfg;
 			// Stores the plane id, which Binder_OnBindFinished later passes back to
 			// UpdatePlaneById to restore the selection.
-			Env.user.selectedPlaneIndex = Env.user.selectedPlane.id;
+			Env.user.selectedPlaneId = Env.user.selectedPlane.id;
 			
 			_planeGO = PlaneConstructor.Construct(new PlaneConstructor.ConstructionProfile() { context = PlaneConstructor.ConstructionContext.Shop, planeCfg = Env.user.selectedPlane }, _planeStartPosition);
 			
@@ -1016,7 +1016,7 @@ namespace ZenriRo.WarOfPlanes
 		{
 			// Must not exceed _upgradeSlostCount, or _upgradeSlots[i] goes out of range. Slots
 			// beyond the upgrades found are deactivated.
-			int slotsCount = 5;//the only slots count for upgrading
+			int slotsCount = _upgradeSlostCount;//the only slots count for upgrading
 			float newHealth = 0;
 			float newControl = 0;
 			float newGuns = 0;
@@ -1050,22 +1050,22 @@ namespace ZenriRo.WarOfPlanes
 					if (found is PlaneHealthUpgradeCfg)
 					{ 
 						sprite = UIGlobals.icon_PlaneHealth;
-						PlaneHealthUpgradeCfg fcfg = (PlaneHealthUpgradeCfg) found;
-						newHealth 	= fcfg.uiHealthAddition;						
+						PlaneHealthUpgradeCfg hcfg = (PlaneHealthUpgradeCfg) found;
+						newHealth 	= hcfg.uiHealthAddition;						
 					}
 					
 					if (found is PlaneGunUpgradeCfg)
 					{ 
 						sprite = UIGlobals.icon_PlaneGuns;
-						PlaneGunUpgradeCfg fcfg = (PlaneGunUpgradeCfg) found;
-						newGuns 	= fcfg.uiParamAddition;						
+						PlaneGunUpgradeCfg gcfg = (PlaneGunUpgradeCfg) found;
+						newGuns 	= gcfg.uiParamAddition;						
 					}
 					
 					if (found is PlaneBombUpgradeCfg)
 					{  
 						sprite = UIGlobals.icon_PlaneBombs;
-						PlaneBombUpgradeCfg fcfg = (PlaneBombUpgradeCfg) found;
-						newBombs 	= fcfg.uiParamAddition;										
+						PlaneBombUpgradeCfg bcfg = (PlaneBombUpgradeCfg) found;
+						newBombs 	= bcfg.uiParamAddition;										
 					}
 					
 					_upgradeSlots[i].gameObject.SetActive(true);					
@@ -1083,7 +1083,7 @@ namespace ZenriRo.WarOfPlanes
 			UpdateInfoForSelectedPlane();
 			PlaneHealthUpgradeCfg hcfg = data as PlaneHealthUpgradeCfg;
 			PlaneFlightUpgradeCfg fcfg = data as PlaneFlightUpgradeCfg;
-			PlaneGunUpgradeCfg ucfg = data as PlaneGunUpgradeCfg;
+			PlaneGunUpgradeCfg gcfg = data as PlaneGunUpgradeCfg;
 			PlaneBombUpgradeCfg bcfg = data as PlaneBombUpgradeCfg;
 			string green = "[color #AAFFAA]";
 			if (hcfg != null)
@@ -1095,9 +1095,9 @@ namespace ZenriRo.WarOfPlanes
 				_planeControlLabel.Text = _planeControlLabel.Text + " " + green + "+"+ fcfg.uiControlAddition + "[/color]";
 			}
 			
-			if (ucfg != null)
+			if (gcfg != null)
 			{
-				_planeGunsLabel.Text = _planeGunsLabel.Text + " " + green + "+"+ ucfg.uiParamAddition + "[/color]";
+				_planeGunsLabel.Text = _planeGunsLabel.Text + " " + green + "+"+ gcfg.uiParamAddition + "[/color]";
 			}
 			
 			if (bcfg != null)
@@ -1247,7 +1247,7 @@ namespace ZenriRo.WarOfPlanes
 			
 			if (planeFx != null)
 			{
-				UnityEngine.Object F = GameObject.Instantiate(planeFx, _planeGO.transform.position, Quaternion.identity );
+				GameObject.Instantiate(planeFx, _planeGO.transform.position, Quaternion.identity );
 			}
 		}
 		

@@ -123,21 +123,21 @@ namespace ZenriRo.WarOfPlanes
 		
 		private string _selectedPlaneId = string.Empty;
 		/// <summary>
-		/// Despite the name, this holds a plane id string, which SetDefaultValues seeds from
-		/// startPlaneID.
+		/// The selected plane's id, which SetDefaultValues seeds from startPlaneID; it is saved
+		/// under the "selectedPlaneIndex" key.
 		/// </summary>
-		public string selectedPlaneIndex {
+		public string selectedPlaneId {
 			get { 
 				return _selectedPlaneId;
 			}
 			set {
 				_selectedPlaneId = value;
 				SaveToPreferences();
-				if( SelectedPlaneIndexChanged != null ) 
-					SelectedPlaneIndexChanged( value );
+				if( SelectedPlaneIdChanged != null ) 
+					SelectedPlaneIdChanged( value );
 			}
 		}
-		public event Action<string> SelectedPlaneIndexChanged;
+		public event Action<string> SelectedPlaneIdChanged;
 		
 		private float _victoryPointsAmount;
 		public float victoryPointsAmount {
@@ -304,9 +304,8 @@ namespace ZenriRo.WarOfPlanes
 		public bool IsFirstWinOfADay(){
 			bool retVal = false;
 			TimeSpan lastConnectionDifference = ServerTimeProvider.instance.GetTime() - _winOfADayTime;
-			// The value is in seconds despite the variable's name.
-			float totalHoursFromLastConnection = (float)lastConnectionDifference.TotalSeconds;
-			if(totalHoursFromLastConnection >= _dayIntervalInSeconds){
+			float totalSecondsFromLastConnection = (float)lastConnectionDifference.TotalSeconds;
+			if(totalSecondsFromLastConnection >= _dayIntervalInSeconds){
 				_winOfADayTime = ServerTimeProvider.instance.GetTime();
 				SaveToPreferences();
 				retVal = true;
@@ -390,7 +389,6 @@ namespace ZenriRo.WarOfPlanes
 		
 		public void SpeedUp( float seconds, Action success, Action failed )
 		{
-			float hcAmount = GetSpeedUpPrice(seconds);
 			ConvertHCtoTime( seconds, success, failed );
 		}
 		
@@ -432,7 +430,7 @@ namespace ZenriRo.WarOfPlanes
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoSC)+
 				"\n [color #AAAAFF] "+scAmountToConvert+" [sprite \""+UIGlobals.icon_SC+"\"][/color]  "+
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoSC_End), 
-				(succesCallback) => {
+				(returnValue) => {
 					if(requiredHC > hcAmount){
 						SpendHC(requiredHC,success,failed);
 					}else{
@@ -462,7 +460,7 @@ namespace ZenriRo.WarOfPlanes
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoTime)+
 				"\n [color #AAAAFF] "+beautyString+"[/color]  "+
 				LocalizationUtil.Localize(UIGlobals.text_ConvertHCtoTime_End), 
-				(succesCallback) => {
+				(returnValue) => {
 					if(requiredHC > hcAmount){
 						SpendHC(requiredHC,success,failed);
 					}else{
